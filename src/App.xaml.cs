@@ -1,0 +1,40 @@
+using System;
+using Xamarin.Forms;
+using MelvaRix.Views;
+using SQLite;
+using Xamarin.Forms.Xaml;
+using Xamarin.Forms.Internals;
+using MelvaRix.Models;
+using MelvaRix.DatabaseHelper;
+
+
+namespace MelvaRix
+{
+    public partial class App : Application
+    {
+        public static SQLiteAsyncConnection db;
+        public static string DatabaseLocation = string.Empty;
+
+        private readonly RestoreDefaultDA _restoreDefaultDA = new RestoreDefaultDA();
+
+        public App(string dbloc)
+        {            
+            InitializeComponent();
+            DatabaseLocation = dbloc;
+            MainPage = new NavigationPage(new MainPageTabbed());
+        }
+
+        protected override async void OnStart()
+        {
+            bool isSuccess = await _restoreDefaultDA.LoadTable();
+        }
+
+        protected override void OnSleep()
+        {
+        }
+
+        protected override void OnResume()
+        {
+        }
+    }
+}

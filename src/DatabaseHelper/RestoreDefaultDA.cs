@@ -1,0 +1,382 @@
+/*
+ * Resets the local SQLite store by dropping a fixed set of tables, recreating them empty, and
+ * inserting one seed row into each lookup table. RestoreDefaults and Restore_First_App_Run both
+ * follow the same order: DropTable, then LoadTable, then the Create methods. The first-run path
+ * leaves out the user account and runs only while the current user's First_App_Install flag is
+ * set. The single-table Drop methods empty one table by dropping and recreating it, and every
+ * method shares the one _db connection.
+ */
+using System;
+using System.Threading.Tasks;
+using SQLite;
+using MelvaRix.Models.Tables;
+using MelvaRix.Models;
+using MelvaRix.Utilities;
+using Newtonsoft.Json;
+using Android.Bluetooth;
+namespace MelvaRix.DatabaseHelper
+{
+    public class RestoreDefaultDA
+    {
+        /// <summary>
+        /// Each instance opens its own async connection to App.DatabaseLocation;
+        /// storeDateTimeAsTicks makes SQLite-net store DateTime values as integer ticks, so every
+        /// reader of these tables must use the same setting.
+        /// </summary>
+        private readonly SQLiteAsyncConnection _db = new SQLiteAsyncConnection(App.DatabaseLocation, storeDateTimeAsTicks: true);
+
+        /// <summary>
+        /// Blocks on each CreateTableAsync in turn, so all fourteen tables exist before the method
+        /// returns; the Task it hands back is already complete.
+        /// </summary>
+        public Task<bool> LoadTable()
+        {
+            _db.CreateTableAsync<TblAsset>().Wait();
+            _db.CreateTableAsync<TblLocation>().Wait();
+            _db.CreateTableAsync<TblBranch>().Wait();
+            _db.CreateTableAsync<TblBranchArea>().Wait();
+            _db.CreateTableAsync<TblAssetType>().Wait();
+            _db.CreateTableAsync<TblSupplier>().Wait();
+            _db.CreateTableAsync<TblAssetCondition>().Wait();
+            _db.CreateTableAsync<TblUserAccount>().Wait();
+            _db.CreateTableAsync<TblPersonnel>().Wait();
+            _db.CreateTableAsync<TblAssetAssign>().Wait();
+            _db.CreateTableAsync<TblAssetAssignDetails>().Wait();
+            _db.CreateTableAsync<TblAssetAudit>().Wait();
+            _db.CreateTableAsync<TblAssetAuditDetails>().Wait();
+            _db.CreateTableAsync<TblLogs>().Wait();
+            // The result is always true, because a failing create throws out of Wait instead of
+            // returning false.
+            return Task.FromResult(true);
+        }
+
+        /// <summary>
+        /// Each drop is awaited before the next one starts, so the tables are removed one after
+        /// another in this order, and it always returns true when none of them throws.
+        /// </summary>
+        public async Task<bool> DropTable()
+        {
+            await _db.DropTableAsync<TblLocation>();
+            await _db.DropTableAsync<TblBranch>();
+            await _db.DropTableAsync<TblBranchArea>();
+            await _db.DropTableAsync<TblSupplier>();
+            await _db.DropTableAsync<TblAssetCondition>();
+            await _db.DropTableAsync<TblAssetType>();
+            await _db.DropTableAsync<TblAsset>();
+            await _db.DropTableAsync<TblUserAccount>();
+            await _db.DropTableAsync<TblPersonnel>();
+            await _db.DropTableAsync<TblAssetAssign>();
+            await _db.DropTableAsync<TblAssetAssignDetails>();
+            await _db.DropTableAsync<TblAssetAudit>();
+            await _db.DropTableAsync<TblAssetAuditDetails>();
+            await _db.DropTableAsync<TblLogs>();
+            return true;
+        }
+
+        /// <summary>
+        /// The order matters: tables must be dropped, then recreated, before any seed insert runs,
+        /// or the inserts would hit missing or still-populated tables.
+        /// </summary>
+        public async Task<bool> RestoreDefaults()
+        {
+            await DropTable();
+            await LoadTable();
+            // Each Create method is async void, so the call returns at its first await; the eight
+            // inserts start here, but this method returns true without waiting for them or seeing
+            // their errors.
+            CreateLocation();
+            CreateBranch();
+            CreateBranchArea();
+            CreatePersonnel();
+            CreateUserAccount();
+            CreateAssetType();
+            CreateCondition();
+            CreateSupplier();
+            return true;
+        }
+        /// <summary>
+        /// Runs only while First_App_Install is true; when the flag is false it does nothing, and
+        /// because it is async void the caller cannot await the reset.
+        /// </summary>
+        public async void Restore_First_App_Run()
+        {
+            if (CurrentUser._CurrentUser.First_App_Install)
+            {
+                await DropTable();
+                await LoadTable();
+                // Waits one second after the tables are recreated and before the seed inserts are
+                // started.
+                await Task.Delay(1000);
+                CreateLocation();
+                CreateBranch();
+                CreateBranchArea();
+                CreatePersonnel();
+                // CreateUserAccount is not called on this path, so the user account table stays
+                // empty after a first-run reset.
+                CreateAssetType();
+                CreateCondition();
+                CreateSupplier();
+                // The flag is cleared as soon as the seed inserts have been started, so later
+                // calls skip the whole reset even if an insert then fails.
+                CurrentUser._CurrentUser.First_App_Install = false;
+            }
+
+        }
+        /// <summary>
+        /// This and the other single-table Drop methods share one pattern: they await the drop,
+        /// then block until the same table is recreated empty, while the other tables keep their
+        /// rows.
+        /// </summary>
+        public async void DropAsset()
+        {
+            await _db.DropTableAsync<TblAsset>();
+            _db.CreateTableAsync<TblAsset>().Wait();
+        }
+        public async void DropAssign()
+        {
+            await _db.DropTableAsync<TblAssetAssign>();
+            _db.CreateTableAsync<TblAssetAssign>().Wait();
+        }
+        public async void DropAssignedItems()
+        {
+            await _db.DropTableAsync<TblAssetAssignDetails>();
+            _db.CreateTableAsync<TblAssetAssignDetails>().Wait();
+        }
+        public async void DropAudit()
+        {
+            await _db.DropTableAsync<TblAssetAudit>();
+            _db.CreateTableAsync<TblAssetAudit>().Wait();
+        }
+        public async void DropAudits()
+        {
+            await _db.DropTableAsync<TblAssetAuditDetails>();
+            _db.CreateTableAsync<TblAssetAuditDetails>().Wait();
+        }
+        public async void DropLocation()
+        {
+            await _db.DropTableAsync<TblLocation>();
+            _db.CreateTableAsync<TblLocation>().Wait();
+        }
+
+        /// <summary>
+        /// Inserts the one default location; like every Create method, it reports a failure only to
+        /// the console.
+        /// </summary>
+        public async void CreateLocation()
+        {
+            try
+            {
+                TblLocation tblLocation = new TblLocation
+                {
+                    LocationName = "Manila - Location",
+                    Description = "Main Office",
+                    CreatedByID = 1,
+                    UpdatedByID = 1
+                };
+                // After a full reset the location table is empty, so this row is the first one
+                // inserted.
+                await _db.InsertAsync(tblLocation);
+            }
+            catch (Exception e)
+            {
+                // Any exception from the insert is written to the console and swallowed, so the
+                // caller continues as if the seed succeeded.
+                Console.WriteLine("Failed to create Location: " + e.Message);
+            }
+        }
+        public async void DropBranch()
+        {
+            await _db.DropTableAsync<TblBranch>();
+            _db.CreateTableAsync<TblBranch>().Wait();
+        }
+        public async void CreateBranch()
+        {
+            try
+            {
+                // LocationID 1 and the CreatedByID/UpdatedByID values of 1 are fixed numbers, not
+                // looked up from the rows inserted just before.
+                TblBranch tblBranch = new TblBranch
+                {
+                    LocationID = 1,
+                    BranchName = "Tagify Default - Branch",
+                    Description = "Main Office Branch",
+                    CreatedByID = 1,
+                    UpdatedByID = 1
+                };
+                await _db.InsertAsync(tblBranch);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Failed to create Location: " + e.Message);
+            }
+        }
+        public async void DropBranchArea()
+        {
+            await _db.DropTableAsync<TblBranchArea>();
+            _db.CreateTableAsync<TblBranchArea>().Wait();
+        }
+        public async void CreateBranchArea()
+        {
+            try
+            {
+                // BranchID 1 is a fixed value, and nothing here checks that a branch row with that
+                // ID exists when this insert runs.
+                TblBranchArea tblBranchArea = new TblBranchArea
+                {
+                    BranchID = 1,
+                    BranchAreaName = "Tagify Default - BranchArea",
+                    Description = "Main Office BranchArea",
+                    CreatedByID = 1,
+                    UpdatedByID = 1
+                };
+                await _db.InsertAsync(tblBranchArea);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Failed to create Location: " + e.Message);
+            }
+        }
+
+        public async void DropPersonnel()
+        {
+            await _db.DropTableAsync<TblPersonnel>();
+            _db.CreateTableAsync<TblPersonnel>().Wait();
+        }
+        public async void CreatePersonnel()
+        {
+            try
+            {
+                // The seed personnel record is tied to LocationID 1 and carries fixed placeholder
+                // contact details.
+                TblPersonnel tblPersonnel = new TblPersonnel
+                {
+                    LocationID = 1,
+                    EmployeeNo = "Default-001",
+                    FirstName = "Juan",
+                    LastName = "Dela Cruz",
+                    EmailAddress = "default@email.com",
+                    PhoneNo = "1234-567-890",
+                    MobileNo = "09876543210",
+                    CreatedByID = 1,
+                    UpdatedByID = 1
+                };
+                await _db.InsertAsync(tblPersonnel);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Failed to create Location: " + e.Message);
+            }
+        }
+
+        public async void DropUserAccount()
+        {
+            await _db.DropTableAsync<TblUserAccount>();
+            _db.CreateTableAsync<TblUserAccount>().Wait();
+        }
+        public async void CreateUserAccount()
+        {
+            try
+            {
+                // PersonnelID 1 links the account to a personnel row by fixed number, and the
+                // Password field receives the stored string unchanged.
+                TblUserAccount tblUser = new TblUserAccount
+                {
+                    PersonnelID = 1,
+                    Username = "admin",
+                    Password = "<DEFAULT_PASSWORD_BCRYPT_HASH>",
+                    UserTypeID = 1,
+                    CreatedByID = 1,
+                    UpdatedByID = 1
+                };
+                await _db.InsertAsync(tblUser);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Failed to create Location: " + e.Message);
+            }
+        }
+
+        public async void DropAssetType()
+        {
+            await _db.DropTableAsync<TblAssetType>();
+            _db.CreateTableAsync<TblAssetType>().Wait();
+        }
+        public async void CreateAssetType()
+        {
+            try
+            {
+                // Seeds the single default asset type with fixed audit IDs of 1.
+                TblAssetType tbl = new TblAssetType
+                {
+                    AssetTypeName = "Tagify Default - AssetType",
+                    Description = "Main Office AssetType",
+                    CreatedByID = 1,
+                    UpdatedByID = 1
+                };
+                await _db.InsertAsync(tbl);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Failed to create Location: " + e.Message);
+            }
+        }
+
+        public async void DropCondition()
+        {
+            await _db.DropTableAsync<TblAssetCondition>();
+            _db.CreateTableAsync<TblAssetCondition>().Wait();
+        }
+        public async void CreateCondition()
+        {
+            try
+            {
+                // Seeds the single default asset condition the same way as the other lookup
+                // tables.
+                TblAssetCondition tbl = new TblAssetCondition
+                {
+                    AssetConditionName = "Tagify Default - AssetCondition",
+                    Description = "Main Office AssetCondition",
+                    CreatedByID = 1,
+                    UpdatedByID = 1
+                };
+                await _db.InsertAsync(tbl);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Failed to create Location: " + e.Message);
+            }
+        }
+
+        public async void DropSupplier()
+        {
+            await _db.DropTableAsync<TblSupplier>();
+            _db.CreateTableAsync<TblSupplier>().Wait();
+        }
+        public async void CreateSupplier()
+        {
+            try
+            {
+                // The supplier seed has no location or branch link; it holds only its own contact
+                // and address fields.
+                TblSupplier tbl = new TblSupplier
+                {
+                    CompanyName = "Tagify Default - Supplier",
+                    ContactPerson = "Cardo Dalisay",
+                    PhoneNo = "123-456-987-0",
+                    MobileNo = "09765432189",
+                    EmailAddress = "Supplier@email.com",
+                    UnitNo = "Unit 308",
+                    StreetAddress = "RoadStreet",
+                    City = "Makati",
+                    CreatedByID = 1,
+                    UpdatedByID = 1
+                };
+                await _db.InsertAsync(tbl);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Failed to create Location: " + e.Message);
+            }
+        }
+    }
+}

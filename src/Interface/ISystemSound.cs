@@ -1,0 +1,7 @@
+namespace MelvaRix.Interface
+{
+    public interface ISystemSound
+    {
+        void SystemSound(int id);
+    }
+}

@@ -1,0 +1,7 @@
+namespace MelvaRix.Interface
+{
+    interface ISystemSound_General
+    {
+        void SystemSound();
+    }
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms.Internals;
+using SQLite;
+namespace MelvaRix.Models.Tables
+{
+    [Preserve(AllMembers = true)]
+    public class TblUserModules
+    {
+        [PrimaryKey, AutoIncrement]
+        public int UserModuleID { get; set; }
+        [MaxLength(255)]
+        public string Description { get; set; }
+        public int? TenantID { get; set; }
+    }
+}

@@ -1,0 +1,33 @@
+using Android.Content;
+using Android.OS;
+using MelvaRix.Renderers;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+using ZXing.Aztec.Internal;
+using Android.Graphics;
+using Java.Util.Stream;
+
+namespace Talrarex.Droid.ElementRenderers
+{
+    public class EditorRend : EditorRenderer
+    {
+        public EditorRend(Context context) : base(context)
+        {
+
+        }
+        protected override void OnElementChanged(ElementChangedEventArgs<Editor> e)
+        {
+            base.OnElementChanged(e);
+            if (Control != null)
+            {
+                if (e.NewElement is CustomEditor editor)
+                {
+                Control.Gravity = editor.AlignText;
+
+                }
+
+            }
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using Android.Content;
+using Android.OS;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+using ZXing.Aztec.Internal;
+using Android.Graphics;
+using Java.Util.Stream;
+using static Talrarex.Droid.ElementRenderers.EntryRend;
+
+namespace Talrarex.Droid.ElementRenderers
+{
+    public class EntryRend : EntryRenderer
+    {
+        public EntryRend(Context context) : base(context)
+        {
+
+        }
+        protected override void OnElementChanged(ElementChangedEventArgs<Entry> e)
+        {
+            base.OnElementChanged(e);
+            if (Control != null)
+            {
+                if(e.NewElement is global::CustomRenderer.CustomEntry entry)
+                {
+                    Control.BackgroundTintList = Android.Content.Res.ColorStateList.ValueOf(entry.FocusedColor.ToAndroid());
+
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
+                    {
+                        Control.BackgroundTintMode = PorterDuff.Mode.SrcAtop;
+                    }
+                }
+            }
+        }
+
+        protected override void OnFocusChanged(bool gainFocus, Android.Views.FocusSearchDirection direction, Android.Graphics.Rect previouslyFocusedRect)
+        {
+            base.OnFocusChanged(gainFocus, direction, previouslyFocusedRect);
+
+
+            if (Control != null)
+            {
+                if(Element is global::CustomRenderer.CustomEntry entry)
+                {
+                    Control.BackgroundTintList = Android.Content.Res.ColorStateList.ValueOf(gainFocus ? entry.FocusedColor.ToAndroid() : Xamarin.Forms.Color.Gray.ToAndroid());
+
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
+                    {
+                        Control.BackgroundTintMode = PorterDuff.Mode.SrcAtop;
+                    }
+                }
+            }
+        }
+    }
+}

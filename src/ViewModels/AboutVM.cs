@@ -1,0 +1,5 @@
+namespace MelvaRix.ViewModels;
+class AboutVM
+{
+    public AboutVM() { }
+}

@@ -1,0 +1,6 @@
+namespace MelvaRix.ViewModels.AssetCare
+{
+    class IndexVM
+    {
+    }
+}

@@ -1,0 +1,122 @@
+using MelvaRix.Abstract;
+using MelvaRix.Models;
+using MelvaRix.Utilities;
+using System;
+using System.Windows.Input;
+using Xamarin.Forms;
+
+namespace MelvaRix.ViewModels.AssetType.Modal
+{
+    public class FilterViewModel : Ab_Toaster
+    {
+        public FilterViewModel()
+        {
+            MessagingCenter.Unsubscribe<IndexVM>(this, "ResetData");
+            MessagingCenter.Subscribe<IndexVM>(this, "ResetData", (sender) =>
+            {
+                _indexInfo.FilterProp = null;
+                _description = string.Empty;
+                _fromDate = DateTime.Now;
+                _toDate = DateTime.Now;
+            });
+        }
+
+        #region Feilds
+        private static DateTime _fromDate = DateTime.Now;
+        private static DateTime _toDate = DateTime.Now;
+        private bool _isDateToEnabled;
+        private static string _description;
+        IndexVM _indexInfo = new IndexVM();
+
+        #endregion
+
+        #region Properties
+        public string Description
+        {
+            get => _description;
+            set
+            {
+                _description = value;
+                OnPropertyChanged(nameof(Description));
+            }
+        }
+
+        public DateTime FromDate
+        {
+            get => _fromDate;
+            set
+            {
+                _fromDate = value;
+                OnPropertyChanged(nameof(FromDate));
+            }
+        }
+        public DateTime ToDate
+        {
+            get => _toDate;
+            set
+            {
+                _toDate = value;
+                OnPropertyChanged(nameof(ToDate));
+            }
+        }
+        public bool IsDateToEnabled
+        {
+            get => _isDateToEnabled;
+            set
+            {
+                _isDateToEnabled = value;
+                OnPropertyChanged(nameof(IsDateToEnabled));
+            }
+        }
+        #endregion
+
+        #region Commands
+        public ICommand SubmitCommand => new Command(Submit);
+        public ICommand ClearCommand => new Command(Clear);
+
+
+        #endregion
+
+
+        #region Functions
+        public async void Clear()
+        {
+
+            MessagingCenter.Send<FilterViewModel>(this, "ClearFilter");
+            await Application.Current.MainPage.Navigation.PopModalAsync();
+        }
+
+        public async void Submit()
+        {
+            try
+            {
+
+                if (ToDate < FromDate)
+                {
+                    Toaster.ShowToast("'From' date must be lower than 'To' date.");
+                    return;
+                }
+
+                FilterModel filter = new FilterModel()
+                {
+                    WildCardKeyWord = null,
+                    Description = Description,
+                    DateTimeFrom = FromDate,
+                    DateTimeTo = ToDate
+
+                };
+
+                _indexInfo.FilterProp = filter;
+
+                MessagingCenter.Send<FilterViewModel>(this, "FilterCollection");
+
+                await Application.Current.MainPage.Navigation.PopModalAsync(false);
+            }
+            catch (Exception ex)
+            {
+                Toaster.ShowToast(ex.Message);
+            }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+using System.CodeDom.Compiler;
+using MelvaRix.Utilities;
+using MelvaRix.ViewModels.AssetType.Modal;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MelvaRix.Views.AssetType.Modal
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class FilterModal : ContentPage
+	{
+		private FilterViewModel _vm= new FilterViewModel();
+		public FilterModal()
+		{
+			InitializeComponent();
+			BackgroundColor = Color.FromRgba(0, 0, 0, 0.42);
+			BindingContext = _vm;
+            toDatePicker.Date = _vm.ToDate;
+            toDatePicker.MaximumDate = DateTime.Today;
+            fromDatePicker.Date = _vm.FromDate;
+            fromDatePicker.MaximumDate = DateTime.Today;
+		}
+
+        public void FromDateSelected(object sender, DateChangedEventArgs e)
+        {
+            var newDate = e.NewDate;
+            if(e.NewDate <= DateTime.Today)
+            {
+                _vm.FromDate = e.NewDate.Date;
+                _vm.IsDateToEnabled = true;
+            }
+            else
+            {
+                fromDatePicker.Date = e.OldDate.Date;
+                _vm.FromDate = e.OldDate.Date;
+                _vm.IsDateToEnabled = false;
+                Toaster.ShowToast("Invalid Date!");
+            }
+        }
+
+        public void ToDateSelected(object sender, DateChangedEventArgs e)
+        {
+            var newDate = e.NewDate;
+            _vm.ToDate = newDate.Date;
+        }
+    }
+}

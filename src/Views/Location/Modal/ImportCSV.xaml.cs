@@ -1,0 +1,52 @@
+using MelvaRix.Models;
+using MelvaRix.ViewModels.Location.Modal;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MelvaRix.Views.Location.Modal
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ImportCSV : ContentPage
+    {
+        private ImportCSVVM _vm = new ImportCSVVM();
+        public ImportCSV()
+        {
+            InitializeComponent();
+            BindingContext = _vm;
+
+            PageBody.BackgroundColor = Color.FromRgba(0, 0, 0, 42);
+
+            //Reset memory used, for open/saving & avoid mem runout
+            _vm.InvalidDatas = new List<ImportDataModel>();
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            if (_vm.ImportStatus.Contains("In Progress"))
+            {
+                Device.BeginInvokeOnMainThread(async () =>
+                {
+                    var cnf = await DisplayAlert("Warning!", "Import currently in progress, exiting will disregard unsaved data.", "Confirm", "Cancel");
+
+                    if(cnf == true)
+                    {
+                        _vm._cancellationTokenSource.Cancel();
+                        await Navigation.PopModalAsync();
+                    }
+                });
+
+
+                return true;
+            }
+            else
+            {
+                Navigation.PopModalAsync();
+
+                return true;
+            }
+        }
+    }
+}

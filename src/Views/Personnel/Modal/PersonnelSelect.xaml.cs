@@ -1,0 +1,85 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using System;
+using System.Runtime.CompilerServices;
+using MelvaRix.ViewModels.Personnel.Modal;
+
+namespace MelvaRix.Views.Personnel.Modal
+{
+	[XamlFilePath("Views\\Personnel\\Modal\\PersonnelSelect.xaml")]
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class PersonnelSelect : ContentPage
+	{
+		private PersonnelSelectVM _vm;
+
+		protected override void OnAppearing()
+		{
+			_vm.OnPullLoadRecords();
+		}
+
+		private void PickerPageSize_Clicked(object sender, EventArgs e)
+		{
+			try
+			{
+				if (PickerPageSize.SelectedItem != null)
+				{
+					_vm.OnPullLoadRecords();
+				}
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine(ex.Message);
+			}
+		}
+
+		private async void PickerPageNumber_Clicked(object sender, EventArgs e)
+		{
+			try
+			{
+				if (PickerPageNumber.SelectedItem != null)
+				{
+					int num = (int)PickerPageNumber.SelectedItem;
+					if (num == 1)
+					{
+						num = 0;
+					}
+					if (num != 0)
+					{
+						num = num - 1;
+					}
+					_vm.Offset = 0;
+					_vm.Offset += num * _vm.PageSize;
+					this._vm.CurrentPage = (int)PickerPageNumber.SelectedItem;
+					if (this._vm.IsNavigated == 0)
+					{
+						await this._vm.LoadRecords();
+					}
+					else
+					{
+						this._vm.IsNavigated = 0;
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine(ex.Message);
+			}
+		}
+
+		private void NavButton_Clicked(object sender, EventArgs e)
+		{
+			PickerPageNumber.SelectedItem = this._vm.CurrentPage;
+		}
+
+		private void Closebtn_Clicked(object sender, EventArgs e)
+		{
+			base.Navigation.PopModalAsync(animated: false);
+		}
+
+		private void OnTappedListItem(object sender, EventArgs e)
+		{
+			_vm.SelectedPersonnel.Execute(sender);
+		}
+	}
+}

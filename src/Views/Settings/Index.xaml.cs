@@ -1,0 +1,38 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using System;
+using System.Runtime.CompilerServices;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using MelvaRix.ViewModels;
+using MelvaRix.ViewModels.Settings;
+
+namespace MelvaRix.Views.Settings
+{
+	[XamlFilePath("Views\\Settings\\Index.xaml")]
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class Index : ContentPage
+	{
+		private IndexVM _vm;
+
+		public Index()
+		{
+			this.InitializeComponent();
+			base.BindingContext = (object)(this._vm = new IndexVM());
+		}
+
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+			new MainTabbedPageVM().PageTitle = "Settings";
+			_vm.ReaderAntennaPower = _vm.ReaderAntennaPower;
+			_vm.ReaderType = _vm.ReaderType;
+			_vm.ReaderModelType = _vm.ReaderModelType;
+			_vm.ReaderSerial = _vm.ReaderSerial;
+			this.ReaderPicker.SelectedItem = (object)this._vm.SelectedReader;
+			this._vm.MsgCenter();
+			this._vm.LoadLimits();
+		}
+	}
+}

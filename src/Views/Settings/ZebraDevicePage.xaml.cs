@@ -1,0 +1,33 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using System.Runtime.CompilerServices;
+using MelvaRix.ViewModels.Settings;
+
+namespace MelvaRix.Views.Settings
+{
+	[XamlFilePath("Views\\Settings\\ZebraDevicePage.xaml")]
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class ZebraDevicePage : ContentPage
+	{
+		private ZebraDevicePageVM _vm = new ZebraDevicePageVM();
+
+		public ZebraDevicePage()
+		{
+			this.InitializeComponent();
+			this.PageBody.BackgroundColor = Color.FromRgba(0.0, 0.0, 0.0, 0.42);
+			base.BindingContext = (object)this._vm;
+		}
+
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+			this._vm.ZebraGunEvents();
+			this._vm.UpdateReaderList();
+		}
+
+		private void DeviceLV(object sender, ItemTappedEventArgs e)
+		{
+			this._vm.SelectedReaderItem(e.Item);
+		}
+	}
+}
