@@ -9,7 +9,7 @@ using MelvaRix.Models;
 
 namespace MelvaRix.DatabaseHelper
 {
-    [Preserve(AllMembers = true)]
+    [SQLite.Preserve(AllMembers = true)]
     public class DefaultLoaderDA
     {
         private readonly SQLiteAsyncConnection _db = new SQLiteAsyncConnection(App.DatabaseLocation, true);

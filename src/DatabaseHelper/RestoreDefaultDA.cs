@@ -13,7 +13,6 @@ using MelvaRix.Models.Tables;
 using MelvaRix.Models;
 using MelvaRix.Utilities;
 using Newtonsoft.Json;
-using Android.Bluetooth;
 namespace MelvaRix.DatabaseHelper
 {
     public class RestoreDefaultDA

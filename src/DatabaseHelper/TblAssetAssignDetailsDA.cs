@@ -2,7 +2,6 @@ using MelvaRix.Interface.DA;
 using MelvaRix.Models;
 using MelvaRix.Models.Tables;
 using MelvaRix.Utilities;
-using Plugin.BLE.Abstractions.Contracts;
 using SQLite;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using MelvaRix.Interface.DA;
 using MelvaRix.Models;
 using MelvaRix.Models.Tables;
-using MelvaRix.Models.Views;
 using MelvaRix.Utilities;
 using SQLite;
 using System;

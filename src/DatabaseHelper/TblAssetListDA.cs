@@ -9,7 +9,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using static Android.Provider.ContactsContract.CommonDataKinds;
 
 namespace MelvaRix.DatabaseHelper
 {

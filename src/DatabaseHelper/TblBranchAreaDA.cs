@@ -344,6 +344,19 @@ namespace MelvaRix.DatabaseHelper
             return new List<TblBranchArea>();
         }
 
+        public async Task<TblBranchArea> GetSingleData(int local_id)
+        {
+            try
+            {
+                return await _db.Table<TblBranchArea>().FirstOrDefaultAsync(a => a.BranchAreaID == local_id);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
+            return null;
+        }
+
         public async Task<bool> IsBranchAreaExist(string branch_area, int branchID)
         {
             try

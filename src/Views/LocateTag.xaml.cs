@@ -1,9 +1,7 @@
-using Android.Provider;
 using MelvaRix.Models;
 using MelvaRix.Models.Tables;
 using MelvaRix.Utilities;
 using MelvaRix.ViewModels;
-using CSLibrary;
 using System.Runtime.ExceptionServices;
 using Xamarin.Forms;
 

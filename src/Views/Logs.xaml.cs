@@ -10,6 +10,14 @@ namespace MelvaRix.Views
     public partial class Logs : ContentPage
     {
         private LogsVM _vm;
+
+        public Logs(int moduleID, string title)
+        {
+            InitializeComponent();
+            _vm = new LogsVM { ModuleID = moduleID, ModalTitle = title };
+            BindingContext = _vm;
+        }
+
         protected override void OnAppearing()
         {
             _vm.OnPullLoadRecords(null);

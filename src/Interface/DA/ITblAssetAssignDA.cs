@@ -18,7 +18,7 @@ namespace MelvaRix.Interface.DA
         Task<Boolean> IsPersonnelExist(int personnelID);
         Task<int> GetPersonnelID(string employeeNo);
         Task<bool> CreateOrUpdate(Object obj);
-        Task<(bool, int)> CreateOrUpdateImport(Object obj);
+        Task<(bool isTransactionSuccess, int Id)> CreateOrUpdateImport(Object obj);
         Task<Boolean> DeleteData(int local_id);
         Task<Boolean> CheckAssignedAssets(int assetAssignId);
     }

@@ -2,9 +2,7 @@ using MelvaRix.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using static MelvaRix.ViewModels.AssignAssetViewModel;
 using MelvaRix.Models;
-using MelvaRix.Pages;
 using MelvaRix.Models.Tables;
 
 namespace MelvaRix.Interface.DA

@@ -1,11 +1,8 @@
 using MelvaRix.Models;
-using MelvaRix.Pages;
 using MelvaRix.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using static MelvaRix.ViewModels.AssignAssetViewModel;
-using static MelvaRix.ViewModels.AssetAuditViewModel;
 using MelvaRix.Models.Tables;
 
 namespace MelvaRix.Interface.DA

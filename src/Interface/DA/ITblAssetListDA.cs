@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using MelvaRix.ViewModels;
-using MelvaRix.Buttons;
 using MelvaRix.Models;
 using MelvaRix.Models.Tables;
 

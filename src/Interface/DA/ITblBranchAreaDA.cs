@@ -19,7 +19,7 @@ namespace MelvaRix.Interface.DA
         Task<TblBranchArea> GetSingleData(int local_id);
         Task<Boolean> IsBranchAreaExist(String branch_area, int branchID);
         Task<int> GetBranchID(String branch);
-        Task<(Boolean, String)> CreateOrUpdate(Object obj);
+        Task<(Boolean IsRecordAvailable, String AlertMsg)> CreateOrUpdate(Object obj);
         Task<Boolean> CreateOrUpdateImport(Object obj);
         Task<Boolean> DeleteData(int local_id);
     }

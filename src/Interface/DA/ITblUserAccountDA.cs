@@ -1,4 +1,3 @@
-using MelvaRix.Buttons;
 using MelvaRix.Models;
 using MelvaRix.ViewModels;
 using System;

@@ -6,7 +6,7 @@ using Xamarin.Forms.Internals;
 using SQLite;
 namespace MelvaRix.Models.Tables
 {
-    [Preserve(AllMembers = true)]
+    [SQLite.Preserve(AllMembers = true)]
     public class TblSupplier : INotifyPropertyChanged
     {
         private bool _isCheckAll = false;

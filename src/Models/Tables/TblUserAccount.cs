@@ -6,7 +6,7 @@ using SQLite;
 using System.Runtime.CompilerServices;
 namespace MelvaRix.Models.Tables
 {
-    [Preserve(AllMembers = true)]
+    [SQLite.Preserve(AllMembers = true)]
     public class TblUserAccount : INotifyPropertyChanged
     {
         private bool _isCheckAll = false;

@@ -3,7 +3,7 @@ using Xamarin.Forms.Internals;
 using SQLite;
 namespace MelvaRix.Models.Tables
 {
-    [Preserve(AllMembers = true)]
+    [SQLite.Preserve(AllMembers = true)]
     public class TblUserActions
     {
         [PrimaryKey, AutoIncrement]

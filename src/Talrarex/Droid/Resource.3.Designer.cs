@@ -10,7 +10,6 @@ namespace Talrarex.Droid
 	///  
 	///  For more information on Xamarin.Android.Resource.Designer, please see: http://go.microsoft.com/fwlink/?LinkId=419530
 	/// </summary>
-	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
 	public partial class Resource
 	{
 		

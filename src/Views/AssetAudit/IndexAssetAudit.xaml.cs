@@ -11,6 +11,14 @@ public partial class AssetAuditList : ContentPage
 {
     IndexAuditListVM _vm;
 
+    public AssetAuditList()
+    {
+        _vm = new IndexAuditListVM();
+        InitializeComponent();
+        BindingContext = _vm;
+        _vm.MsgCenter();
+    }
+
     protected override void OnAppearing()
     {
         base.OnAppearing();
@@ -107,6 +115,14 @@ public partial class AssetAuditList : ContentPage
 public partial class AuditTakersList : ContentPage
 {
     IndexAuditTakerVM _vm;
+
+    public AuditTakersList()
+    {
+        _vm = new IndexAuditTakerVM();
+        InitializeComponent();
+        BindingContext = _vm; // binding PickerPageSize loads the first page
+        _vm.MsgCenter();
+    }
 
     protected override bool OnBackButtonPressed()
     {

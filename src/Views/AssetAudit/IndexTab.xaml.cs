@@ -1,4 +1,3 @@
-using MelvaRix.Helpers;
 using MelvaRix.ViewModels.AssetAudit;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -15,6 +15,14 @@ namespace MelvaRix.Views.AssetList
 	{
 		private IndexVM _vm;
 
+        public Index()
+        {
+            _vm = new IndexVM();
+            InitializeComponent();
+            BindingContext = _vm; // binding PickerPageSize loads the first page
+            _vm.MsgCenter();
+        }
+
 		protected override bool OnBackButtonPressed()
 		{
 			_vm.UnSubMsgCenter();

@@ -17,6 +17,13 @@ namespace MelvaRix.Views.Assignment
     {
         IndexAssignedItemListVM _vm;
 
+        public IndexAssigneditemList()
+        {
+            _vm = new IndexAssignedItemListVM();
+            InitializeComponent();
+            BindingContext = _vm;
+        }
+
         protected override void OnAppearing()
         {
             base.OnAppearing();

@@ -18,6 +18,15 @@ namespace MelvaRix.Views.Assignment
     public partial class IndexAssigneeList : ContentPage
     {
         IndexAssigneeListVM _vm;
+
+        public IndexAssigneeList()
+        {
+            _vm = new IndexAssigneeListVM();
+            InitializeComponent();
+            BindingContext = _vm; // binding PickerPageSize loads the first page
+            _vm.MsgCenter();
+        }
+
         protected override bool OnBackButtonPressed()
         {
             _vm.UnSubMsgCenter();

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MelvaRix.Views.Settings
 {
-	[XamlFilePath("Views\\Settings\\CSLDevicePage.xaml")]
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class CSLDevicePage : ContentPage
 	{

@@ -1,4 +1,3 @@
-using MelvaRix.Services;
 using MelvaRix.ViewModels.Settings;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,4 +1,3 @@
-using MelvaRix.Repositories;
 using MelvaRix.Utilities;
 using MelvaRix.ViewModels.Settings;
 using Xamarin.Forms;

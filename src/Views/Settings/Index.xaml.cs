@@ -1,16 +1,12 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using System;
 using System.Runtime.CompilerServices;
-using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 using MelvaRix.ViewModels;
 using MelvaRix.ViewModels.Settings;
 
 namespace MelvaRix.Views.Settings
 {
-	[XamlFilePath("Views\\Settings\\Index.xaml")]
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class Index : ContentPage
 	{

@@ -2,10 +2,10 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Runtime.CompilerServices;
 using MelvaRix.ViewModels.Settings;
+using MelvaRix.ViewModels.Zebra;
 
 namespace MelvaRix.Views.Settings
 {
-	[XamlFilePath("Views\\Settings\\ZebraDevicePage.xaml")]
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ZebraDevicePage : ContentPage
 	{

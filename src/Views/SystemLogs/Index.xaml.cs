@@ -1,10 +1,7 @@
 using MelvaRix.Utilities;
-using MelvaRix.Views.Promo.Modal;
-using MelvaRix.ViewModels.SystemLog;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MelvaRix.DTO.SystemLogs;
 
 namespace MelvaRix.Views.SystemLogs
 {

@@ -1,7 +1,5 @@
-using MelvaRix.Services;
 using MelvaRix.Utilities;
 using MelvaRix.ViewModels.UserControl;
-using MelvaRix.Views.AppModalPartials;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

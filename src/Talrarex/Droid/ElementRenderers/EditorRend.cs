@@ -1,12 +1,8 @@
 using Android.Content;
-using Android.OS;
 using MelvaRix.Renderers;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
-using ZXing.Aztec.Internal;
-using Android.Graphics;
-using Java.Util.Stream;
 
 namespace Talrarex.Droid.ElementRenderers
 {

@@ -3,10 +3,7 @@ using Android.OS;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
-using ZXing.Aztec.Internal;
 using Android.Graphics;
-using Java.Util.Stream;
-using static Talrarex.Droid.ElementRenderers.EntryRend;
 
 namespace Talrarex.Droid.ElementRenderers
 {

@@ -11,6 +11,11 @@ namespace MelvaRix.Views.AssetList.Modal
 	{
 		IndexVM _vm;
 
+        public Assetlist_about()
+        {
+            InitializeComponent();
+        }
+
 
         private void RemoveExistingPinchGesture()
         {

@@ -5,13 +5,11 @@ using Xamarin.Forms.Xaml;
 using System;
 using MelvaRix.Utilities;
 using MelvaRix.Views.Location.Modal;
-using MelvaRix.Enums;
 using MelvaRix.Models;
 using MelvaRix.Models.Tables;
 using MelvaRix.Views.Branch.Modal;
 using MelvaRix.Views.BranchArea.Modal;
 using Xamarin.Essentials;
-using static MelvaRix.Utilities.Helpers;
 
 namespace MelvaRix.Views.AssetList.Modal
 {

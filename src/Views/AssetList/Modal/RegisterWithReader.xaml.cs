@@ -13,7 +13,6 @@ using Android.Webkit;
 using MelvaRix.ViewModels.AssetList.Modal;
 using MelvaRix.Models.Tables;
 using Java.Interop;
-using MelvaRix.Models.Shared;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Com.Zebra.Barcode.Sdk;
 
@@ -81,7 +80,7 @@ namespace MelvaRix.Views.AssetList.Modal
                 {
                     Option3.IsChecked = false;
 
-                    await Xamarin.Forms.Application.Current.MainPage.Navigation.PushModalAsync(new Views.Camera(), false);
+                    await Xamarin.Forms.Application.Current.MainPage.Navigation.PushModalAsync(new Camera(), false);
                 }
             }
         }

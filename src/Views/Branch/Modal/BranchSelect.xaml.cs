@@ -10,6 +10,17 @@ namespace MelvaRix.Views.Branch.Modal
     public partial class BranchSelect : ContentPage
     {
         BranchSelectVM _vm;
+        public BranchSelect(int locationID)
+        {
+            InitializeComponent();
+            PageBody.BackgroundColor = Color.FromRgba(0, 0, 0, 42);
+            _vm = new BranchSelectVM { LocationID = locationID };
+            BindingContext = _vm;
+        }
+        public BranchSelect(int moduleID, int locationID) : this(locationID)
+        {
+            _vm.ModuleID = moduleID;
+        }
         protected override void OnAppearing()
         {
             _vm.OnPullLoadRecords();

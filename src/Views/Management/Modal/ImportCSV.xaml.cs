@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using System.Collections.Generic;
 using MelvaRix.ViewModels.Management.Modal;
 using MelvaRix.Models;
 
 namespace MelvaRix.Views.Management.Modal
 {
-	[XamlFilePath("Views\\Management\\Modal\\ImportCSV.xaml")]
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ImportCSV : ContentPage
 	{

@@ -6,7 +6,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using PCLStorage;
-using MelvaRix.Repositories;
 
 namespace MelvaRix.Views.UserControl.Modal
 {

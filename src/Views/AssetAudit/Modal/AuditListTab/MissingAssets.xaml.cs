@@ -1,5 +1,6 @@
 using System;
 using Xamarin.Forms;
+using MelvaRix.Models.Tables;
 using MelvaRix.ViewModels.AssetAudit.Modal.AuditListTab;
 
 namespace MelvaRix.Views.AssetAudit.Modal.AuditListTab;
@@ -7,6 +8,14 @@ namespace MelvaRix.Views.AssetAudit.Modal.AuditListTab;
 public partial class MissingAssets : ContentPage
 {
     private MissingAssetsVM _vm;
+
+    public MissingAssets(TblAssetAudit taker)
+    {
+        _vm = new MissingAssetsVM();
+        _vm.CurrentSelectedTakerData = taker;
+        InitializeComponent();
+        BindingContext = _vm; // binding PickerPageSize loads the first page
+    }
 
     public void Runnable()
     {

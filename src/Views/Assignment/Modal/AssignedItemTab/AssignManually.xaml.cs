@@ -1,8 +1,8 @@
 using MelvaRix.Models.Tables;
 using MelvaRix.Utilities;
 using MelvaRix.ViewModels.Assignment.Modal.AssignedItemTab;
-using MelvaRix.ViewModels.Assets;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -14,6 +14,19 @@ namespace MelvaRix.Views.Assignment.Modal.AssignedItemTab
     {
         int _requestType;
         AssignManuallyVM _vm;
+        public AssignManually(int requestType, TblAssetAssign assignee, List<int> toReplaceIds)
+        {
+            _requestType = requestType;
+            _vm = new AssignManuallyVM();
+            _vm.ModalTitle = requestType == 0 ? "Assign Assets" : "Replace Assets";
+            _vm.CurrentAssignee = assignee;
+            if (toReplaceIds != null)
+            {
+                _vm.ToReplaceAssetID = toReplaceIds;
+            }
+            InitializeComponent();
+            BindingContext = _vm;
+        }
         void Runnable()
         {
             _vm.OnPullLoadRecords();

@@ -1,18 +1,16 @@
 using MelvaRix.Models.Zebra;
 using MelvaRix.ViewModels;
 using Com.Zebra.Rfid.Api3;
-using Java.Lang;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Xamarin.Forms;
-using static Android.Icu.Text.DateTimePatternGenerator;
 
 namespace MelvaRix.ViewModels.Zebra
 {
-    public class ReaderListVM : BaseViewModel
+    public class ZebraDevicePageVM : BaseViewModel
     {
-        public ReaderListVM()
+        public ZebraDevicePageVM()
         {
             if (_device_lists == null)
             {
@@ -83,6 +81,20 @@ namespace MelvaRix.ViewModels.Zebra
             {
                 Console.WriteLine(e.Message);
             }
+        }
+
+        internal void SelectedReaderItem(object item)
+        {
+            var r_item = (ReaderItem)item;
+            if (r_item.IsSelected)
+            {
+                rfidModel.Disconnect();
+            }
+            else
+            {
+                rfidModel.Connect(rfidModel.GetAvailableReaders()[r_item.Index]);
+            }
+            UpdateReaderList();
         }
     }
 }

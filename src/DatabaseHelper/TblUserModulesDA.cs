@@ -1,0 +1,8 @@
+using MelvaRix.Interface.DA;
+
+namespace MelvaRix.DatabaseHelper
+{
+    public class TblUserModulesDA : ITblUserModulesDA
+    {
+    }
+}

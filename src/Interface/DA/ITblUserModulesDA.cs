@@ -1,0 +1,6 @@
+namespace MelvaRix.Interface.DA
+{
+    interface ITblUserModulesDA
+    {
+    }
+}
