@@ -15,12 +15,13 @@ namespace MelvaRix
         public static SQLiteAsyncConnection db;
         public static string DatabaseLocation = string.Empty;
 
-        private readonly RestoreDefaultDA _restoreDefaultDA = new RestoreDefaultDA();
+        private readonly RestoreDefaultDA _restoreDefaultDA;
 
         public App(string dbloc)
         {            
             InitializeComponent();
             DatabaseLocation = dbloc;
+            _restoreDefaultDA = new RestoreDefaultDA();
             MainPage = new NavigationPage(new MainPageTabbed());
         }
 

@@ -25,6 +25,12 @@ namespace MelvaRix
         {
             InitializeComponent();
         }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            _vm.IsSessionValid();
+        }
         private async void FrameTap(object sender, EventArgs e)
         {
             Frame lap = (Frame)sender;

@@ -248,7 +248,7 @@ namespace MelvaRix.DatabaseHelper
             }
         }
 
-        public async Task<(bool, string)> CreateOrUpdate(object obj)
+        public async Task<(bool success, string message)> CreateOrUpdate(object obj)
         {
             log = new TblLogs
             {

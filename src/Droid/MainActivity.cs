@@ -51,8 +51,8 @@ namespace MelvaRix.Droid
             string documentsPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
             string path = System.IO.Path.Combine(documentsPath, fileName);
 
-            LoadApplication(new App(path));
             ResolveDependency();
+            LoadApplication(new App(path));
 
             #region [ Permission Request ]
             CheckPermissions();

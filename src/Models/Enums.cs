@@ -33,5 +33,6 @@ namespace MelvaRix.Models
     public enum MessageLevel { Information = 1 }
     public enum ModuleDescription { Location = 6 }
     public enum LogsType { Error = 2 }
+    public enum ModuleID { BranchArea = 8 }
     public enum CurrentModuleEnum { AssetRegForm = 1, Audit = 2, PersonnelProfile = 3, ProfileForm = 11 }
 }

@@ -20,6 +20,10 @@ namespace MelvaRix.Utilities
             Assignments,
             Audits
         }
+        public enum Modals
+        {
+            ImportCSV
+        }
         private static Toast? _currentToast;
 
         public static void ShowToast(string message)
@@ -77,7 +81,7 @@ namespace MelvaRix.Utilities
             await Xamarin.Forms.Application.Current.MainPage.Navigation.PushModalAsync(new LoadingHover(), false);
 
         }
-        public static Task<bool> ModalLimiter(int count)
+        public static Task<bool> ModalLimiter(int count = 0)
         {
             // Tests for exact modal stack depth, so count 1 gives true with one page open and
             // false with two; the returned Task is already complete.

@@ -18,5 +18,18 @@ namespace MelvaRix.ViewModels
             }
             return directory;
         }
+
+        /// <summary>
+        /// A text cell that starts like a formula (=, +, -, @, tab or return) gets a leading quote,
+        /// so the spreadsheet shows it instead of running it; null becomes empty.
+        /// </summary>
+        public static string SanitizeForExcel(string value)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                return string.Empty;
+            }
+            return "=+-@\t\r".IndexOf(value[0]) >= 0 ? "'" + value : value;
+        }
     }
 }

@@ -1,7 +1,6 @@
 using MelvaRix.Interface.DA;
 using MelvaRix.Models;
 using MelvaRix.Utilities;
-using OpenXmlCustomHelper;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

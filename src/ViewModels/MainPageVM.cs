@@ -6,14 +6,11 @@ using Xamarin.Forms;
 using static Xamarin.Forms.Device;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using MelvaRix.Utilities.ViewModels;
 using Xamarin.Essentials;
 using CSLibrary;
 using Xamarin.Forms.Internals;
 using ZXing.QrCode.Internal;
 using MelvaRix.Models.Zebra;
-using MelvaRix.Behaviors;
-using static MelvaRix.Views.Tiles.CookieTile;
 
 namespace MelvaRix.ViewModels
 {
@@ -26,7 +23,7 @@ namespace MelvaRix.ViewModels
         {
             if(_currentUser.LoggedUserID == 0)
             {
-                await Xamarin.Forms.Application.Current.MainPage.Navigation.PushModalAsync(new Index(), false);
+                await Xamarin.Forms.Application.Current.MainPage.Navigation.PushModalAsync(new Views.Login.Index(), false);
             }
         }
         public event PropertyChangedEventHandler PropertyChanged;

@@ -20,7 +20,7 @@ namespace MelvaRix.Interface.DA
         Task InsertData(ObservableCollection<TblAssetType> assettypes);
         Task<TblAssetType> GetSingleData(int local_id);
         Task<Boolean> IsTypeExist(String assetType);
-        Task<(Boolean, String)> CreateOrUpdate(Object obj);
+        Task<(Boolean success, String message)> CreateOrUpdate(Object obj);
         Task<Boolean> CreateOrUpdateImport(Object obj);
         Task<Boolean> DeleteData(int local_id);
     }

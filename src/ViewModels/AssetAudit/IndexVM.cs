@@ -7,7 +7,6 @@ using MelvaRix.Models.Tables;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using MelvaRix.Interface.DA;
-using MelvaRix.Helpers.Constants;
 using MelvaRix.Utilities;
 
 namespace MelvaRix.ViewModels.AssetAudit

@@ -14,7 +14,6 @@ using System.Threading.Tasks;
 using MelvaRix.Views.AssetList.Modal;
 using CSLibrary;
 using System.Linq;
-using MelvaRix.Models.Datas;
 using MelvaRix.ViewModels.AssetList.Modal;
 using Xamarin.Forms.Internals;
 
@@ -706,5 +705,20 @@ namespace MelvaRix.ViewModels.AssetList
 
 
 
+        public override Task<bool> ResetStatics()
+        {
+            try
+            {
+                SelectedAssets.Clear();
+                AssetList.Clear();
+                return Task.FromResult(true);
+            }
+            catch (Exception ex)
+            {
+                FailedMsg("Reset Failed: " + ex.Message);
+            }
+
+            return Task.FromResult(false);
+        }
     }
 }

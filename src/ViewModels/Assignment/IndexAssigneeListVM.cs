@@ -492,5 +492,21 @@ namespace MelvaRix.ViewModels.Assignment
                 return await Task.FromResult(false);
             }
         }
+
+        public override Task<bool> ResetStatics()
+        {
+            try
+            {
+                SelectedAssignees.Clear();
+                AssigneeList.Clear();
+                return Task.FromResult(true);
+            }
+            catch (Exception ex)
+            {
+                FailedMsg("Reset Failed: " + ex.Message);
+            }
+
+            return Task.FromResult(false);
+        }
     }
 }

@@ -1,4 +1,3 @@
-using MelvaRix.Abstract.Assisstant;
 using MelvaRix.Abstract.VM;
 using MelvaRix.Views.Location.Modal;
 using MelvaRix.ViewModels.Location.Modal;
@@ -12,6 +11,7 @@ using System.Windows.Input;
 using MelvaRix.Models.Tables;
 using MelvaRix.Interface.DA;
 using MelvaRix.DatabaseHelper;
+using Xamarin.Forms;
 
 namespace MelvaRix.ViewModels.Location
 {

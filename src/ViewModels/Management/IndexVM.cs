@@ -1,5 +1,4 @@
 using MelvaRix.Abstract;
-using MelvaRix.Collections;
 using MelvaRix.DatabaseHelper;
 using MelvaRix.Interface.DA;
 using MelvaRix.Models.Tables;

@@ -10,6 +10,12 @@ namespace MelvaRix.Views.BranchArea
     public partial class Index : ContentPage
     {
         IndexVM _vm;
+        public Index()
+        {
+            InitializeComponent();
+            _vm = new IndexVM();
+            BindingContext = _vm;
+        }
         private void MainPage_SizeChanged(object sender, EventArgs e)
         {
             var deviceWidth = Width;

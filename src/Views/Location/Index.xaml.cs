@@ -11,6 +11,12 @@ namespace MelvaRix.Views.Location
     public partial class Index : ContentPage
     {
         private IndexVM _vm;
+        public Index()
+        {
+            InitializeComponent();
+            _vm = new IndexVM();
+            BindingContext = _vm;
+        }
         private void MainPage_SizeChanged(object sender, EventArgs e)
         {
             var width = Width;

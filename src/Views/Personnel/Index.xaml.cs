@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using MelvaRix.Models.Tables;
@@ -9,11 +8,17 @@ using MelvaRix.ViewModels.Personnel;
 
 namespace MelvaRix.Views.Personnel
 {
-	[XamlFilePath("Views\\Personnel\\Index.xaml")]
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class Index : ContentPage
 	{
 		private IndexVM _vm;
+
+		public Index()
+		{
+			InitializeComponent();
+			_vm = new IndexVM();
+			BindingContext = _vm;
+		}
 
 		private void MainPage_SizeChanged(object sender, EventArgs e)
 		{

@@ -14,6 +14,12 @@ namespace MelvaRix.Views.Supplier
     public partial class Index : ContentPage
     {
         private IndexVM _vm;
+        public Index()
+        {
+            InitializeComponent();
+            _vm = new IndexVM();
+            BindingContext = _vm;
+        }
 
         private void MainPage_SizeChanged(object sender, EventArgs e)
         {

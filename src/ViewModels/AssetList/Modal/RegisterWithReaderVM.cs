@@ -1,7 +1,6 @@
 using MelvaRix.Config;
 using MelvaRix.Config.CPL.Events;
 using MelvaRix.Interface;
-using MelvaRix.Interface.BCode;
 using MelvaRix.Interface.DA;
 using MelvaRix.Models;
 using MelvaRix.Models.Tables;
@@ -16,7 +15,6 @@ using CSLibrary.Constants;
 using CSLibrary.Events;
 using CSLibrary.Notification;
 using CSLibrary.Structures;
-using Java.Security;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -16,7 +16,6 @@ using MelvaRix.Models.Tables;
 using MelvaRix.Utilities;
 using MelvaRix.Interface.DA;
 using MelvaRix.Abstract;
-using MelvaRix.Models.Standard;
 
 namespace MelvaRix.ViewModels.AssetType.Modal
 {

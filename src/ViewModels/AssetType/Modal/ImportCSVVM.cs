@@ -12,7 +12,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using System.IO;
-using MelvaRix.Models.Datas;
 using System.Data;
 
 

@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using MelvaRix.Models.Tables;
 using MelvaRix.Interface.DA;
 using MelvaRix.Abstract;
-using MelvaRix.Models.Datas;
 using MelvaRix.Models;
 using MelvaRix.Utilities;
 

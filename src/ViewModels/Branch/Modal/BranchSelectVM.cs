@@ -12,7 +12,6 @@ using MelvaRix.Models;
 using MelvaRix.Models.Tables;
 using MelvaRix.Utilities;
 using Newtonsoft.Json;
-using PCLStorage;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -80,7 +80,7 @@ namespace MelvaRix.ViewModels.BranchArea.Modal
                                             {
                                                 TblLogs tblLogs = new()
                                                 {
-                                                    ModuleID = (int)ModuleID.BranchArea,
+                                                    ModuleID = (int)Models.ModuleID.BranchArea,
                                                     ModuleName = "BranchArea",
                                                     Error_Level = (int)Log_Level.Information,
                                                     Message = $"Limit reached! total inserted:{ValidRecords:N0}, failed:{lines.Length - 1 - ValidRecords:N0}."

@@ -5,6 +5,7 @@ using MelvaRix.Models.Tables;
 using MelvaRix.Utilities;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
+using Cell = DocumentFormat.OpenXml.Spreadsheet.Cell;
 using System;
 using System.Collections.Generic;
 using System.IO;

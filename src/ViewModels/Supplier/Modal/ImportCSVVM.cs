@@ -2,7 +2,6 @@ using MelvaRix.Abstract;
 using MelvaRix.Interface.DA;
 using MelvaRix.Models;
 using MelvaRix.Models.Tables;
-using MelvaRix.Utilities.Log;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -7,12 +7,9 @@
  * MessagingCenter under a message name chosen by ModuleID, then pops the modal through Toaster.
  */
 using MelvaRix.Abstract;
-using MelvaRix.Generics;
 using MelvaRix.Interface.DA;
 using MelvaRix.Models.Tables;
 using MelvaRix.Utilities;
-using PCLStorage.Abstractions;
-using Plugin.BLE.Abstractions.Contracts;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

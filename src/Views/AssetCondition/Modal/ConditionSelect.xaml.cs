@@ -13,6 +13,13 @@ namespace MelvaRix.Views.AssetCondition.Modal
     public partial class ConditionSelect : ContentPage
     {
         private ConditionSelectVM _vm;
+        public ConditionSelect(int moduleID = 0)
+        {
+            InitializeComponent();
+            PageBody.BackgroundColor = Color.FromRgba(0, 0, 0, 42);
+            _vm = new ConditionSelectVM { ModuleID = moduleID };
+            BindingContext = _vm;
+        }
 
         protected override void OnAppearing()
         {

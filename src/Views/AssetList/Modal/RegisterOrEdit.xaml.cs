@@ -6,7 +6,6 @@ using MelvaRix.Views.Branch.Modal;
 using MelvaRix.Views.BranchArea.Modal;
 using MelvaRix.Views.Location.Modal;
 using MelvaRix.Views.Supplier.Modal;
-using Java.Nio.FileNio;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

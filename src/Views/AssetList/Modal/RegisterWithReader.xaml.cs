@@ -1,20 +1,12 @@
-using BarcodeAPI_V1_1_55;
-using Java.Util;
-using Org.Apache.Http.Authentication;
 using System;
-using RfidAPI_V1_0_23;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MelvaRix.Utilities;
 using ZXing;
-using static Com.CipherLab.RFIDLib.Interface.RFIDInterface;
-using Android.Webkit;
 using MelvaRix.ViewModels.AssetList.Modal;
 using MelvaRix.Models.Tables;
-using Java.Interop;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
-using Com.Zebra.Barcode.Sdk;
 
 namespace MelvaRix.Views.AssetList.Modal
 {

@@ -9,6 +9,13 @@ namespace MelvaRix.Views.BranchArea.Modal
     public partial class BranchAreaSelect : ContentPage
     {
         BranchAreaSelectVM _vm;
+        public BranchAreaSelect(int moduleID, int branchID)
+        {
+            InitializeComponent();
+            PageBody.BackgroundColor = Color.FromRgba(0, 0, 0, 42);
+            _vm = new BranchAreaSelectVM { ModuleID = moduleID, BranchID = branchID };
+            BindingContext = _vm;
+        }
         protected override void OnAppearing()
         {
             _vm.OnPullLoadRecords();

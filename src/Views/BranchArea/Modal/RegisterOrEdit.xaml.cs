@@ -1,4 +1,3 @@
-using MelvaRix.Models.Pagination;
 using MelvaRix.Models.Tables;
 using MelvaRix.Utilities;
 using MelvaRix.ViewModels.BranchArea.Modal;

@@ -9,6 +9,13 @@ namespace MelvaRix.Views.Location.Modal
     public partial class LocationSelect : ContentPage
     {
         private LocationSelectVM _vm;
+        public LocationSelect(int moduleID = 0)
+        {
+            InitializeComponent();
+            PageBody.BackgroundColor = Color.FromRgba(0, 0, 0, 42);
+            _vm = new LocationSelectVM { ModuleID = moduleID };
+            BindingContext = _vm;
+        }
         protected override void OnAppearing()
         {
             _vm.OnPullLoadRecords(null);

@@ -7,7 +7,6 @@ using MelvaRix.Models.Tables;
 
 namespace MelvaRix.Views.Personnel.Modal
 {
-	[XamlFilePath("Views\\Personnel\\Modal\\FilterModal.xaml")]
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class FilterModal : ContentPage
 	{

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MelvaRix.Views.Personnel.Modal
 {
-	[XamlFilePath("Views\\Personnel\\Modal\\ImportCSV.xaml")]
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ImportCSV : ContentPage
 	{

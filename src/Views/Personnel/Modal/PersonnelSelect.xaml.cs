@@ -1,17 +1,23 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using System;
 using System.Runtime.CompilerServices;
 using MelvaRix.ViewModels.Personnel.Modal;
 
 namespace MelvaRix.Views.Personnel.Modal
 {
-	[XamlFilePath("Views\\Personnel\\Modal\\PersonnelSelect.xaml")]
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class PersonnelSelect : ContentPage
 	{
 		private PersonnelSelectVM _vm;
+
+		public PersonnelSelect(int moduleID = 0)
+		{
+			InitializeComponent();
+			PageBody.BackgroundColor = Color.FromRgba(0, 0, 0, 42);
+			_vm = new PersonnelSelectVM { ModuleID = moduleID };
+			BindingContext = _vm;
+		}
 
 		protected override void OnAppearing()
 		{

@@ -1,13 +1,11 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using System;
 using System.Runtime.CompilerServices;
 using MelvaRix.ViewModels.Personnel.Modal;
 
 namespace MelvaRix.Views.Personnel.Modal
 {
-	[XamlFilePath("Views\\Personnel\\Modal\\RegisterOrEdit.xaml")]
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class RegisterOrEdit : ContentPage
 	{

@@ -9,6 +9,13 @@ namespace MelvaRix.Views.Supplier.Modal
     public partial class SupplierSelect : ContentPage
     {
         private SupplierSelectVM _vm;
+        public SupplierSelect(int moduleID = 0)
+        {
+            InitializeComponent();
+            PageBody.BackgroundColor = Color.FromRgba(0, 0, 0, 42);
+            _vm = new SupplierSelectVM { ModuleID = moduleID };
+            BindingContext = _vm;
+        }
 
         protected override void OnAppearing()
         {

@@ -5,7 +5,6 @@ using MelvaRix.ViewModels.UserControl.Modal;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using PCLStorage;
 
 namespace MelvaRix.Views.UserControl.Modal
 {

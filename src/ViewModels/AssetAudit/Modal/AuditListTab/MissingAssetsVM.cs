@@ -152,6 +152,15 @@ namespace MelvaRix.ViewModels.AssetAudit.Modal.AuditListTab
         }
 
         public ICommand DetailsCommand => new Command(Details);
+
+        private async void Details(object obj)
+        {
+            if (obj is TblAsset asset)
+            {
+                await Application.Current.MainPage.DisplayAlert(asset.TrackingID,
+                    $"{asset.AssetName}\nLocation: {asset.LocationName}\nBranch: {asset.BranchName}\nArea: {asset.BranchAreaName}", "Ok");
+            }
+        }
         public ICommand OnPullRefreshCommand => new Command(OnPullLoadRecords);
         public ICommand PageNavigatorCommand => new Command(PageNavigator);
         #endregion CONSTRUCTOR

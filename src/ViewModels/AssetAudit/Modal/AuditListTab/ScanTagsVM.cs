@@ -2,7 +2,6 @@ using MelvaRix.Config.CPL.Events;
 using MelvaRix.Interface.DA;
 using MelvaRix.Models;
 using MelvaRix.Models.Tables;
-using MelvaRix.Service.DA;
 using MelvaRix.Utilities;
 using CSLibrary;
 using System;
@@ -12,7 +11,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
-using static CSLibrary.Constants;
+using CSLibrary.Constants;
 
 namespace MelvaRix.ViewModels.AssetAudit.Modal.AuditListTab
 {

@@ -1,10 +1,7 @@
 using MelvaRix.Abstract;
-using MelvaRix.Helpers;
 using MelvaRix.Interface.DA;
 using MelvaRix.Models;
 using MelvaRix.Models.Tables;
-using MelvaRix.Services;
-using MelvaRix.Services.DA;
 using MelvaRix.Utilities;
 using Newtonsoft.Json;
 using System;

@@ -1,10 +1,7 @@
 using MelvaRix.Abstract;
-using MelvaRix.Enum;
-using MelvaRix.Helpers.Constants;
 using MelvaRix.Interface.DA;
 using MelvaRix.Models;
 using MelvaRix.Models.Tables;
-using MelvaRix.Services.DA;
 using MelvaRix.Utilities;
 using MelvaRix.ViewModels.Branch.Modal;
 using MelvaRix.ViewModels.BranchArea.Modal;

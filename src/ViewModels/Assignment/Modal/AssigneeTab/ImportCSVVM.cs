@@ -105,7 +105,7 @@ namespace MelvaRix.ViewModels.Assignment.Modal.AssigneeTab
                                     if (values[4].ToLower().Replace("\r", "").Replace(" ","") == "yes")
                                         isOpen = true;
 
-                                    TblAssetAssign data = new TblAssetAssign()
+                                    TblAssetAssign assign = new TblAssetAssign()
                                     {
                                         AssetAssignID = assigneeID,
                                         EmployeeNo = values[1],
@@ -118,7 +118,7 @@ namespace MelvaRix.ViewModels.Assignment.Modal.AssigneeTab
                                         if (token.IsCancellationRequested)
                                             return;
 
-                                        var (success, id) = await _assigneeDA.CreateOrUpdateImport(data);
+                                        var (success, id) = await _assigneeDA.CreateOrUpdateImport(assign);
                                         if (success)
                                             ++ValidRecords;
                                         else
