@@ -101,6 +101,9 @@ namespace MelvaRix.DatabaseHelper
         {
             if (CurrentUser._CurrentUser.First_App_Install)
             {
+                // The flag is cleared before the first await: every view model made at start calls
+                // this, and only the first may reset and seed.
+                CurrentUser._CurrentUser.First_App_Install = false;
                 await DropTable();
                 await LoadTable();
                 // Waits one second after the tables are recreated and before the seed inserts are
@@ -115,9 +118,6 @@ namespace MelvaRix.DatabaseHelper
                 CreateAssetType();
                 CreateCondition();
                 CreateSupplier();
-                // The flag is cleared as soon as the seed inserts have been started, so later
-                // calls skip the whole reset even if an insert then fails.
-                CurrentUser._CurrentUser.First_App_Install = false;
             }
 
         }

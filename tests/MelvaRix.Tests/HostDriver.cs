@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Threading;
+using MelvaRix.Models.Tables;
+using SQLite;
 
 namespace MelvaRix.Tests
 {
@@ -36,6 +38,62 @@ namespace MelvaRix.Tests
 
         /// <summary>The folder the Host keeps its database and preferences under; pass it to a new driver to restart on the same data.</summary>
         public string Home { get; }
+
+        public string Database => Path.Combine(Home, "Documents", "Talrarex_tr_renvodor.sqlite");
+
+        /// <summary>A started app whose first-run defaults are seeded, logged in with an account made for the test.</summary>
+        public static HostDriver LoggedIn(string user = "tester", string password = "Secret-123")
+        {
+            var host = new HostDriver();
+            host.WaitFor("=== Login");
+            host.AddAccount(user, password);
+            host.Do($"type EntUser {user}");
+            host.Do($"type EntPass {password}");
+            host.Send("tap Login");
+            host.WaitFor("=== Home");
+            return host;
+        }
+
+        /// <summary>Once the first-run defaults are seeded, adds an account with a BCrypt hash of the password.</summary>
+        public void AddAccount(string user, string password)
+        {
+            Seeded();
+            using var db = new SQLiteConnection(Database);
+            db.Insert(new TblUserAccount { PersonnelID = 1, Username = user, Password = BCrypt.Net.BCrypt.HashPassword(password) });
+        }
+
+        /// <summary>Waits until the first-run defaults are in the database (the app seeds them in the background).</summary>
+        public void Seeded()
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(60);
+            while (true)
+            {
+                try
+                {
+                    using var db = new SQLiteConnection(Database);
+                    if (db.ExecuteScalar<int>(@"SELECT (SELECT COUNT(*) > 0 FROM TblLocation) + (SELECT COUNT(*) > 0 FROM TblBranch) + (SELECT COUNT(*) > 0 FROM TblBranchArea)
+                        + (SELECT COUNT(*) > 0 FROM TblPersonnel) + (SELECT COUNT(*) > 0 FROM TblAssetType) + (SELECT COUNT(*) > 0 FROM TblAssetCondition) + (SELECT COUNT(*) > 0 FROM TblSupplier)") == 7)
+                    {
+                        return;
+                    }
+                }
+                catch (SQLiteException)
+                {
+                }
+                if (DateTime.UtcNow > deadline)
+                {
+                    throw new TimeoutException("The first-run defaults were not seeded");
+                }
+                Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>Sends a command and returns the screen it leads to.</summary>
+        public string Do(string command, string expect = "--- ready")
+        {
+            Send(command);
+            return WaitFor(expect);
+        }
 
         /// <summary>All the Host printed so far.</summary>
         public string Output

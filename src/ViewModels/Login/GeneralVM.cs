@@ -13,8 +13,8 @@ namespace MelvaRix.ViewModels.Login
     {
         public CurrentUser _currentUser = new CurrentUser();
         readonly ITblUserAccountDA _userAccountDA = DependencyService.Get<ITblUserAccountDA>();
-        private string _username;
-        private string _password;
+        private string _username = string.Empty;
+        private string _password = string.Empty;
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         public void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
