@@ -11,6 +11,7 @@ using AndroidX.Core.App;
 using AndroidX.Core.Content;
 using MelvaRix.Config.CPL;
 using MelvaRix.DatabaseHelper;
+using MelvaRix.Interface;
 using MelvaRix.Interface.Config;
 using MelvaRix.Interface.DA;
 using Newtonsoft.Json;
@@ -183,6 +184,10 @@ namespace MelvaRix.Droid
 
             //Datawedge
             DependencyService.Register<IDWScanner, DWScanner>();
+
+            //Reader sounds and screen capture
+            DependencyService.Register<ISystemSound, Talrarex.Droid.CSLReaderSound>();
+            DependencyService.Register<IScreenCapture, ScreenCapture>();
         }
         #endregion
     }
