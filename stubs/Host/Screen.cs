@@ -259,7 +259,7 @@ namespace Host
             else if (element is InputView input)
             {
                 // A finger on an entry focuses it, which raises its Focused event.
-                var focused = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                var focused = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
                 ((IVisualElementController)input).SetValueFromRenderer(focused, false);
                 ((IVisualElementController)input).SetValueFromRenderer(focused, true);
             }

@@ -370,7 +370,7 @@ namespace MelvaRix.ViewModels.UserControl
                         {
                             //validate if the logged in user id is in the current selected local_ID
 
-                            if (_id != CurrentUser._CurrentUser.LoggedLocationID)
+                            if (_id != CurrentUser._CurrentUser.LoggedUserID)
                             {
                                 var _result = await _userAccDA.DeleteData(_id);
 
