@@ -128,6 +128,19 @@ namespace Host
                     With<InputView>(words, v => { v.Text = arg; (v as SearchBar)?.OnSearchButtonPressed(); });
                     break;
                 case "pick":
+                    // A date picker takes the date (yyyy-MM-dd) its dialog would give.
+                    if (Screen.Find(words.Length > 1 ? words[1] : "") is DatePicker date && DateTime.TryParse(arg, out var day))
+                    {
+                        if (date.IsEnabled)
+                        {
+                            date.Date = day;
+                        }
+                        else
+                        {
+                            HostLink.Print("Disabled " + words[1]);
+                        }
+                        break;
+                    }
                     With<Picker>(words, p =>
                     {
                         var index = int.TryParse(arg, out var n) ? n : p.Items.IndexOf(arg);

@@ -79,18 +79,18 @@ namespace MelvaRix.ViewModels.Location.Modal
             FilterProp.OffSet = 0;
             // For example, 23 matches with a page size of 10 give Ceiling(2.3) = 3 pages, so
             // TotalPages holds 1, 2, 3 and TotalOffsets is (3 - 1) * 10 = 20.
-            int pageCount = (int)Math.Ceiling((double)TotalLocationCount / FilterProp.PageSize);
+            int pageCount = (int)Math.Ceiling((double)TotalLocationCount / PageSize);
             TotalPages = new ObservableCollection<int>(Enumerable.Range(1, pageCount));
             // With no matches, Range(1, 0) is empty and the last offset falls back to 0.
-            TotalOffsets = TotalPages.Count > 0 ? (TotalPages.Count - 1) * FilterProp.PageSize : 0;
+            TotalOffsets = TotalPages.Count > 0 ? (TotalPages.Count - 1) * PageSize : 0;
         }
         public async Task LoadRecords(object obj = null)
         {
             try
             {
                 Console.WriteLine("EXECUTED------------------------");
-                // Sends a fresh filter that copies only the page size, offset and keyword, with
-                // the page size taken from PageSize rather than from FilterProp.
+                // Sends a fresh filter that copies only the page size, offset and keyword; the
+                // page size is PageSize, the one the picker sets.
                 var FilterModel = new FilterModel
                 {
                     PageSize = PageSize,
@@ -170,7 +170,7 @@ namespace MelvaRix.ViewModels.Location.Modal
                     // At offset 0 the user is already on page one, so there is no reload.
                     if (FilterProp.OffSet != 0)
                     {
-                        FilterProp.OffSet -= FilterProp.PageSize;
+                        FilterProp.OffSet -= PageSize;
                         CurrentPage -= 1;
                         await LoadRecords();
                     }

@@ -52,7 +52,7 @@ namespace MelvaRix.Views.Location.Modal
 
                     _vm.FilterProp.OffSet = 0;
 
-                    _vm.FilterProp.OffSet += (recordIndex * _vm.FilterProp.PageSize);
+                    _vm.FilterProp.OffSet += (recordIndex * _vm.PageSize);
 
                     _vm.CurrentPage = (int)PickerPageNumber.SelectedItem;
                     await _vm.LoadRecords(null);
