@@ -122,38 +122,37 @@ namespace MelvaRix.DatabaseHelper
 
         }
         /// <summary>
-        /// This and the other single-table Drop methods share one pattern: they await the drop,
-        /// then block until the same table is recreated empty, while the other tables keep their
-        /// rows.
+        /// This and the other single-table Drop methods share one pattern: they block until the
+        /// table is dropped and then recreated empty, while the other tables keep their rows.
         /// </summary>
         public async void DropAsset()
         {
-            await _db.DropTableAsync<TblAsset>();
+            _db.DropTableAsync<TblAsset>().Wait();
             _db.CreateTableAsync<TblAsset>().Wait();
         }
         public async void DropAssign()
         {
-            await _db.DropTableAsync<TblAssetAssign>();
+            _db.DropTableAsync<TblAssetAssign>().Wait();
             _db.CreateTableAsync<TblAssetAssign>().Wait();
         }
         public async void DropAssignedItems()
         {
-            await _db.DropTableAsync<TblAssetAssignDetails>();
+            _db.DropTableAsync<TblAssetAssignDetails>().Wait();
             _db.CreateTableAsync<TblAssetAssignDetails>().Wait();
         }
         public async void DropAudit()
         {
-            await _db.DropTableAsync<TblAssetAudit>();
+            _db.DropTableAsync<TblAssetAudit>().Wait();
             _db.CreateTableAsync<TblAssetAudit>().Wait();
         }
         public async void DropAudits()
         {
-            await _db.DropTableAsync<TblAssetAuditDetails>();
+            _db.DropTableAsync<TblAssetAuditDetails>().Wait();
             _db.CreateTableAsync<TblAssetAuditDetails>().Wait();
         }
         public async void DropLocation()
         {
-            await _db.DropTableAsync<TblLocation>();
+            _db.DropTableAsync<TblLocation>().Wait();
             _db.CreateTableAsync<TblLocation>().Wait();
         }
 
@@ -185,7 +184,7 @@ namespace MelvaRix.DatabaseHelper
         }
         public async void DropBranch()
         {
-            await _db.DropTableAsync<TblBranch>();
+            _db.DropTableAsync<TblBranch>().Wait();
             _db.CreateTableAsync<TblBranch>().Wait();
         }
         public async void CreateBranch()
@@ -211,7 +210,7 @@ namespace MelvaRix.DatabaseHelper
         }
         public async void DropBranchArea()
         {
-            await _db.DropTableAsync<TblBranchArea>();
+            _db.DropTableAsync<TblBranchArea>().Wait();
             _db.CreateTableAsync<TblBranchArea>().Wait();
         }
         public async void CreateBranchArea()
@@ -238,7 +237,7 @@ namespace MelvaRix.DatabaseHelper
 
         public async void DropPersonnel()
         {
-            await _db.DropTableAsync<TblPersonnel>();
+            _db.DropTableAsync<TblPersonnel>().Wait();
             _db.CreateTableAsync<TblPersonnel>().Wait();
         }
         public async void CreatePersonnel()
@@ -297,7 +296,7 @@ namespace MelvaRix.DatabaseHelper
 
         public async void DropAssetType()
         {
-            await _db.DropTableAsync<TblAssetType>();
+            _db.DropTableAsync<TblAssetType>().Wait();
             _db.CreateTableAsync<TblAssetType>().Wait();
         }
         public async void CreateAssetType()
@@ -322,7 +321,7 @@ namespace MelvaRix.DatabaseHelper
 
         public async void DropCondition()
         {
-            await _db.DropTableAsync<TblAssetCondition>();
+            _db.DropTableAsync<TblAssetCondition>().Wait();
             _db.CreateTableAsync<TblAssetCondition>().Wait();
         }
         public async void CreateCondition()
@@ -348,7 +347,7 @@ namespace MelvaRix.DatabaseHelper
 
         public async void DropSupplier()
         {
-            await _db.DropTableAsync<TblSupplier>();
+            _db.DropTableAsync<TblSupplier>().Wait();
             _db.CreateTableAsync<TblSupplier>().Wait();
         }
         public async void CreateSupplier()

@@ -486,7 +486,7 @@ namespace MelvaRix.ViewModels.Management
                 }
 
                 // sets the trigger for empty list
-                Picker1ActionCommand.Execute(1);
+                Picker1ActionCommand.Execute("1");
             }
             catch(Exception ex)
             {
