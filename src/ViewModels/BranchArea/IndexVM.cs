@@ -193,7 +193,7 @@ namespace MelvaRix.ViewModels.BranchArea
 
                 TotalPages = new ObservableCollection<int>(Enumerable.Range(1, TotalPaginationCntr));
 
-                TotalOffsets = (TotalPages.Count - 1) * FilterProp.PageSize;
+                TotalOffsets = Math.Max(TotalPages.Count - 1, 0) * FilterProp.PageSize;
 
                 if (FilterProp.BranchID > 0 || FilterProp.BranchAreaID > 0)
                 {

@@ -150,7 +150,7 @@ namespace MelvaRix.ViewModels.Location
                 FilterProp.OffSet = 0;
                 var count = (int)Math.Ceiling(TotalLocationCount / (double)FilterProp.PageSize);
                 TotalPages = new ObservableCollection<int>(Enumerable.Range(1, count));
-                TotalOffsets = (TotalPages.Count - 1) * FilterProp.PageSize;
+                TotalOffsets = Math.Max(TotalPages.Count - 1, 0) * FilterProp.PageSize;
 
                 if (FilterProp.LocationID > 0 || FilterProp.Description?.Length > 0)
                 {

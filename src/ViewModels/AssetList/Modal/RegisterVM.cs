@@ -42,7 +42,7 @@ namespace MelvaRix.ViewModels.AssetList.Modal
             MessagingCenter.Unsubscribe<BranchAreaSelectVM, TblBranchArea>(this, "ReInitCurrentDataInfo");
             MessagingCenter.Unsubscribe<Supplier.Modal.SupplierSelectVM, TblSupplier>(this, "ReInitCurrentDataInfo");
             MessagingCenter.Unsubscribe<AssetType.Modal.AssetTypeSelectVM, TblAssetType>(this, "ReInitCurrentDataInfo");
-            MessagingCenter.Unsubscribe<ConditionSelectVM, TblAssetCondition>(this, "ReInitCurrentDataInfo");
+            MessagingCenter.Unsubscribe<ConditionSelectVM, TblAssetCondition>(this, "ReInitCurrentData");
         }
         public void MsgCenter()
         {
