@@ -255,6 +255,7 @@ namespace MelvaRix.DatabaseHelper
                         AssetID = rec.AssetID,
                         IsReturn = rec.IsReturn,
                         ReturnDate = rec.ReturnDate,
+                        ReturnRemarks = rec.ReturnRemarks,
                         DC = DateTime.Now,
                         DU = DateTime.Now,
                         CreatedByID = CurrentUser._CurrentUser.LoggedUserID,

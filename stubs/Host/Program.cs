@@ -133,7 +133,10 @@ namespace Host
                     {
                         if (date.IsEnabled)
                         {
+                            // The date dialog holds the focus while it shows and gives it up once a date is set.
+                            Screen.Focus(date, true);
                             date.Date = day;
+                            Screen.Focus(date, false);
                         }
                         else
                         {

@@ -259,9 +259,8 @@ namespace Host
             else if (element is InputView input)
             {
                 // A finger on an entry focuses it, which raises its Focused event.
-                var focused = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-                ((IVisualElementController)input).SetValueFromRenderer(focused, false);
-                ((IVisualElementController)input).SetValueFromRenderer(focused, true);
+                Focus(input, false);
+                Focus(input, true);
             }
             else if (element != null && Tapper(element, true) is var (gesture, view))
             {
@@ -271,6 +270,13 @@ namespace Host
             {
                 HostLink.Print(element == null ? "No element " + key : "Nothing to tap on " + key);
             }
+        }
+
+        /// <summary>Sets IsFocused as a renderer does, which raises Focused or Unfocused.</summary>
+        public static void Focus(VisualElement element, bool on)
+        {
+            var focused = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            ((IVisualElementController)element).SetValueFromRenderer(focused, on);
         }
 
         public static void Check(string name, bool on)

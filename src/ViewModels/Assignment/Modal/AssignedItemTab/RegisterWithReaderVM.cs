@@ -73,6 +73,8 @@ namespace MelvaRix.ViewModels.Assignment.Modal.AssignedItemTab
 
                 await _tblAssignDetailsDA.InsertListData(_lists);
                 MessagingCenter.Send(this, "ReInitData");
+                ClearCollection(null);
+                Toaster.ModalPopper(2);
             }
             catch(Exception ex)
             {

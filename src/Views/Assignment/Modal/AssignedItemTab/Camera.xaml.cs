@@ -38,5 +38,10 @@ namespace MelvaRix.Views.Assignment.Modal.AssignedItemTab
             ScannerX.IsScanning = false;
             _vm.IsAnalyzing = false;
         }
+
+        private void ScannerX_OnScanResult(ZXing.Result result)
+        {
+            Device.BeginInvokeOnMainThread(() => new RegisterWithReaderVM().CameraEvaluator(result.Text));
+        }
     }
 }
