@@ -8,31 +8,6 @@ namespace MelvaRix.Tests
 {
     public class AssetTypeConditionPageTests
     {
-        private const string Types = "INSERT INTO TblAssetType (AssetTypeName, Description, DC) SELECT printf('R-%02d', i), printf('d%02d', i), ? FROM n";
-        private const string Conditions = "INSERT INTO TblAssetCondition (AssetConditionName, Description, DC) SELECT printf('R-%02d', i), printf('d%02d', i), ? FROM n";
-
-        [Theory]
-        [InlineData("AssetType", Types)]
-        [InlineData("AssetCondition", Conditions)]
-        public void List_PagesBySizeAndNumberSearchesAndRefreshes(string tile, string rows)
-        {
-            using var host = HostDriver.LoggedIn();
-            Sql(host, rows, 11);
-            host.Do("tap " + tile, "Total: 12");
-            host.Do("tap >", "row 0: off | R-01 | d01");
-            host.WaitFor("picker PickerPageNumber: 2 {1 | 2}");
-            host.Do("tap >", "Toast: Last page reached!");
-            host.Do("pick PickerPageNumber 0", "row 0: off | R-11");
-            host.Do("tap <", "Toast: First page reached!");
-            host.Do("pick PickerPageSize 1", "row 11: off | ");
-            host.Send("type SearchBx d05");
-            Assert.DoesNotContain("row 1:", Screen(host, "Total: 1\n"));
-            host.Send("tap Refresh");
-            var all = Screen(host, "Total: 12");
-            Assert.Contains("row 9: off | R-02", all);
-            Assert.DoesNotContain("row 10:", all);
-        }
-
         [Theory]
         [InlineData("AssetType")]
         [InlineData("AssetCondition")]

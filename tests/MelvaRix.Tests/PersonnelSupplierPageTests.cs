@@ -11,6 +11,8 @@ namespace MelvaRix.Tests
     {
         private const string People = "INSERT INTO TblPersonnel (LocationID, EmployeeNo, LastName, FirstName, IsInService, DC) SELECT 1, printf('R-%02d', i), 'Row', printf('F%02d', i), 1, ? FROM n";
         private const string Companies = "INSERT INTO TblSupplier (CompanyName, DC) SELECT printf('R-%02d', i), ? FROM n";
+        internal const string Types = "INSERT INTO TblAssetType (AssetTypeName, Description, DC) SELECT printf('R-%02d', i), printf('d%02d', i), ? FROM n";
+        internal const string Conditions = "INSERT INTO TblAssetCondition (AssetConditionName, Description, DC) SELECT printf('R-%02d', i), printf('d%02d', i), ? FROM n";
 
         /// <summary>Runs SQL on the Host's database once it is seeded; with a count, as INSERT ... FROM n over n = 1..count.</summary>
         internal static void Sql(HostDriver host, string sql, int count = 0, params object[] args)
@@ -52,9 +54,11 @@ namespace MelvaRix.Tests
         }
 
         [Theory]
-        [InlineData("Personnel", People)]
-        [InlineData("Supplier", Companies)]
-        public void List_PagesBySizeAndNumberSearchesAndRefreshes(string tile, string rows)
+        [InlineData("Personnel", People, "R-05")]
+        [InlineData("Supplier", Companies, "R-05")]
+        [InlineData("AssetType", Types, "d05")]
+        [InlineData("AssetCondition", Conditions, "d05")]
+        public void List_PagesBySizeAndNumberSearchesAndRefreshes(string tile, string rows, string search)
         {
             using var host = HostDriver.LoggedIn();
             Sql(host, rows, 11);
@@ -65,7 +69,7 @@ namespace MelvaRix.Tests
             host.Do("pick PickerPageNumber 0", "row 0: off | R-11");
             host.Do("tap <", "Toast: First page reached!");
             host.Do("pick PickerPageSize 1", "row 11: off | ");
-            host.Send("type SearchBx R-05");
+            host.Send("type SearchBx " + search);
             Assert.DoesNotContain("row 1:", Screen(host, "Total: 1\n"));
             host.Send("tap Refresh");
             var all = Screen(host, "Total: 12");
