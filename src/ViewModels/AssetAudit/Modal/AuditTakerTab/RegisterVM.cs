@@ -126,10 +126,10 @@ namespace MelvaRix.ViewModels.AssetAudit.Modal.AuditTakerTab
             switch (actionSheet)
             {
                 case "Match Location":
-                    act_no = 1;
+                    act_no = 2;
                     break;
                 case "Match Branch":
-                    act_no = 1;
+                    act_no = 3;
                     break;
                 case "Match Branch Area":
                     act_no = 4;
