@@ -32,7 +32,7 @@ namespace MelvaRix.Tests
             Assert.Contains("entry EntPass: \"wrong-pass\"\n", host.Do("check ChkPass on", "checkbox ChkPass: on"));
             host.Do("type EntPass Right-Pass1");
             host.Do("tap Login", "Toast: Login success!");
-            Assert.Contains("tabs: [Home] Settings Users My profile", host.WaitFor("=== Home"));
+            host.WaitFor("=== Home (MainPage)\ntabs: [Home] Settings Users My profile");
         }
 
         [Fact]
