@@ -1,6 +1,5 @@
 // Asset types and asset conditions, run through the Host from the start as a user runs them.
 using System;
-using System.IO;
 using Xunit;
 using static MelvaRix.Tests.PersonnelSupplierPageTests;
 
@@ -95,25 +94,6 @@ namespace MelvaRix.Tests
             var list = Screen(host, "Total: 3");
             Assert.Contains("row 0: off | Chair | Seat", list);
             Assert.Contains("row 2: off | Default | renamed", list);
-        }
-
-        [Theory]
-        [InlineData("AssetType", Types)]
-        [InlineData("AssetCondition", Conditions)]
-        public void Import_StopsAtTheLimitAndRefusesOtherFiles(string tile, string rows)
-        {
-            using var host = HostDriver.LoggedIn();
-            Sql(host, rows, 8);
-            host.Do("tap " + tile, "Total: 9");
-            host.Do("tap Import", "Status: Not ready");
-            host.Do("tap Import", "File picker");
-            host.Do("answer", "Status: Cancelled.");
-            host.Do("tap Import", "File picker");
-            host.Do("answer " + Path.ChangeExtension(Csv("a;b"), ".txt"), "Status: Unsupported format!");
-            host.Do("tap Import", "File picker");
-            host.Do("answer " + Csv("head", ";P-1;a", ";P-2;b", ";P-3;c"), "Alert: Limit Notice");
-            host.Do("answer Ok", "Status: Transaction Finished!\nlabel: Valid: 1\nlabel: Invalid: 2");
-            host.Do("back", "Total: 10");
         }
 
         [Theory]

@@ -215,9 +215,11 @@ namespace MelvaRix.Tests
         }
 
         [Theory]
-        [InlineData("Personnel", People)]
-        [InlineData("Supplier", Companies)]
-        public void Import_StopsAtTheLimitAndRefusesOtherFiles(string tile, string rows)
+        [InlineData("Personnel", People, ";P-{0};Lim;Al;;;;yes;Manila - Location")]
+        [InlineData("Supplier", Companies, ";P-{0};Lim;Al;;;;yes;Manila - Location")]
+        [InlineData("AssetType", Types, ";P-{0};a")]
+        [InlineData("AssetCondition", Conditions, ";P-{0};a")]
+        public void Import_StopsAtTheLimitAndRefusesOtherFiles(string tile, string rows, string row)
         {
             using var host = HostDriver.LoggedIn();
             Sql(host, rows, 8);
@@ -228,7 +230,6 @@ namespace MelvaRix.Tests
             host.Do("tap Import", "File picker");
             host.Do("answer " + Path.ChangeExtension(Csv("a;b"), ".txt"), "Status: Unsupported format!");
             host.Do("tap Import", "File picker");
-            var row = ";P-{0};Lim;Al;;;;yes;Manila - Location";
             host.Do("answer " + Csv("head", string.Format(row, 1), string.Format(row, 2), string.Format(row, 3)), "Alert: Limit Notice");
             host.Do("answer Ok", "Status: Transaction Finished!\nlabel: Valid: 1\nlabel: Invalid: 2");
             host.Do("back", "Total: 10");
