@@ -17,6 +17,8 @@ namespace Stubs
         /// <summary>Fed by the Host's device commands; each stand-in reader listens while it is connected.</summary>
         public static event Action<string[]> Rfid;
         public static event Action<string> Barcode;
+        /// <summary>The phone's own scanner (DataWedge): it reads a barcode only while no reader's scanner listens.</summary>
+        public static event Action<string> PhoneBarcode;
         public static event Action<bool> Trigger;
         public static event Action<string> Camera;
 
@@ -64,7 +66,19 @@ namespace Stubs
         }
 
         public static void FeedRfid(string[] epcs) => Rfid?.Invoke(epcs);
-        public static void FeedBarcode(string data) => Barcode?.Invoke(data);
+        public static void FeedBarcode(string data)
+        {
+            var reader = Barcode;
+            if (reader != null)
+            {
+                reader(data);
+            }
+            else
+            {
+                PhoneBarcode?.Invoke(data);
+            }
+        }
+
         public static void FeedTrigger(bool pressed) => Trigger?.Invoke(pressed);
         public static void FeedCamera(string text) => Camera?.Invoke(text);
     }

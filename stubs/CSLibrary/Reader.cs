@@ -41,6 +41,9 @@ namespace CSLibrary.HighLevelInterface
             await adapter.ConnectToDeviceAsync(device);
             _adapter = adapter;
             _device = device;
+            HostLink.Rfid -= rfid.Read;
+            HostLink.Barcode -= barcode.Decode;
+            HostLink.Trigger -= notification.Press;
             HostLink.Rfid += rfid.Read;
             HostLink.Barcode += barcode.Decode;
             HostLink.Trigger += notification.Press;

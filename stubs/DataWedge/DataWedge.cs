@@ -1,5 +1,6 @@
 // Stand-in for Zebra DataWedge, the scanner service of Zebra devices: it takes the app's API intents and
-// broadcasts each barcode that the Host's "barcode" command scans to the action the app configured.
+// broadcasts each barcode that the Host's "barcode" command scans, while no reader's own scanner listens, to the
+// action the app configured.
 using Android.Content;
 
 namespace Stubs
@@ -17,7 +18,7 @@ namespace Stubs
             var filter = new IntentFilter();
             filter.AddAction("com.symbol.datawedge.api.ACTION");
             context.RegisterReceiver(service, filter);
-            HostLink.Barcode += service.Scan;
+            HostLink.PhoneBarcode += service.Scan;
         }
 
         public override void OnReceive(Context context, Intent intent)

@@ -94,6 +94,7 @@ namespace Com.Zebra.Rfid.Api3
             HostLink.Trigger -= OnTrigger;
             HostLink.Rfid += OnTags;
             HostLink.Trigger += OnTrigger;
+            Com.Zebra.Scannercontrol.SDKHandler.SledConnected(true);
             IsConnected = true;
         }
 
@@ -101,6 +102,7 @@ namespace Com.Zebra.Rfid.Api3
         {
             HostLink.Rfid -= OnTags;
             HostLink.Trigger -= OnTrigger;
+            Com.Zebra.Scannercontrol.SDKHandler.SledConnected(false);
             Actions.Inventory.Stop();
             IsConnected = false;
         }

@@ -1,4 +1,5 @@
-// Stand-in for the Zebra Scanner SDK (Com.Zebra.Scannercontrol): the sled's barcode scanner, which passes the Host's barcodes to its delegate.
+// Stand-in for the Zebra Scanner SDK (Com.Zebra.Scannercontrol): the sled's barcode scanner, which passes the Host's barcodes to its delegate
+// while the sled is connected (stubs/Zebra/Rfid.cs).
 using System.Collections.Generic;
 using System.Text;
 using Android.Content;
@@ -32,6 +33,7 @@ namespace Com.Zebra.Scannercontrol
         /// <summary>Code 128, the type every Host barcode is given.</summary>
         private const int Code128 = 3;
         private static readonly DCSScannerInfo Sled = new DCSScannerInfo(1, "RFD8500-0001", "RFD8500");
+        private static SDKHandler _session;
         private IDcsSdkApiDelegate _delegate;
 
         public SDKHandler(Context context)
@@ -50,20 +52,29 @@ namespace Com.Zebra.Scannercontrol
 
         public void DcssdkEstablishCommunicationSession(int scannerID)
         {
-            HostLink.Barcode -= OnBarcode;
-            HostLink.Barcode += OnBarcode;
+            _session = this;
             _delegate?.DcssdkEventCommunicationSessionEstablished(Sled);
         }
 
         public void DcssdkTerminateCommunicationSession(int scannerID)
         {
-            HostLink.Barcode -= OnBarcode;
+            _session = null;
             _delegate?.DcssdkEventCommunicationSessionTerminated(scannerID);
         }
 
-        private void OnBarcode(string data)
+        /// <summary>The scanner is part of the sled: it reads the Host's barcodes only while the sled is connected.</summary>
+        internal static void SledConnected(bool connected)
         {
-            _delegate?.DcssdkEventBarcode(Encoding.UTF8.GetBytes(data), Code128, Sled.ScannerID);
+            HostLink.Barcode -= OnBarcode;
+            if (connected)
+            {
+                HostLink.Barcode += OnBarcode;
+            }
+        }
+
+        private static void OnBarcode(string data)
+        {
+            _session?._delegate?.DcssdkEventBarcode(Encoding.UTF8.GetBytes(data), Code128, Sled.ScannerID);
         }
     }
 }

@@ -188,6 +188,11 @@ namespace MelvaRix.Tests
         {
             using var host = WithAssets(1);
             Choose(host, reader, shown);
+            if (reader == "CSL")
+            {
+                // Connected again: each read still counts once.
+                Choose(host, reader, shown);
+            }
             host.Do("tap AssetList", "row 0: off | MR001");
             host.Do("tap Reader", "Reader: " + reader);
             host.Do("tap Submit");
@@ -198,12 +203,13 @@ namespace MelvaRix.Tests
             }
             host.Do("rfid " + Hex("MR001"));
             host.Do("rfid " + Hex("TAG-1"), "row 0: TAG-1 | New Asset | Seen: 1");
+            host.Do("rfid " + Hex("TAG-1"), "row 0: TAG-1 | New Asset | Seen: 2");
             if (reader != "CipherLab")
             {
                 host.Do("trigger off");
             }
-            host.Do("tap Option2", "radio Option2: on");
-            Assert.DoesNotContain("MR001", host.Do("barcode BC-1", "row 1: BC-1 | New Asset"));
+            Assert.Contains("row 0: TAG-1 | New Asset | Seen: 2 |", host.Do("tap Option2", "radio Option2: on"));
+            Assert.DoesNotContain("MR001", host.Do("barcode BC-1", "row 1: BC-1 | New Asset | Seen: 1"));
             host.Do("tap Submit", "=== Default Location (");
             host.Do("tap Save", "Toast: Invalid Location!");
             Pick(host, "LocationEntry", "LocationList", Loc);
