@@ -208,7 +208,8 @@ namespace MelvaRix.Tests
             {
                 host.Do("trigger off");
             }
-            Assert.Contains("row 0: TAG-1 | New Asset | Seen: 2 |", host.Do("tap Option2", "radio Option2: on"));
+            host.Do("tap Option2", "radio Option2: on");
+            host.WaitFor("row 0: TAG-1 | New Asset | Seen: 2 |");
             Assert.DoesNotContain("MR001", host.Do("barcode BC-1", "row 1: BC-1 | New Asset | Seen: 1"));
             host.Do("tap Submit", "=== Default Location (");
             host.Do("tap Save", "Toast: Invalid Location!");
