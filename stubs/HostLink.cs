@@ -68,10 +68,11 @@ namespace Stubs
         public static void FeedRfid(string[] epcs) => Rfid?.Invoke(epcs);
         public static void FeedBarcode(string data)
         {
-            var reader = Barcode;
-            if (reader != null)
+            // Only the scanner of the reader connected last (the last to listen) reads it.
+            var readers = Barcode?.GetInvocationList();
+            if (readers != null)
             {
-                reader(data);
+                ((Action<string>)readers[readers.Length - 1])(data);
             }
             else
             {

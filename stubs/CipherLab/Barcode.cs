@@ -14,12 +14,15 @@ namespace Com.Cipherlab.Barcode
         private ReaderManager(Context context)
         {
             _context = context;
-            HostLink.Barcode += OnBarcode;
         }
 
         public static ReaderManager InitInstance(Context context)
         {
-            return _instance ??= new ReaderManager(context);
+            // Each connection makes the gun's scanner the one that reads the Host's barcodes.
+            _instance ??= new ReaderManager(context);
+            HostLink.Barcode -= _instance.OnBarcode;
+            HostLink.Barcode += _instance.OnBarcode;
+            return _instance;
         }
 
         // Output always reaches the app by broadcast, the only way the app reads it.

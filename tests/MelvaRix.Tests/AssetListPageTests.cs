@@ -187,6 +187,11 @@ namespace MelvaRix.Tests
         public void Reader_ListsNewTagsAndBarcodesAndSavesThemWithTheDefaults(string reader, string shown)
         {
             using var host = WithAssets(1);
+            if (reader == "Zebra")
+            {
+                // CipherLab connected before: only the reader connected last reads a barcode.
+                Choose(host, "CipherLab", "label: Connected");
+            }
             Choose(host, reader, shown);
             if (reader == "CSL")
             {
@@ -211,6 +216,9 @@ namespace MelvaRix.Tests
             host.Do("tap Option2", "radio Option2: on");
             host.WaitFor("row 0: TAG-1 | New Asset | Seen: 2 |");
             Assert.DoesNotContain("MR001", host.Do("barcode BC-1", "row 1: BC-1 | New Asset | Seen: 1"));
+            host.Do("barcode BC-1", "row 1: BC-1 | New Asset | Seen: 2");
+            host.Do("tap Option1", "radio Option1: on");
+            host.WaitFor("row 1: BC-1 | New Asset | Seen: 2 |");
             host.Do("tap Submit", "=== Default Location (");
             host.Do("tap Save", "Toast: Invalid Location!");
             Pick(host, "LocationEntry", "LocationList", Loc);
