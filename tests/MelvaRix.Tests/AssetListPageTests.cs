@@ -192,6 +192,17 @@ namespace MelvaRix.Tests
                 // CipherLab connected before: only the reader connected last reads a barcode.
                 Choose(host, "CipherLab", "label: Connected");
             }
+            if (reader == "CipherLab")
+            {
+                // The reader page used with CSL before: leaving it clears the CipherLab barcode events too.
+                Choose(host, "CSL", "row 0: CS108Reader123456");
+                host.Do("tap AssetList", "row 0: off | MR001");
+                host.Do("tap Reader", "Reader: CSL");
+                host.Do("tap Option2", "radio Option2: on");
+                host.Do("barcode CSL-1", "row 0: CSL-1 | New Asset | Seen: 1");
+                host.Do("back", "=== Asset List (");
+                host.Do("back", "=== Home");
+            }
             Choose(host, reader, shown);
             if (reader == "CSL")
             {

@@ -81,6 +81,7 @@ namespace MelvaRix.Views.AssetList.Modal
         {
             base.OnDisappearing();
             _vm.OnPageDisappear();
+            _vm.CplClearEvents();
             switch (_vm.DeviceConnected)
             {
                 case "Zebra":

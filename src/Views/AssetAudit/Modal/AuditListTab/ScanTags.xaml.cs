@@ -96,6 +96,7 @@ public partial class ScanTags : ContentPage
         base.OnDisappearing();
 
         _vm.OnPageDisappear();
+        _vm.CplClearEvents();
         switch (_vm.DeviceConnected)
         {
             case "Zebra":
