@@ -155,16 +155,16 @@ namespace MelvaRix.Tests
             using var host = HostDriver.LoggedIn();
             var csv = Path.Combine(host.Home, "assets.csv");
             File.WriteAllText(csv, "AssetID;TrackingID;AssetName;Description;Brand;Model;Serial;AssetType;Location;Branch;BranchArea;Supplier;Condition\n"
-                + $";IMP-1;Desk;Oak;Ikea;D1;S-1;Tagify Default - AssetType;{Loc};{Branch};;;\n;IMP-2;Chair;;;;S-2;;{Loc};{Branch};;;\n"
+                + $";IMP-1;Desk;Oak, solid;Ikea;D1;S-1;Tagify Default - AssetType;{Loc};{Branch};;;\n;IMP-9;Short\n;IMP-2;Chair;;;;S-2;;{Loc};{Branch};;;\n"
                 + $";IMP-3;Lamp;;;;S-3;;Nowhere;{Branch};;;\n;IMP-1;Again;;;;S-4;;{Loc};{Branch};;;\n");
             host.Do("tap AssetList", "=== Asset List (");
             host.Do("tap Import", "=== Import Assets (");
             host.Do("tap Import", "File picker");
             host.Do("answer ", "label: Status: Cancelled.");
             host.Do("tap Import", "File picker");
-            host.Do("answer " + csv, "Toast: Import finished. Success:2, Failed: 2");
-            host.WaitFor("label: Invalid: 2");
-            host.Do("back", "row 1: off | IMP-1 | Desk | Oak | S-1 | Tagify Default - AssetType | " + Loc);
+            host.Do("answer " + csv, "Toast: Import finished. Success:2, Failed: 3");
+            host.WaitFor("label: Invalid: 3");
+            host.Do("back", "row 1: off | IMP-1 | Desk | Oak, solid | S-1 | Tagify Default - AssetType | " + Loc);
         }
 
         private static void Choose(HostDriver host, string reader, string shown)

@@ -88,11 +88,11 @@ namespace MelvaRix.Tests
             host.Do("tap " + tile, "Total: 1");
             host.Do("tap Import", "Status: Not ready");
             host.Do("tap Import", "File picker");
-            host.Do("answer " + Csv("ID;Name;Description", ";Laptop;Portable", ";laptop;again", "1;Default;renamed", ";Chair;Seat"), "Toast: Import finished. Success:3, Failed: 1");
-            host.WaitFor("Status: Transaction Finished!\nlabel: Valid: 3\nlabel: Invalid: 1");
+            host.Do("answer " + Csv("ID;Name;Description", ";Laptop;Portable", ";laptop;again", "1;Default;renamed", ";Short", ";Chair;Seat, padded"), "Toast: Import finished. Success:3, Failed: 2");
+            host.WaitFor("Status: Transaction Finished!\nlabel: Valid: 3\nlabel: Invalid: 2");
             host.Send("back");
             var list = Screen(host, "Total: 3");
-            Assert.Contains("row 0: off | Chair | Seat", list);
+            Assert.Contains("row 0: off | Chair | Seat, padded", list);
             Assert.Contains("row 2: off | Default | renamed", list);
         }
 

@@ -127,13 +127,13 @@ namespace MelvaRix.Tests
         {
             using var host = Seeded("E-02");
             var csv = PersonnelSupplierPageTests.Csv("AssetAssignID;EmployeeNo;Remarks;AssignDate;IsOpen",
-                ";E-01;imported;2026-02-03;yes", ";E-99;nobody;2026-02-03;yes", ";E-01;bad;someday;yes", "1;E-02;updated;2026-02-03;yes");
+                ";E-01;imported, new;2026-02-03;yes", ";E-02;short", ";E-99;nobody;2026-02-03;yes", ";E-01;bad;someday;yes", "1;E-02;updated;2026-02-03;yes");
             host.Do("tap Assignment", "row 0: off");
             host.Do("tap Import", "=== Import Assignees (");
             host.Do("tap Import", "File picker");
-            host.Do("answer " + csv, "Toast: Import finished. Success:2, Failed: 2");
+            host.Do("answer " + csv, "Toast: Import finished. Success:2, Failed: 3");
             host.Do("back", "row 1: off | E-02 | Reyes | Ben | Manila - Location | 0001-01-01 | updated");
-            Assert.Contains("row 0: off | E-01 | Cruz | Ana | Manila - Location | 2026-02-03 | imported", host.Output);
+            Assert.Contains("row 0: off | E-01 | Cruz | Ana | Manila - Location | 2026-02-03 | imported, new", host.Output);
         }
 
         [Fact]

@@ -161,14 +161,14 @@ namespace MelvaRix.Tests
         {
             using var host = Audits(db => { });
             var csv = Path.Combine(host.Home, "audits.csv");
-            File.WriteAllText(csv, "AssetAuditID;Location;Branch;BranchArea;Remarks;IsOpen\n;Manila - Location;Tagify Default - Branch;;Imported one;yes\n"
-                + ";Nowhere;Tagify Default - Branch;;Bad place;yes\n;Manila - Location;Tagify Default - Branch;Tagify Default - BranchArea;Imported two;no\n");
+            File.WriteAllText(csv, "AssetAuditID;Location;Branch;BranchArea;Remarks;IsOpen\n;Manila - Location;Tagify Default - Branch;;Imported one;yes\n;Manila - Location;Tagify Default - Branch;;Short\n"
+                + ";Nowhere;Tagify Default - Branch;;Bad place;yes\n;Manila - Location;Tagify Default - Branch;Tagify Default - BranchArea;Imported two, closed;no\n");
             host.Do("tap Import", "=== Import Audits (");
             host.Do("tap Import", "File picker");
-            host.Do("answer " + csv, "Toast: Import finished. Success:2, Failed: 1");
-            host.WaitFor("label: Invalid: 1");
+            host.Do("answer " + csv, "Toast: Import finished. Success:2, Failed: 2");
+            host.WaitFor("label: Invalid: 2");
             host.Do("back", "Tagify Default - Branch | Imported one | tester");
-            Assert.Equal(new[] { ("Imported one", true, (int?)0), ("Imported two", false, 1) },
+            Assert.Equal(new[] { ("Imported one", true, (int?)0), ("Imported two, closed", false, 1) },
                 Read(host, db => db.Table<TblAssetAudit>().ToList()).Select(a => (a.Remarks, a.IsOpen, a.BranchAreaID)));
         }
 

@@ -153,6 +153,9 @@ namespace MelvaRix.Tests
         [InlineData("Location", "Head Office | updated", "ID,Location,Description", "1,Head Office,updated", "9,Missing,none")]
         [InlineData("Branch", "South | Manila - Location", "BranchID,Location,Branch,Description", ",Manila - Location,North,n", ",Nowhere,Ghost,g", ",Manila - Location,South,s")]
         [InlineData("BranchArea", "Porch | Tagify Default - Branch", "ID,Branch,Area,Description", ",Tagify Default - Branch,Hall,h", ",No Such Branch,Ghost,g", ",Tagify Default - Branch,Porch,p")]
+        [InlineData("Location", "Head Office | updated, today", "ID;Location;Description", "9;Short", "1;Head Office;updated, today")]
+        [InlineData("Branch", "West | Manila - Location | Main, ground", "BranchID;Location;Branch;Description", ";Manila - Location;Short", ";Manila - Location;West;Main, ground")]
+        [InlineData("BranchArea", "Hall | Tagify Default - Branch | Manila - Location | Ground, east", "ID;Branch;Area;Description", ";Tagify Default - Branch;Short", ";Tagify Default - Branch;Hall;Ground, east")]
         public void Import_CancelsWithoutAFileSavesRowsAndCountsTheRejected(string tile, string first, params string[] lines)
         {
             using var host = HostDriver.LoggedIn();

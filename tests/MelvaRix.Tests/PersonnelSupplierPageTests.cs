@@ -202,6 +202,8 @@ namespace MelvaRix.Tests
         [Theory]
         [InlineData("Personnel", "ID;EmployeeNo;LastName;FirstName;PhoneNo;MobileNo;Email;InService;Location", ";P-1;Lim;Al;1;2;a@x;yes;Manila - Location", ";P-2;Tan;Bo;;;;no;Nowhere", ";P-3;Go;Cy;;;;no;manila - location", "row 0: off | P-3 | Go : Cy | Manila - Location | In service: False")]
         [InlineData("Supplier", "ID;Company;Contact;Mobile;Phone;Email;Unit;Street;City", ";Acme;Al;1;2;a@x;U;S;Cebu", ";ACME;Bo;;;;;;Davao", ";Bolt;Cy;;;;;;Iloilo", "row 0: off | Bolt | Cy | Iloilo")]
+        [InlineData("Personnel", "ID;EmployeeNo;LastName;FirstName;PhoneNo;MobileNo;Email;InService;Location", ";P-1;Lim;Al;1;2;a@x;yes;Manila - Location", ";P-2;Tan;Bo;;;;no", ";P-3;Go, Jr;Cy;;;;no;manila - location", "row 0: off | P-3 | Go, Jr : Cy | Manila - Location | In service: False")]
+        [InlineData("Supplier", "ID;Company;Contact;Mobile;Phone;Email;Unit;Street;City", ";Acme;Al;1;2;a@x;U;S;Cebu", ";Short;Bo", ";Bolt, Inc;Cy;;;;;;Iloilo", "row 0: off | Bolt, Inc | Cy | Iloilo")]
         public void Import_SavesTheGoodRowsAndCountsTheRejected(string tile, string head, string good, string bad, string good2, string shown)
         {
             using var host = HostDriver.LoggedIn();

@@ -82,7 +82,8 @@ namespace MelvaRix.ViewModels.AssetCondition.Modal {
                                     var regexSemicolon = lines[i].Trim();
                                     if (regexSemicolon != ";;" && !string.IsNullOrWhiteSpace(regexSemicolon))
                                     {
-                                        var values = lines[i].Replace(",", ";").Split(';');
+                                        var values = lines[i].Split(lines[i].Contains(';') ? ';' : ',');
+                                        if (values.Length < 3) continue;
                                         if (int.TryParse(values[0], out assetConditionID))
                                         {
                                             conditionID = assetConditionID;

@@ -83,7 +83,8 @@ namespace MelvaRix.ViewModels.AssetList.Modal
                                 }
 
 
-                                    var values = lines[i].Replace(",", ";").Split(';');
+                                    var values = lines[i].Split(lines[i].Contains(';') ? ';' : ',');
+                                    if (values.Length < 13) continue;
 
                                 if (int.TryParse(values[0], out int parsed))
                                 {

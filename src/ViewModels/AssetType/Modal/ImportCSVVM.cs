@@ -86,7 +86,8 @@ namespace MelvaRix.ViewModels.AssetType.Modal
 
                                     if (lines[i].Trim() != ";;" && !string.IsNullOrWhiteSpace(lines[i].Trim()))
                                     {
-                                        string[] values = lines[i].Replace(",", ";").Split(';');
+                                        string[] values = lines[i].Split(lines[i].Contains(';') ? ';' : ',');
+                                        if (values.Length < 3) continue;
 
                                         //check if csv didn't have configured format but still supported.
                                         if (!Int32.TryParse(values[0], out lastID))

@@ -84,7 +84,8 @@ namespace MelvaRix.ViewModels.Branch.Modal
 
                                 var branchID = 0;
 
-                                var values = lines[x].Replace(",", ";").Split(';');
+                                var values = lines[x].Split(lines[x].Contains(';') ? ';' : ',');
+                                if (values.Length < 4) continue;
 
                                 // this will try to parse BranchID,
                                 // if not then it will just ignore and use the automated autoincrement

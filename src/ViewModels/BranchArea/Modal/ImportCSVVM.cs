@@ -72,7 +72,8 @@ namespace MelvaRix.ViewModels.BranchArea.Modal
                                     var line = lines[i].Trim();
                                     if (line != ";;" && !string.IsNullOrWhiteSpace(line))
                                     {
-                                        string[] values = lines[i].Replace(",", ";").Split(';');
+                                        string[] values = lines[i].Split(lines[i].Contains(';') ? ';' : ',');
+                                        if (values.Length < 4) continue;
                                         if (!int.TryParse(values[0], out branchAreaID))
                                         {
                                             var isFull = await _branchAreaDA.IsLimitReached();

@@ -78,7 +78,8 @@ namespace MelvaRix.ViewModels.Location.Modal
                                 var line = lines[i];
                                 if (line.Trim() != ";;" && !string.IsNullOrWhiteSpace(line.Trim()))
                                 {
-                                    var values = lines[i].Replace(",", ";").Split(';');
+                                    var values = lines[i].Split(lines[i].Contains(';') ? ';' : ',');
+                                    if (values.Length < 3) continue;
                                     int val = 0;
                                     if (int.TryParse(values[0], out val))
                                     {

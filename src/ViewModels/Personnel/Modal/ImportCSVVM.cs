@@ -83,7 +83,8 @@ namespace MelvaRix.ViewModels.Personnel.Modal
                                 var checker = lines[i].Trim();
                                 if (checker != ";;" && !string.IsNullOrWhiteSpace(checker))
                                 {
-                                    var columns = lines[i].Replace(",", ";").Split(';');
+                                    var columns = lines[i].Split(lines[i].Contains(';') ? ';' : ',');
+                                    if (columns.Length < 9) continue;
                                     if (int.TryParse(columns[0], out personnelIntID))
                                     {
                                         personnelID = personnelIntID;

@@ -70,7 +70,8 @@ namespace MelvaRix.ViewModels.Supplier.Modal
                                 var line = lines[i].Trim();
                                 if (line != ";;" && !string.IsNullOrWhiteSpace(line))
                                 {
-                                    var values = lines[i].Replace(",", ";").Split(';');
+                                    var values = lines[i].Split(lines[i].Contains(';') ? ';' : ',');
+                                    if (values.Length < 9) continue;
                                     if (int.TryParse(values[0], out parsedSupplierID))
                                     {
                                         supplierID = parsedSupplierID;

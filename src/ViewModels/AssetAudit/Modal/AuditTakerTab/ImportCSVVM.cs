@@ -82,7 +82,8 @@ namespace MelvaRix.ViewModels.AssetAudit.Modal.AuditTakerTab
 
                                 if (empty_checker != ";;" && !string.IsNullOrWhiteSpace(empty_checker))
                                 {
-                                    var values = lines[i].Replace(",", ";").Split(';');
+                                    var values = lines[i].Split(lines[i].Contains(';') ? ';' : ',');
+                                    if (values.Length < 6) continue;
 
                                     if (int.TryParse(values[0], out _conv))
                                     {

@@ -85,7 +85,8 @@ namespace MelvaRix.ViewModels.Assignment.Modal.AssigneeTab
                                 var row = lines[i].Trim();
                                 if (row != ";;" && !string.IsNullOrWhiteSpace(row))
                                 {
-                                    string[] values = lines[i].Replace(",", ";").Split(';');
+                                    string[] values = lines[i].Split(lines[i].Contains(';') ? ';' : ',');
+                                    if (values.Length < 5) continue;
 
                                     if (int.TryParse(values[0], out var _assigneeID))
                                         assigneeID = _assigneeID;
