@@ -144,19 +144,25 @@ namespace MelvaRix.Tests
         [Fact]
         public void ImportAssignments_ReadsTheAssigneesThenTheirItems()
         {
-            using var host = Management(Assets);
+            using var host = Management(db =>
+            {
+                Assets(db);
+                db.Insert(new TblPersonnel { EmployeeNo = "E-2", LocationID = 1 });
+            });
             host.Do("pick Picker1 Assignments");
             host.Do("tap Import", "=== Import Assignments (ImportCSV)");
             host.Do("tap Import", "Disabled Import");
             host.Do("tap Multiple", "radio RbtMultiple: on");
-            var file = Xlsx(host, new[] { Assignees, new[] { "", "Default-001", "desk set", "2024-05-01", "yes" } },
-                new[] { Items, new[] { "", "7", "1", "laptop", "no", "" }, new[] { "", "7", "2", "printer", "no", "" }, new[] { "", "", "2", "no parent", "no", "" } });
+            // Each item row names its assignee's AssetAssignID (1 and 2: the ids the two new assignees get).
+            var file = Xlsx(host, new[] { Assignees, new[] { "", "Default-001", "desk set", "2024-05-01", "yes" }, new[] { "", "E-2", "second", "2024-05-02", "yes" } },
+                new[] { Items, new[] { "", "1", "1", "laptop", "no", "" }, new[] { "", "1", "2", "printer", "no", "" }, new[] { "", "2", "1", "spare", "no", "" }, new[] { "", "", "2", "no parent", "no", "" } });
             host.Do("tap Import", "File picker");
-            Assert.Contains("Valid details: 2", host.Do("answer " + file, "Invalid details: 1"));
+            Assert.Contains("Valid details: 3", host.Do("answer " + file, "Invalid details: 1"));
             using var db = new SQLiteConnection(host.Database);
-            var assign = db.Table<TblAssetAssign>().Single();
+            var assign = db.Table<TblAssetAssign>().First(a => a.PersonnelID == 1);
             Assert.Equal((1, "desk set", new DateTime(2024, 5, 1), true), (assign.PersonnelID, assign.Remarks, assign.AssignDate, assign.IsOpen));
             Assert.Equal(new[] { "1:laptop", "2:printer" }, db.Table<TblAssetAssignDetails>().Where(d => d.AssetAssignID == assign.AssetAssignID).ToList().Select(d => $"{d.AssetID}:{d.Remarks}").ToArray());
+            Assert.Equal("spare", db.Table<TblAssetAssignDetails>().Single(d => d.AssetAssignID != assign.AssetAssignID).Remarks);
         }
 
         [Fact]
@@ -181,6 +187,11 @@ namespace MelvaRix.Tests
             var assign = db.Table<TblAssetAssign>().Single();
             Assert.Equal("one", assign.Remarks);
             Assert.Equal(assign.AssetAssignID, db.Table<TblAssetAssignDetails>().Single().AssetAssignID);
+            // An item row with its own id and the assignee's id updates that item.
+            file = Xlsx(host, new[] { Assignees, new[] { "1", "Default-001", "one", "2024-05-01", "yes" } }, new[] { Items, new[] { "1", "1", "2", "printer", "no", "" } });
+            host.Do("tap Import", "File picker");
+            host.Do("answer " + file, "Toast: Import finished");
+            Assert.Equal("2:printer", db.Table<TblAssetAssignDetails>().ToList().Select(d => $"{d.AssetID}:{d.Remarks}").Single());
         }
 
         [Fact]

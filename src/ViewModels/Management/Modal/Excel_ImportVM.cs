@@ -379,13 +379,8 @@ namespace MelvaRix.ViewModels.Management.Modal
 
                                 if (IsSingle)
                                 {
-                                    if (primaryID > 0)
+                                    if (primaryID > 0 && old_parentID != parentID)
                                     {
-                                        if (old_parentID == parentID)
-                                        {
-                                            continue;
-                                        }
-
                                         InvalidRecordDetails++;
                                         var _logsimportassigndetails = new TblLogs()
                                         {
@@ -414,7 +409,7 @@ namespace MelvaRix.ViewModels.Management.Modal
                                     continue;
                                 }
 
-                                bool IsLimitReached = await _assignedItemsDA.IsLimitReached(ParentID);
+                                bool IsLimitReached = await _assignedItemsDA.IsLimitReached(IsSingle ? ParentID : old_parentID);
 
                                 if (IsLimitReached)
                                 {
@@ -436,7 +431,7 @@ namespace MelvaRix.ViewModels.Management.Modal
                                 var data2 = new TblAssetAssignDetails()
                                 {
                                     AssetAssignDetailsID = primaryID,
-                                    AssetAssignID = ParentID,
+                                    AssetAssignID = IsSingle ? ParentID : old_parentID,
                                     AssetID = assetID,
                                     Remarks = GetCellValue(doc, row, "D"),
                                     IsReturn = isReturn,
