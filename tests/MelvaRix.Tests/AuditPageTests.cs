@@ -295,7 +295,8 @@ namespace MelvaRix.Tests
             host.Do("back", "row 1: MR020");
             host.Do("tap Submit", "Alert: Limit Notice | Current limit for this module has been reached! Remove some records of this auditor to add more. Saved:1, failed: 1");
             Assert.Equal(10, Read(host, db => db.Table<TblAssetAuditDetails>().Count()));
-            host.Do("answer Ok");
+            host.Do("answer Ok", "list\n  row 0: MR020 | Asset MR020 | Matched | Seen: 1 | [Remove]\nbutton: [Clear]");
+            host.Do("back", "=== Audit List (");
             host.Do("tab Audits", "=== Audits (");
             host.Do("check OpenSwitch off", "| Closed |");
             Open(host, 0, "=== Audit List (");

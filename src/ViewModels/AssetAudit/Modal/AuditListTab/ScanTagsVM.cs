@@ -101,6 +101,18 @@ namespace MelvaRix.ViewModels.AssetAudit.Modal.AuditListTab
                     success += 1;
                 }
 
+                if (success < ScannedTags.Count)
+                {
+                    // The limit stopped the loop: the saved tags leave the list, the unsaved stay on this page.
+                    for (int i = 0; i < success; i++)
+                    {
+                        TagDictionary.Remove(ScannedTags[0].TrackingID.ToLower());
+                        ScannedTags.RemoveAt(0);
+                    }
+                    Toaster.PopModal();
+                    return;
+                }
+
                 ScannedTags.Clear();
                 TagDictionary.Clear();
                 Toaster.ModalPopper(2);
