@@ -19,6 +19,7 @@ public partial class AuditInfo : ContentPage
     {
         InitializeComponent();
 
+        _vm.CurrentSelectedData = data;
         BindingContext = _vm;
         PageBody.BackgroundColor = Color.FromRgba(0, 0, 0, 0.42);
     }
