@@ -39,11 +39,13 @@ namespace MelvaRix.ViewModels.Login
 
         private async void LoginUser(object obj)
         {
+            bool loaderShown = false;
             try
             {
                 if (Username.Replace(" ", "").Length > 0 && Password.Replace(" ", "").Length > 0)
                 {
                     Toaster.LoaderPop();
+                    loaderShown = true;
 
                     var (isSuccess, primaryID) = await _userAccountDA.CheckCredentials(Username, Password);
 
@@ -75,6 +77,11 @@ namespace MelvaRix.ViewModels.Login
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                Toaster.ShowToast($"Error: {ex.Message}");
+                if (loaderShown)
+                {
+                    Toaster.PopModal();
+                }
             }
         }
 

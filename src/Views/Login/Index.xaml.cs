@@ -36,8 +36,21 @@ namespace MelvaRix.Views.Login
             {
                 Utilities.Toaster.LoaderPop();
                 _restoreDA = new RestoreDefaultDA();
-                if(await _restoreDA.RestoreDefaults())
+                try
                 {
+                    if(await _restoreDA.RestoreDefaults())
+                    {
+                        Utilities.Toaster.PopModal();
+                    }
+                    else
+                    {
+                        Utilities.Toaster.ShowToast("Failed!");
+                        Utilities.Toaster.PopModal();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Utilities.Toaster.ShowToast($"Error: {ex.Message}");
                     Utilities.Toaster.PopModal();
                 }
             }
