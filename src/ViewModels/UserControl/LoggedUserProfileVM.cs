@@ -83,6 +83,7 @@ namespace MelvaRix.ViewModels.UserControl
             catch (Exception ex)
             {
                 Toaster.ShowToast($"Error: {ex.Message}");
+                Toaster.PopModal();
             }
         }
     }
