@@ -1,9 +1,17 @@
 // The Asset List tile: the list, filter, register and edit with the Select modals, delete, import, the readers
 // (chosen in Settings) and the camera; and the rules those jobs rest on.
+using System;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
+using MelvaRix.DatabaseHelper;
 using MelvaRix.Models.Tables;
+using MelvaRix.Utilities;
+using MelvaRix.ViewModels.AssetList.Modal;
+using MelvaRix.Views.AssetList.Modal;
 using SQLite;
+using Xamarin.Forms;
 using Xunit;
 
 namespace MelvaRix.Tests
@@ -286,6 +294,47 @@ namespace MelvaRix.Tests
             host.Do("check CheckBoxExit on");
             host.Do("camera CAM-2", "=== Register with Reader (");
             host.WaitFor("row 0: CAM-2 | New Asset");
+        }
+    }
+
+    /// <summary>The grid edit and about modals in-process: no page opens grid edit, and the Host has no pinch.</summary>
+    [Collection("Data")]
+    public class AssetListModalTests
+    {
+        private static async Task Until(Func<bool> state)
+        {
+            var until = DateTime.Now.AddSeconds(30);
+            while (!state())
+            {
+                Assert.True(DateTime.Now < until, "The state was not reached in 30 s");
+                await Task.Delay(20);
+            }
+        }
+
+        [Fact]
+        public async Task GridEdit_OpenedAgainListsEachColumnOnce()
+        {
+            CurrentUser._CurrentUser.First_App_Install = false;
+            DependencyService.Register<TblAssetListDA>();
+            var columns = (await new TblAssetListDA().GetColumnNamesAsync()).Count;
+            var added = 0;
+            var vm = new GridEditVM();
+            vm.TblColumns.CollectionChanged += (sender, e) => added += e.Action == NotifyCollectionChangedAction.Add ? 1 : 0;
+            Device.BeginInvokeOnMainThread(vm.GetAssetListColumn);
+            await Until(() => added == columns);
+            Device.BeginInvokeOnMainThread(new GridEditVM().GetAssetListColumn);
+            await Until(() => added == 2 * columns);
+            Assert.Equal(columns, vm.TblColumns.Count);
+        }
+
+        [Fact]
+        public async Task About_PinchZoomsTheInfoImage()
+        {
+            var image = new Assetlist_about().FindByName<Image>("InfoImage");
+            var pinch = (PinchGestureRecognizer)image.GestureRecognizers.Single();
+            pinch.SendPinchStarted(image, Point.Zero);
+            pinch.SendPinch(image, 2, Point.Zero);
+            await Until(() => image.Scale == 2);
         }
     }
 }

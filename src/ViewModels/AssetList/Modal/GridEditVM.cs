@@ -29,6 +29,7 @@ namespace MelvaRix.ViewModels.AssetList.Modal
         public async void GetAssetListColumn()
         {
             var columns = await _tblassetListDA.GetColumnNamesAsync();
+            TblColumns.Clear();
             foreach (var col in columns)
             {
                 TblColumns col1 = new TblColumns

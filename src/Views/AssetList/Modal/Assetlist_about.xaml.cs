@@ -27,8 +27,8 @@ namespace MelvaRix.Views.AssetList.Modal
             }
         }
 
-        private double currentScale = 0;
-        private double startScale = 0;
+        private double currentScale = 1;
+        private double startScale = 1;
 
         private async void OnPinchUpdated(object sender, PinchGestureUpdatedEventArgs e)
         {
