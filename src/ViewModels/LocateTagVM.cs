@@ -72,7 +72,10 @@ namespace MelvaRix.ViewModels
 
         public override void TagReadEvent(Com.Zebra.Rfid.Api3.TagData[] tags)
         {
-            TagSeen(tags[0].TagID, tags[0].PeakRSSI);
+            foreach (var tag in tags)
+            {
+                TagSeen(tag.TagID, tag.PeakRSSI);
+            }
         }
 
         public override void RFIDScan(object sender, DataOutputEvents c_status)

@@ -565,14 +565,14 @@ namespace MelvaRix.ViewModels.AssetList.Modal
 
         public override async void TagReadEvent(Com.Zebra.Rfid.Api3.TagData[] myTags)
         {
-            if (myTags != null)
+            foreach (var myTag in myTags ?? new Com.Zebra.Rfid.Api3.TagData[0])
             {
-                Console.WriteLine("TagData: " + myTags[0].TagID);
-                if (myTags[0].TagID != null)
+                Console.WriteLine("TagData: " + myTag.TagID);
+                if (myTag.TagID != null)
                 {
                     try
                     {
-                        string ascii = HexAsciiConverter.HextoAscii(myTags[0].TagID);
+                        string ascii = HexAsciiConverter.HextoAscii(myTag.TagID);
 
                         await TagsEvaluator(ascii);
                     }
@@ -581,12 +581,12 @@ namespace MelvaRix.ViewModels.AssetList.Modal
                         Console.WriteLine(ex.Message);
                     }
                 }
-                if (myTags[0].OpCode == Com.Zebra.Rfid.Api3.ACCESS_OPERATION_CODE.AccessOperationRead &&
-                myTags[0].OpStatus == Com.Zebra.Rfid.Api3.ACCESS_OPERATION_STATUS.AccessSuccess)
+                if (myTag.OpCode == Com.Zebra.Rfid.Api3.ACCESS_OPERATION_CODE.AccessOperationRead &&
+                myTag.OpStatus == Com.Zebra.Rfid.Api3.ACCESS_OPERATION_STATUS.AccessSuccess)
                 {
-                    if (myTags[0].MemoryBankData.Length > 0)
+                    if (myTag.MemoryBankData.Length > 0)
                     {
-                        Console.Out.WriteLine(" Mem Bank Data " + myTags[0].MemoryBankData);
+                        Console.Out.WriteLine(" Mem Bank Data " + myTag.MemoryBankData);
                     }
                 }
             }

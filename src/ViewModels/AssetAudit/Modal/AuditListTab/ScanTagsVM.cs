@@ -595,11 +595,11 @@ namespace MelvaRix.ViewModels.AssetAudit.Modal.AuditListTab
 
         public override async void TagReadEvent(Com.Zebra.Rfid.Api3.TagData[] myTags)
         {
-            if (myTags != null)
+            foreach (var myTag in myTags ?? new Com.Zebra.Rfid.Api3.TagData[0])
             {
-                Console.WriteLine("TagData: " + myTags[0].TagID);
+                Console.WriteLine("TagData: " + myTag.TagID);
 
-                string tagid = myTags[0].TagID;
+                string tagid = myTag.TagID;
                 if (tagid != null)
                 {
                     try
@@ -613,12 +613,12 @@ namespace MelvaRix.ViewModels.AssetAudit.Modal.AuditListTab
                     }
                 }
 
-                if (myTags[0].OpCode == Com.Zebra.Rfid.Api3.ACCESS_OPERATION_CODE.AccessOperationRead &&
-                    myTags[0].OpStatus == Com.Zebra.Rfid.Api3.ACCESS_OPERATION_STATUS.AccessSuccess)
+                if (myTag.OpCode == Com.Zebra.Rfid.Api3.ACCESS_OPERATION_CODE.AccessOperationRead &&
+                    myTag.OpStatus == Com.Zebra.Rfid.Api3.ACCESS_OPERATION_STATUS.AccessSuccess)
                 {
-                    if (myTags[0].MemoryBankData.Length > 0)
+                    if (myTag.MemoryBankData.Length > 0)
                     {
-                        Console.Out.WriteLine(" Mem Bank Data " + myTags[0].MemoryBankData);
+                        Console.Out.WriteLine(" Mem Bank Data " + myTag.MemoryBankData);
                     }
                 }
             }
