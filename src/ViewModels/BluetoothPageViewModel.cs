@@ -42,13 +42,14 @@ namespace MelvaRix.ViewModels
             }
         }
 
-        public async void ScanForDevices()
+        public async Task ScanForDevices()
         {
             if (!_isScanning)
             {
+                _isScanning = true;
                 Devices.Clear();
                 await _adapter.StartScanningForDevicesAsync();
-                _isScanning = true;
+                _isScanning = false;
             }
         }
 
@@ -91,7 +92,7 @@ namespace MelvaRix.ViewModels
         public async void ConnectDevice()
         {
             Console.WriteLine("Scanning for Bluetooth devices...");
-            ScanForDevices();
+            await ScanForDevices();
             Console.WriteLine("Available devices:");
 
             foreach (var device in Devices)

@@ -86,6 +86,21 @@ namespace MelvaRix.Tests
         }
 
         [Fact]
+        public async Task Bluetooth_ConnectDeviceConnectsADeviceTheScanFound()
+        {
+            var adapter = CrossBluetoothLE.Current.Adapter;
+            var found = new TaskCompletionSource<bool>();
+            var connected = new TaskCompletionSource<string>();
+            adapter.DeviceDiscovered += (sender, e) => found.TrySetResult(true);
+            adapter.DeviceConnected += (sender, e) => connected.TrySetResult(e.Device.Name);
+            // The page's own scan finds the reader first; connecting then uses what it found.
+            var page = await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => new BluetoothPageViewModel());
+            await Within(found);
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(page.ConnectDevice);
+            Assert.Equal("CS108Reader123456", await Within(connected));
+        }
+
+        [Fact]
         public async Task DataWedge_BarcodeReachesDWScannerOnlyWhileEnabled()
         {
             DataWedge.Start(Android.App.Application.Context);
