@@ -37,8 +37,9 @@ namespace MelvaRix.ViewModels
         /// <summary>
         /// Maps the raw hex EPC string to the list position it was given when added. Add throws on
         /// a duplicate key, and AddOrUpdateTagData relies on that to tell a new tag from a repeat.
+        /// Static, as the list it indexes is.
         /// </summary>
-        private SortedDictionary<string, int> TagInfoListSpeedup = new SortedDictionary<string, int>();
+        private static SortedDictionary<string, int> TagInfoListSpeedup = new SortedDictionary<string, int>();
         /// <summary>
         /// Static, so every instance of this view model shares the same list until
         /// RefreshCollectionCommand or the setter replaces it.
@@ -475,8 +476,8 @@ namespace MelvaRix.ViewModels
         }
         /// <summary>
         /// Barcodes are matched by comparing the decoded text with each row's EPC text, stopping at
-        /// the first match. New barcodes are always appended, whatever RFID_NewTagLocation says,
-        /// and are not entered in the index dictionary.
+        /// the first match. New barcodes go where new tags go (to the top with RFID_NewTagLocation),
+        /// which keeps the tag positions in the index dictionary right; barcodes are not entered in it.
         /// </summary>
         private void AddOrUpdateBarcodeData(DecodeMessage decodeInfo)
         {
@@ -501,7 +502,7 @@ namespace MelvaRix.ViewModels
                         EPC = decodeInfo.pchMessage,
                         Count = 1
                     };
-                    TagInfoList.Add(item);
+                    TagInfoList.Insert(CSLConfig._config.RFID_NewTagLocation ? 0 : TagInfoList.Count, item);
                 }
             }
         }

@@ -1,5 +1,6 @@
 // What each stand-in reader reads reaches the app's own reader classes and handlers.
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using MelvaRix.Config;
 using MelvaRix.Config.CPL;
@@ -98,6 +99,35 @@ namespace MelvaRix.Tests
             await Within(found);
             Xamarin.Forms.Device.BeginInvokeOnMainThread(page.ConnectDevice);
             Assert.Equal("CS108Reader123456", await Within(connected));
+        }
+
+        [Fact]
+        public async Task Csl_InventoryCountsARepeatTagOnItsOwnRowWithNewRowsOnTop()
+        {
+            Xamarin.Forms.DependencyService.Register<MelvaRix.Interface.ISystemSound, Talrarex.Droid.CSLReaderSound>();
+            CSLConfig._config.RFID_NewTagLocation = true;
+            var first = new InventoryPageViewModel();
+            async Task Rows(params string[] expected)
+            {
+                var until = DateTime.Now.AddSeconds(30);
+                string[] rows;
+                while (!(rows = await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => first.TagInfoList.Select(r => r.EPC + ":" + r.Count).OrderBy(r => r).ToArray())).SequenceEqual(expected) && DateTime.Now < until)
+                {
+                    await Task.Delay(20);
+                }
+                Assert.Equal(expected, rows);
+            }
+            void Tag(InventoryPageViewModel page, string epc) => page.TagInventoryEvent(null, new CSLibrary.Events.OnAsyncCallbackEventArgs(CSLibrary.Constants.CallbackType.TAG_RANDOM, new CSLibrary.Structures.TagCallbackInfo { epc = new CSLibrary.Structures.S_EPC(epc), Bank1Data = new ushort[0], Bank2Data = new ushort[0] }));
+            Tag(first, "41");
+            await Rows("A:1");
+            first.Linkage_CaptureCompleted(null, new CSLibrary.Barcode.BarcodeEventArgs(CSLibrary.Barcode.Constants.MessageType.DEC_MSG, new CSLibrary.Barcode.Structures.DecodeMessage { pchMessage = "X" }));
+            await Rows("A:1", "X:1");
+            // A second page shares the list.
+            var second = new InventoryPageViewModel();
+            Tag(second, "42");
+            await Rows("A:1", "B:1", "X:1");
+            Tag(second, "41");
+            await Rows("A:2", "B:1", "X:1");
         }
 
         [Fact]
