@@ -48,7 +48,7 @@ namespace MelvaRix.Config.CPL
 
         /// <summary>
         /// This is static, so every instance shares the manager that the latest GunConnection call
-        /// created.
+        /// created, or that a mode took again after RFIDMode(false) released it (null between).
         /// </summary>
         public static RfidManager _rfid_manager { get; private set; }
         static ReaderManager _barcode_manager;
@@ -212,6 +212,7 @@ namespace MelvaRix.Config.CPL
                         _context.UnregisterReceiver(_barcode_receiver);
                         _is_barcode_receiver_registered = false;
                         _barcode_manager.Release();
+                        _barcode_manager = null;
                     }
                 }
             }
@@ -239,6 +240,9 @@ namespace MelvaRix.Config.CPL
                 filter.AddAction("com.cipherlab.barcodebaseapi.PASS_DATA_2_APP");
                 _context.RegisterReceiver(_barcode_receiver, filter);
                 _is_barcode_receiver_registered = true;
+                // A manager released by turning its mode off is taken again.
+                _barcode_manager ??= ReaderManager.InitInstance(_context);
+                _rfid_manager ??= RfidManager.InitInstance(_context);
 
                 await Task.Delay(1500);
 
@@ -279,6 +283,7 @@ namespace MelvaRix.Config.CPL
                         _context.UnregisterReceiver(_rfid_receiver);
                         _is_rfid_receiver_registered = false;
                         _rfid_manager.Release();
+                        _rfid_manager = null;
                     }
                 }
             }
@@ -301,6 +306,8 @@ namespace MelvaRix.Config.CPL
             {
                 try
                 {
+                    // A manager released by turning RFID mode off is taken again.
+                    _rfid_manager ??= RfidManager.InitInstance(_context);
                     // Set the switch mode to UHFRFIDReader
                     _rfid_manager.SetSwitchMode(SwitchMode.UHFRFIDReader);
 

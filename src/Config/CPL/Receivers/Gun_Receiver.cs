@@ -97,7 +97,7 @@ namespace MelvaRix.Config.CPL.Receivers
                     }
                 }
 
-                if (executed_count == 0)
+                if (executed_count > 0)
                 {
                     DeviceVoltageInfo dvfinfo = new DeviceVoltageInfo();
                     int resultCode = CipherLabImp._rfid_manager.GetBatteryLifePercent(dvfinfo);
