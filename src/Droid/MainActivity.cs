@@ -124,6 +124,12 @@ namespace MelvaRix.Droid
         {
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
             int denies = grantResults.Count(result => result != Permission.Granted);
+            if (requestCode == BLUETOOTH_PERMISSION_REQUEST_CODE)
+            {
+                _onRequestPermissionsResult?.Invoke(grantResults.Length > 0 && denies == 0);
+                _onRequestPermissionsResult = null;
+                return;
+            }
             Launcher(denies);
         }
         // Method to check and request Bluetooth permission
