@@ -1,5 +1,5 @@
 /*
- * Renders a Xamarin.Forms view into PNG bytes on Android. Inside Task.Run it finds or creates the
+ * Renders a Xamarin.Forms view into PNG bytes on Android. On the UI thread it finds or creates the
  * view's platform renderer. It then picks a size from the custom arguments, the laid-out size or
  * the requested size, in that order. Finally it lays the native view out at that size, draws it
  * into an ARGB bitmap and compresses the bitmap.
@@ -19,8 +19,8 @@ namespace MelvaRix.Utilities
     {
         public async Task<byte[]> Capture(VisualElement view, int customWidth = 0, int customHeight = 0)
         {
-            // Execute the capture on a worker thread
-            var imageBytes = await Task.Run(() =>
+            // Execute the capture on the UI thread, where Android views are made, laid out and drawn
+            var imageBytes = await Device.InvokeOnMainThreadAsync(() =>
             {
                 // A view that is already displayed has a renderer. A view that was never shown
                 // gets one built against the current activity and attached to it, so later calls
