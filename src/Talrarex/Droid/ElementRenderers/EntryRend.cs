@@ -26,6 +26,10 @@ namespace Talrarex.Droid.ElementRenderers
                     {
                         Control.BackgroundTintMode = PorterDuff.Mode.SrcAtop;
                     }
+
+                    // Focus goes to the inner text field, not to this renderer: the tint follows the entry's focus events.
+                    entry.Focused += (sender, args) => Control.BackgroundTintList = Android.Content.Res.ColorStateList.ValueOf(entry.FocusedColor.ToAndroid());
+                    entry.Unfocused += (sender, args) => Control.BackgroundTintList = Android.Content.Res.ColorStateList.ValueOf(Xamarin.Forms.Color.Gray.ToAndroid());
                 }
             }
         }
