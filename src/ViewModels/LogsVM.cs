@@ -57,7 +57,7 @@ namespace MelvaRix.ViewModels
         public ICommand OnPullRefreshCommand => new Command(OnPullLoadRecords);
         public ICommand ExportLogsCommand => new Command(ExportLogs);
         public ICommand ClearLogsCommand => new Command(ClearLogs);
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
 
             //Get the Total Record Count
@@ -105,10 +105,7 @@ namespace MelvaRix.ViewModels
                 await LoadRecords();
 
                 //--------------------> FOR PAGE COUNTERS / OFFSETS - Start
-                await Task.Run(() =>
-                {
-                    LoadPaginationComponents();
-                });
+                await LoadPaginationComponents();
                 //--------------------> FOR PAGE COUNTERS / OFFSETS - End
 
             }

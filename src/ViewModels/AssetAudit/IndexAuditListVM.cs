@@ -228,7 +228,7 @@ namespace MelvaRix.ViewModels.AssetAudit
         #endregion
 
         #region Loading
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
             if (CurrentSelectedTakerData != null)
             {
@@ -281,7 +281,7 @@ namespace MelvaRix.ViewModels.AssetAudit
                 CurrentPage = 1;
                 Offset = 0;
                 await LoadRecords();
-                await Task.Run(() => LoadPaginationComponents());
+                await LoadPaginationComponents();
             }
             catch (Exception ex)
             {

@@ -259,7 +259,7 @@ namespace MelvaRix.ViewModels.AssetAudit
              });
             
         }
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
             TotalAuditorCount = await _tblauditDA.GetTotalAuditorCount(ShowOpenRecords, SearchStr);
             Offset = 0;
@@ -311,10 +311,7 @@ namespace MelvaRix.ViewModels.AssetAudit
                 CurrentPage = 1;
                 Offset = 0;
                 await LoadRecords();
-                await Task.Run(() =>
-                {
-                    LoadPaginationComponents();
-                });
+                await LoadPaginationComponents();
 
 
             }

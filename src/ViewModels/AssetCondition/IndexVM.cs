@@ -166,7 +166,7 @@ namespace MelvaRix.ViewModels.AssetCondition
                 OnPullLoadRecords("Clear_Filter");
             });
         }
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
             TotalAssetConditionCount = await _tblAssetConditionDA.CountAssetConditionsFiltered(FilterProp);
             FilterProp.OffSet = 0;
@@ -231,10 +231,7 @@ namespace MelvaRix.ViewModels.AssetCondition
                 this.FilterProp.OffSet = 0;
                 await this.LoadRecords();
 
-                await Task.Run(() =>
-                {
-                    LoadPaginationComponents();
-                });
+                await LoadPaginationComponents();
 
             }
 

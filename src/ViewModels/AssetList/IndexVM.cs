@@ -292,7 +292,7 @@ namespace MelvaRix.ViewModels.AssetList
         #endregion
 
         #region METHODS
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
             try
             {
@@ -379,11 +379,7 @@ namespace MelvaRix.ViewModels.AssetList
                 await LoadRecords();
 
 
-                await Task.Run(() =>
-                {
-                    LoadPaginationComponents();
-
-                });
+                await LoadPaginationComponents();
 
 
 

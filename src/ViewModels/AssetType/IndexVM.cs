@@ -180,7 +180,7 @@ namespace MelvaRix.ViewModels.AssetType
             });
 
         }
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
             TotalAssetTypeCount = await _tblAssetTypeDA.CountAssetTypeFiltered(FilterProp);
 
@@ -255,10 +255,7 @@ namespace MelvaRix.ViewModels.AssetType
                 FilterProp.OffSet = 0;
                 await LoadRecords();
 
-                await Task.Run(() =>
-                {
-                    LoadPaginationComponents();
-                });
+                await LoadPaginationComponents();
             }
             catch (Exception ex)
             {

@@ -283,7 +283,7 @@ namespace MelvaRix.ViewModels.Assignment
 
         private ITblAssetAssignDetailsDA _tblassigneeDetailsDA = DependencyService.Get<ITblAssetAssignDetailsDA>();
 
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
             TotalAssigneeDetailsCount = await _tblassigneeDetailsDA.GetTotalAssigneeDetailsCount(CurrentSelectedAssignee.AssetAssignID, SearchStr);
 
@@ -343,10 +343,7 @@ namespace MelvaRix.ViewModels.Assignment
                 Offset = 0;
 
                 await LoadRecords();
-                await Task.Run(() =>
-                {
-                    LoadPaginationComponents();
-                });
+                await LoadPaginationComponents();
             }
             catch (Exception ex)
             {

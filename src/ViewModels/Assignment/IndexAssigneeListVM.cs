@@ -247,7 +247,7 @@ namespace MelvaRix.ViewModels.Assignment
             });
         }
 
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
             TotalAssigneeCount = await _tblassigneeDA.GetTotalAssigneeCount(ShowOpenRecords, SearchStr);
             Offset = 0;
@@ -290,10 +290,7 @@ namespace MelvaRix.ViewModels.Assignment
                 CurrentPage = 1;
                 Offset = 0;
                 await LoadRecords(null);
-                await Task.Run(() =>
-                {
-                    LoadPaginationComponents();
-                });
+                await LoadPaginationComponents();
             }
             catch (Exception ex)
             {

@@ -174,7 +174,7 @@ namespace MelvaRix.ViewModels.Branch
             });
         }
 
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
             try
             {
@@ -251,10 +251,7 @@ namespace MelvaRix.ViewModels.Branch
 
                 await LoadRecords();
 
-                await Task.Run(() =>
-                {
-                    LoadPaginationComponents();
-                });
+                await LoadPaginationComponents();
             }
             catch (Exception ex)
             {

@@ -180,7 +180,7 @@ namespace MelvaRix.ViewModels.BranchArea
             });
         }
 
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
             try
             {
@@ -258,10 +258,7 @@ namespace MelvaRix.ViewModels.BranchArea
                 // this will load records to the list
                 await LoadRecords();
                 // then this will automatic load the page component
-                await Task.Run(() =>
-                {
-                    LoadPaginationComponents();
-                });
+                await LoadPaginationComponents();
             }
             catch (Exception ex)
             {

@@ -142,7 +142,7 @@ namespace MelvaRix.ViewModels.Location
             Xamarin.Forms.MessagingCenter.Subscribe<FilterViewModel>(this, "FilterCollection", sender => OnPullLoadRecords());
             Xamarin.Forms.MessagingCenter.Subscribe<FilterViewModel>(this, "ClearFilter", sender => OnPullLoadRecords("Clear_Filter"));
         }
-        public async void LoadPaginationComponents()
+        public async System.Threading.Tasks.Task LoadPaginationComponents()
         {
             try
             {
@@ -202,7 +202,7 @@ namespace MelvaRix.ViewModels.Location
                 CurrentPage = 1;
                 FilterProp.OffSet = 0;
                 await LoadRecords();
-                await System.Threading.Tasks.Task.Run(() => LoadPaginationComponents());
+                await LoadPaginationComponents();
             }
             catch (Exception ex) { FailedMsg($"{this.GetType().Name} : {ex.Message}"); }
             IslistLoading = false;

@@ -117,7 +117,7 @@ namespace MelvaRix.ViewModels.Personnel
             });
         }
 
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
             try
             {
@@ -197,7 +197,7 @@ namespace MelvaRix.ViewModels.Personnel
                 CurrentPage = 1;
                 FilterProp.OffSet = 0;
                 await LoadRecords();
-                await Task.Run(() => LoadPaginationComponents());
+                await LoadPaginationComponents();
 
             }
             catch (Exception ex)

@@ -143,7 +143,7 @@ namespace MelvaRix.ViewModels.Supplier
 
         }
         #endregion
-        public async void LoadPaginationComponents()
+        public async System.Threading.Tasks.Task LoadPaginationComponents()
         {
             TotalSupplierCount = await _supplierDA.CountSuppliersFiltered(FilterProp);
             FilterProp.OffSet = 0;
@@ -197,10 +197,7 @@ namespace MelvaRix.ViewModels.Supplier
                 CurrentPage = 1;
                 FilterProp.OffSet = 0;
                 await LoadRecords();
-                await System.Threading.Tasks.Task.Run(() =>
-                {
-                    LoadPaginationComponents();
-                });
+                await LoadPaginationComponents();
             }
             catch (Exception ex)
             {

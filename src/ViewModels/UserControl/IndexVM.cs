@@ -212,7 +212,7 @@ namespace MelvaRix.ViewModels.UserControl
 
 
 
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
             TotalUsersCount = await _userAccDA.GetTotalUsersCount(SearchStr);
             Offset = 0;
@@ -294,10 +294,7 @@ namespace MelvaRix.ViewModels.UserControl
 
                 await LoadRecords();
 
-                await Task.Run(() =>
-                {
-                    LoadPaginationComponents();
-                });
+                await LoadPaginationComponents();
 
 
 

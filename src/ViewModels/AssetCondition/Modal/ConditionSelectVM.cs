@@ -144,10 +144,9 @@ namespace MelvaRix.ViewModels.AssetCondition.Modal
         public ICommand RefreshCommand => new Command(OnPullLoadRecords);
 
         /// <summary>
-        /// Because this is async void, callers cannot await it, so TotalPages and TotalOffsets may
-        /// update after the caller has moved on.
+        /// Callers await it, so TotalPages and TotalOffsets are set before the caller moves on.
         /// </summary>
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
             TotalAssetConditionCount = await _tblassetConditionDA.GetTotalAssetConditionCount(SearchStr);
             Offset = 0;
@@ -198,12 +197,8 @@ namespace MelvaRix.ViewModels.AssetCondition.Modal
                 CurrentPage = 1;
                 Offset = 0;
                 await LoadRecords();
-                // Task.Run returns once LoadPaginationComponents reaches its first await, not when
-                // the counts are set.
-                await Task.Run(() =>
-                {
-                    LoadPaginationComponents();
-                });
+                // Awaited on this context, so the counts are set before loading ends.
+                await LoadPaginationComponents();
             }
             catch (Exception ex)
             {

@@ -163,7 +163,7 @@ namespace MelvaRix.ViewModels.AssetType.Modal
         /// Counts the matches for the current SearchStr and resets Offset to 0. Both paging bounds
         /// come from this count.
         /// </summary>
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
             TotalLocationCount = await _tblassettypeDA.GetTotalAssetTypeCount(SearchStr);
             Offset = 0;
@@ -219,7 +219,7 @@ namespace MelvaRix.ViewModels.AssetType.Modal
                 await LoadRecords();
                 // The count is rebuilt after the first page is requested, so TotalOffsets matches
                 // the new SearchStr.
-                await Task.Run(() => LoadPaginationComponents());
+                await LoadPaginationComponents();
             }
             catch (Exception ex)
             {

@@ -197,7 +197,7 @@ namespace MelvaRix.ViewModels.Branch.Modal
         #region [PROCEDURE]
 
 
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
 
             // Counting with the same LocationID and SearchStr as LoadRecords keeps the page count
@@ -251,10 +251,9 @@ namespace MelvaRix.ViewModels.Branch.Modal
                 CurrentPage = 1;
                 Offset = 0;
                 await LoadRecords();
-                // Page numbers are rebuilt only after the first page has loaded. The work runs on
-                // a pool thread, and since LoadPaginationComponents returns void, this await does
-                // not wait for the count to finish.
-                await Task.Run(() => { LoadPaginationComponents(); });
+                // Page numbers are rebuilt only after the first page has loaded, and this await
+                // waits for the count to finish.
+                await LoadPaginationComponents();
             }
             catch (Exception ex)
             {

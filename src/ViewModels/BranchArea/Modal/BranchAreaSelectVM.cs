@@ -171,7 +171,7 @@ namespace MelvaRix.ViewModels.BranchArea.Modal
         #endregion
 
         #region methods
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
             TotalBranchAreaCount = await _tblBranchAreaDA.GetTotalBranchAreaCount(BranchID, SearchStr);
             Offset = 0;
@@ -220,10 +220,7 @@ namespace MelvaRix.ViewModels.BranchArea.Modal
                 Offset = 0;
                 await LoadRecords();
                 // find pages
-                await Task.Run(() =>
-                {
-                    LoadPaginationComponents();
-                });
+                await LoadPaginationComponents();
             }
             catch (Exception et)
             {

@@ -73,7 +73,7 @@ namespace MelvaRix.ViewModels.Location.Modal
         /// of the last page, which PageNavigator compares against before paging forward. It also
         /// sets the offset back to zero.
         /// </summary>
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
             TotalLocationCount = await _tblLocationDA.CountLocationsFiltered(FilterProp);
             FilterProp.OffSet = 0;
@@ -147,7 +147,7 @@ namespace MelvaRix.ViewModels.Location.Modal
                 await LoadRecords();
                 // Runs after the page load, because LoadPaginationComponents sets the offset back
                 // to zero itself.
-                await Task.Run(() => LoadPaginationComponents());
+                await LoadPaginationComponents();
             }
             catch (Exception ex)
             {

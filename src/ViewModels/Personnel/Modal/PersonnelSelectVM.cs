@@ -115,10 +115,9 @@ namespace MelvaRix.ViewModels.Personnel.Modal
 
         #region Paginator
         /// <summary>
-        /// Async void: callers cannot await it, and it returns at the count query while the rest
-        /// finishes later. It also puts Offset back to zero.
+        /// Callers await it, so the page count is set before they go on. It also puts Offset back to zero.
         /// </summary>
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
             TotalPersonnelCount = await this._tblpersonnelDA.GetTotalPersonnelCount(this.SearchStr);
             this.Offset = 0;
@@ -183,9 +182,8 @@ namespace MelvaRix.ViewModels.Personnel.Modal
                 this.CurrentPage = 1;
                 this.Offset = 0;
                 await LoadRecords();
-                // The await here ends once LoadPaginationComponents reaches its first await, so
-                // the page count can arrive after the list and after IslistLoading is cleared.
-                await Task.Run(() => { LoadPaginationComponents(); });
+                // The page count is set before IslistLoading is cleared.
+                await LoadPaginationComponents();
             }
             catch (Exception e)
             {

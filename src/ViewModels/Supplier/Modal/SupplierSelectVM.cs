@@ -202,7 +202,7 @@ namespace MelvaRix.ViewModels.Supplier.Modal
                 return new Command(OnPullLoadRecords);
             }
         }
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
 
             // Counts with the same SearchStr that LoadRecords uses, so the number of pages matches
@@ -271,12 +271,8 @@ namespace MelvaRix.ViewModels.Supplier.Modal
                 // The page fetch runs after Offset is reset to 0, so the list always shows the
                 // first page of the new filter.
                 await this.LoadRecords();
-                // LoadPaginationComponents is async void, so this awaits only its start;
-                // TotalPages and TotalOffsets may be set after this method has returned.
-                await Task.Run(() =>
-                {
-                    this.LoadPaginationComponents();
-                });
+                // TotalPages and TotalOffsets are set before this method returns.
+                await this.LoadPaginationComponents();
             }
             catch (Exception err)
             {

@@ -177,7 +177,7 @@ namespace MelvaRix.ViewModels.AssetAudit.Modal.AuditListTab
             return true;
         }
 
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
             TotalMissing = await _tbltakerDetailsDA.GetMissingAssetsTotal(CurrentSelectedTakerData.AssetAuditID, CurrentSelectedTakerData.LocationID, CurrentSelectedTakerData.BranchID, CurrentSelectedTakerData.BranchAreaID);
             MissingDescription = $"Missing: {TotalMissing:N0}";
@@ -198,7 +198,7 @@ namespace MelvaRix.ViewModels.AssetAudit.Modal.AuditListTab
                 CurrentPage = 1;
                 Offset = 0;
                 await LoadRecords();   //offset should also be reset first
-                await Task.Run(() => { LoadPaginationComponents(); });
+                await LoadPaginationComponents();
             }
             catch (Exception ex)
             {

@@ -124,7 +124,7 @@ namespace MelvaRix.ViewModels.Assignment.Modal.AssignedItemTab
         public ICommand CheckBoxCheckedCommand => new Command(OnCheckBoxChecked);
         public ICommand SaveDataCommand => new Command(SaveOrReplace);
 
-        public async void LoadPaginationComponents()
+        public async Task LoadPaginationComponents()
         {
             TotalAssetCount = await _tblAssigneeDetailsDA.GetTotalUnAssignedAssetsCount(CurrentAssignee.LocationID, SearchStr);
             Offset = 0;
@@ -168,10 +168,7 @@ namespace MelvaRix.ViewModels.Assignment.Modal.AssignedItemTab
 
                 await LoadRecords();
 
-                await Task.Run(() =>
-                {
-                    LoadPaginationComponents();
-                });
+                await LoadPaginationComponents();
                 
             }
             catch(Exception ex)
