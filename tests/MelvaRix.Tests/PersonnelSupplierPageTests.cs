@@ -273,6 +273,9 @@ namespace MelvaRix.Tests
             host.Do("tap <", "row 0: R-11");
             host.Do("type SearchBx R-05", "picker PickerPageNumber: (none) {1}");
             host.Do("row PersonnelList 0", "entry personnelEntry: \"Row F05\"");
+            // The form lists staff without an account: with R-01 given one, ten are left on one page.
+            Sql(host, "INSERT INTO TblUserAccount (PersonnelID, Username, Password) SELECT PersonnelID, 'r01', 'x' FROM TblPersonnel WHERE EmployeeNo = 'R-01'");
+            host.Do("tap personnelEntry", "picker PickerPageNumber: (none) {1}");
         }
 
         [Fact]

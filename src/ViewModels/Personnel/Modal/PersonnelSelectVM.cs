@@ -115,11 +115,24 @@ namespace MelvaRix.ViewModels.Personnel.Modal
 
         #region Paginator
         /// <summary>
-        /// Callers await it, so the page count is set before they go on. It also puts Offset back to zero.
+        /// Counts the staff that the list of ModuleID shows. It also puts Offset back to zero.
         /// </summary>
         public async Task LoadPaginationComponents()
         {
-            TotalPersonnelCount = await this._tblpersonnelDA.GetTotalPersonnelCount(this.SearchStr);
+            // ModuleID 4 and 5 count the same rows that LoadRecords shows them (a page size of -1
+            // has no limit); any other value counts all staff.
+            switch (ModuleID)
+            {
+                case 4:
+                    TotalPersonnelCount = (await _tblpersonnelDA.GetUnAssignPersonnels(-1, 0, SearchStr)).Count;
+                    break;
+                case 5:
+                    TotalPersonnelCount = (await _tblpersonnelDA.GetNoAccountPersonnels(-1, 0, SearchStr)).Count;
+                    break;
+                default:
+                    TotalPersonnelCount = await this._tblpersonnelDA.GetTotalPersonnelCount(this.SearchStr);
+                    break;
+            }
             this.Offset = 0;
             // For example, 23 matches give 2.3, rounded up to 3 pages, and TotalOffsets becomes (3
             // - 1) * 10 = 20. With no matches the range is empty and TotalOffsets is 0.
