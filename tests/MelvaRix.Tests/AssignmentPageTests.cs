@@ -163,6 +163,17 @@ namespace MelvaRix.Tests
         }
 
         [Fact]
+        public void Items_AssignByHandSearchFromALaterPageShowsItsFirstPage()
+        {
+            using var host = Seeded("E-01");
+            PersonnelSupplierPageTests.Sql(host, "INSERT INTO TblAsset (TrackingID, AssetName, AssetTypeID, LocationID, BranchID, DC) SELECT printf('MR%03d', i + 4), 'Asset', 1, 1, 1, ? FROM n", 7);
+            Items(host);
+            host.Do("tap Assign", "row 9: off | MR010");
+            host.Do("tap >", "row 0: off | MR011");
+            host.Do("type SearchBx mr", "row 0: off | MR001");
+        }
+
+        [Fact]
         public void Items_AssignByHandStopsAtTheLimit()
         {
             using var host = Seeded("E-01");

@@ -166,6 +166,8 @@ namespace MelvaRix.ViewModels.Assignment.Modal.AssignedItemTab
                     SearchStr = null;
                 }
 
+                CurrentPage = 1;
+                Offset = 0;
                 await LoadRecords();
 
                 await LoadPaginationComponents();
