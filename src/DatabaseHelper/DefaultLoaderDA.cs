@@ -321,6 +321,7 @@ namespace MelvaRix.DatabaseHelper
             await _db.DropTableAsync<TblBranchArea>();
             await _db.DropTableAsync<TblSupplier>();
             await _db.DropTableAsync<TblAssetCondition>();
+            await _db.DropTableAsync<TblAssetType>();
             await _db.DropTableAsync<TblAsset>();
             await _db.DropTableAsync<TblUserAccount>();
             await _db.DropTableAsync<TblPersonnel>();

@@ -80,18 +80,16 @@ namespace MelvaRix.DatabaseHelper
         {
             await DropTable();
             await LoadTable();
-            // Each Create method is async void, so the call returns at its first await; the eight
-            // inserts start here, but this method returns true without waiting for them or seeing
-            // their errors.
-            CreateLocation();
-            CreateBranch();
-            CreateBranchArea();
-            CreatePersonnel();
-            CreateUserAccount();
-            CreateAssetType();
-            CreateCondition();
-            CreateSupplier();
-            return true;
+            // The eight inserts run one after another; the result is false when any of them failed.
+            bool created = await CreateLocation();
+            created &= await CreateBranch();
+            created &= await CreateBranchArea();
+            created &= await CreatePersonnel();
+            created &= await CreateUserAccount();
+            created &= await CreateAssetType();
+            created &= await CreateCondition();
+            created &= await CreateSupplier();
+            return created;
         }
         /// <summary>
         /// Runs only while First_App_Install is true; when the flag is false it does nothing, and
@@ -160,7 +158,7 @@ namespace MelvaRix.DatabaseHelper
         /// Inserts the one default location; like every Create method, it reports a failure only to
         /// the console.
         /// </summary>
-        public async void CreateLocation()
+        public async Task<bool> CreateLocation()
         {
             try
             {
@@ -174,12 +172,14 @@ namespace MelvaRix.DatabaseHelper
                 // After a full reset the location table is empty, so this row is the first one
                 // inserted.
                 await _db.InsertAsync(tblLocation);
+                return true;
             }
             catch (Exception e)
             {
                 // Any exception from the insert is written to the console and swallowed, so the
                 // caller continues as if the seed succeeded.
                 Console.WriteLine("Failed to create Location: " + e.Message);
+                return false;
             }
         }
         public async void DropBranch()
@@ -187,7 +187,7 @@ namespace MelvaRix.DatabaseHelper
             _db.DropTableAsync<TblBranch>().Wait();
             _db.CreateTableAsync<TblBranch>().Wait();
         }
-        public async void CreateBranch()
+        public async Task<bool> CreateBranch()
         {
             try
             {
@@ -202,10 +202,12 @@ namespace MelvaRix.DatabaseHelper
                     UpdatedByID = 1
                 };
                 await _db.InsertAsync(tblBranch);
+                return true;
             }
             catch (Exception e)
             {
                 Console.WriteLine("Failed to create Location: " + e.Message);
+                return false;
             }
         }
         public async void DropBranchArea()
@@ -213,7 +215,7 @@ namespace MelvaRix.DatabaseHelper
             _db.DropTableAsync<TblBranchArea>().Wait();
             _db.CreateTableAsync<TblBranchArea>().Wait();
         }
-        public async void CreateBranchArea()
+        public async Task<bool> CreateBranchArea()
         {
             try
             {
@@ -228,10 +230,12 @@ namespace MelvaRix.DatabaseHelper
                     UpdatedByID = 1
                 };
                 await _db.InsertAsync(tblBranchArea);
+                return true;
             }
             catch (Exception e)
             {
                 Console.WriteLine("Failed to create Location: " + e.Message);
+                return false;
             }
         }
 
@@ -240,7 +244,7 @@ namespace MelvaRix.DatabaseHelper
             _db.DropTableAsync<TblPersonnel>().Wait();
             _db.CreateTableAsync<TblPersonnel>().Wait();
         }
-        public async void CreatePersonnel()
+        public async Task<bool> CreatePersonnel()
         {
             try
             {
@@ -259,10 +263,12 @@ namespace MelvaRix.DatabaseHelper
                     UpdatedByID = 1
                 };
                 await _db.InsertAsync(tblPersonnel);
+                return true;
             }
             catch (Exception e)
             {
                 Console.WriteLine("Failed to create Location: " + e.Message);
+                return false;
             }
         }
 
@@ -271,7 +277,7 @@ namespace MelvaRix.DatabaseHelper
             await _db.DropTableAsync<TblUserAccount>();
             _db.CreateTableAsync<TblUserAccount>().Wait();
         }
-        public async void CreateUserAccount()
+        public async Task<bool> CreateUserAccount()
         {
             try
             {
@@ -287,10 +293,12 @@ namespace MelvaRix.DatabaseHelper
                     UpdatedByID = 1
                 };
                 await _db.InsertAsync(tblUser);
+                return true;
             }
             catch (Exception e)
             {
                 Console.WriteLine("Failed to create Location: " + e.Message);
+                return false;
             }
         }
 
@@ -299,7 +307,7 @@ namespace MelvaRix.DatabaseHelper
             _db.DropTableAsync<TblAssetType>().Wait();
             _db.CreateTableAsync<TblAssetType>().Wait();
         }
-        public async void CreateAssetType()
+        public async Task<bool> CreateAssetType()
         {
             try
             {
@@ -312,10 +320,12 @@ namespace MelvaRix.DatabaseHelper
                     UpdatedByID = 1
                 };
                 await _db.InsertAsync(tbl);
+                return true;
             }
             catch (Exception e)
             {
                 Console.WriteLine("Failed to create Location: " + e.Message);
+                return false;
             }
         }
 
@@ -324,7 +334,7 @@ namespace MelvaRix.DatabaseHelper
             _db.DropTableAsync<TblAssetCondition>().Wait();
             _db.CreateTableAsync<TblAssetCondition>().Wait();
         }
-        public async void CreateCondition()
+        public async Task<bool> CreateCondition()
         {
             try
             {
@@ -338,10 +348,12 @@ namespace MelvaRix.DatabaseHelper
                     UpdatedByID = 1
                 };
                 await _db.InsertAsync(tbl);
+                return true;
             }
             catch (Exception e)
             {
                 Console.WriteLine("Failed to create Location: " + e.Message);
+                return false;
             }
         }
 
@@ -350,7 +362,7 @@ namespace MelvaRix.DatabaseHelper
             _db.DropTableAsync<TblSupplier>().Wait();
             _db.CreateTableAsync<TblSupplier>().Wait();
         }
-        public async void CreateSupplier()
+        public async Task<bool> CreateSupplier()
         {
             try
             {
@@ -370,10 +382,12 @@ namespace MelvaRix.DatabaseHelper
                     UpdatedByID = 1
                 };
                 await _db.InsertAsync(tbl);
+                return true;
             }
             catch (Exception e)
             {
                 Console.WriteLine("Failed to create Location: " + e.Message);
+                return false;
             }
         }
     }

@@ -243,7 +243,7 @@ namespace MelvaRix.DatabaseHelper
                             _data.AssignDate = existingRecord.AssignDate;
                             _data.DC = existingRecord.DC;
                             _data.CreatedByID = existingRecord.CreatedByID;
-                            await _db.UpdateAsync(objModel);
+                            await _db.UpdateAsync(_data);
                             if (!objModel.IsOpen)//update details/assets
                             {
                                 await _tblassigneeDetailsDA.ReturnAssignedAsset(_data.AssetAssignID);

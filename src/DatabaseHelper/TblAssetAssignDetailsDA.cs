@@ -396,6 +396,7 @@ namespace MelvaRix.DatabaseHelper
                                 assigneeRec.AssetAssignDetailsID = rec.AssetAssignDetailsID;
                                 assigneeRec.DC = storedRecord.DC;
                                 assigneeRec.CreatedByID = storedRecord.CreatedByID;
+                                assigneeRec.ReturnRemarks = storedRecord.ReturnRemarks;
                                 await _db.UpdateAsync(assigneeRec);
                                 log.Message = $"Updated. AssetAssignDetailsID:{rec.AssetAssignDetailsID}";
                                 await _logger.CreateLog(log);

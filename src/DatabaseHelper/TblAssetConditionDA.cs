@@ -101,9 +101,9 @@ namespace MelvaRix.DatabaseHelper
                         FROM {nameof(TblAssetCondition)}
                         {userCondition}
                         ORDER BY {nameof(TblAssetCondition.AssetConditionID)} DESC";
+                qry = await _db.QueryAsync<TblAssetCondition>(qry2, parameters.ToArray());
                 if (filter != null)
                 {
-                    qry = await _db.QueryAsync<TblAssetCondition>(qry2, parameters.ToArray());
                     //Filter the records by datetime if user pass both DateTimeFrom and DateTimeTo
                     if (filter.DateTimeFrom != null)
                     {

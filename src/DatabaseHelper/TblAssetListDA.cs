@@ -128,9 +128,9 @@ namespace MelvaRix.DatabaseHelper
                            {conditions}
                            ORDER BY TblAsset.AssetID DESC ";
                    
+                qry = await _db.QueryAsync<TblAsset>(userCondition, parameters.ToArray());
                 if (filter != null)
                 {
-                    qry = await _db.QueryAsync<TblAsset>(userCondition, parameters.ToArray());
 
                     if (filter.DateTimeFrom != null)
                     {
@@ -138,6 +138,10 @@ namespace MelvaRix.DatabaseHelper
                         {
                             if (filter.DateTimeFrom.Value.Year > 1)
                             {
+                                if (filter.DateTimeTo.Value.Year == 1)
+                                {
+                                    filter.DateTimeTo = DateTime.Today;
+                                }
 
                                 var dateFrom = filter.DateTimeFrom.Value.Date;
                                 var dateTo = filter.DateTimeTo.Value.Date.AddDays(1).AddTicks(-1);
@@ -264,7 +268,7 @@ namespace MelvaRix.DatabaseHelper
                             {
                                 filter.DateTimeTo = DateTime.Today;
                             }
-                            _return = _return.Where(a => a.DC >= filter.DateTimeFrom.Value.Date && a.DC <= filter.DateTimeTo.Value.Date).ToList();
+                            _return = _return.Where(a => a.DC >= filter.DateTimeFrom.Value.Date && a.DC < filter.DateTimeTo.Value.Date.AddDays(1)).ToList();
                         }
                     }
                 }

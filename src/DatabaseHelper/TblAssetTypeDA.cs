@@ -86,9 +86,9 @@ namespace MelvaRix.DatabaseHelper
                         ORDER BY AssetTypeID DESC";
 
                 
+                qry = await _db.QueryAsync<TblAssetType>(sqlCommand, parameters.ToArray());
                 if(filter != null)
                 {
-                    qry = await _db.QueryAsync<TblAssetType>(sqlCommand, parameters.ToArray());
                     if (filter.DateTimeFrom.HasValue && filter.DateTimeTo.HasValue && filter.DateTimeFrom.Value.Year > 1)
                     {
                         DateTime dateFrom = filter.DateTimeFrom.Value.Date;

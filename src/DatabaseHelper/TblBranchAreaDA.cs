@@ -169,9 +169,9 @@ namespace MelvaRix.DatabaseHelper
                 "                          ORDER BY TblBranchArea.BranchAreaID DESC";
 
 
+                qry = await _db.QueryAsync<TblBranchArea>(query, parameters.ToArray());
                 if (filter != null)
                 {
-                    qry = await _db.QueryAsync<TblBranchArea>(query, parameters.ToArray());
                     if (filter.DateTimeFrom != null && filter.DateTimeTo != null)
                     {
                         if (filter?.DateTimeFrom?.Year > 1)
@@ -423,7 +423,7 @@ namespace MelvaRix.DatabaseHelper
                         if (find != null)
                         {
 
-                            var data = await _db.Table<TblBranchArea>().FirstOrDefaultAsync(a => (a.BranchAreaName.ToLower().Replace(" ", "") == rec.BranchAreaName.ToLower().Replace(" ", "")) && a.BranchAreaID != rec.BranchAreaID);
+                            var data = await _db.Table<TblBranchArea>().FirstOrDefaultAsync(a => (a.BranchAreaName.ToLower().Replace(" ", "") == rec.BranchAreaName.ToLower().Replace(" ", "")) && a.BranchID == rec.BranchID && a.BranchAreaID != rec.BranchAreaID);
                             if (data != null)
                             {
                                 return (_return, _msg);
@@ -509,7 +509,7 @@ namespace MelvaRix.DatabaseHelper
                         var find = await _db.Table<TblBranchArea>().FirstOrDefaultAsync(a => a.BranchAreaID == normalizedData);
                         if (find != null)
                         {
-                            var data = await _db.Table<TblBranchArea>().FirstOrDefaultAsync(a => (a.BranchAreaName.ToLower().Replace(" ", "") == rec.BranchAreaName.ToLower().Replace(" ", "")) && a.BranchAreaID != rec.BranchAreaID);
+                            var data = await _db.Table<TblBranchArea>().FirstOrDefaultAsync(a => (a.BranchAreaName.ToLower().Replace(" ", "") == rec.BranchAreaName.ToLower().Replace(" ", "")) && a.BranchID == rec.BranchID && a.BranchAreaID != rec.BranchAreaID);
                             if (data == null)
                             {
                                 tosave.BranchAreaID = find?.BranchAreaID ?? 0;

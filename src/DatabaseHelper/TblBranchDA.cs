@@ -133,9 +133,9 @@ namespace MelvaRix.DatabaseHelper
                             {userCondition}
                             ORDER BY TblBranch.BranchID DESC";
                 
+                qry = await _db.QueryAsync<TblBranch>(query, parameters.ToArray());
                 if(filter != null)
                 {                    
-                    qry = await _db.QueryAsync<TblBranch>(query, parameters.ToArray());
 
                     if (filter.DateTimeFrom != null && filter.DateTimeTo != null)
                     {
@@ -388,7 +388,7 @@ namespace MelvaRix.DatabaseHelper
                         {
                             var finder = await _db.Table<TblBranch>()
                                                      .Where(a => a.BranchName.ToLower().Replace(" ", "") == rec.BranchName.ToLower().Replace(" ", "")
-                                                                     && a.BranchID != rec.BranchID).FirstOrDefaultAsync();
+                                                                     && a.LocationID == rec.LocationID && a.BranchID != rec.BranchID).FirstOrDefaultAsync();
 
                             if (finder != null) goto Finish;
 
@@ -483,7 +483,7 @@ namespace MelvaRix.DatabaseHelper
                         {
                             var finder = await _db.Table<TblBranch>()
                                         .FirstOrDefaultAsync(a => a.BranchName.ToLower().Replace(" ", "") == rec.BranchName.ToLower().Replace(" ", "")
-                                                             && a.BranchID != rec.BranchID);
+                                                             && a.LocationID == rec.LocationID && a.BranchID != rec.BranchID);
                             if(finder == null)
                             {
                                 tosave.BranchID = find?.BranchID ?? 0;

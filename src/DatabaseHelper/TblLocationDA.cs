@@ -94,9 +94,9 @@ namespace MelvaRix.DatabaseHelper
                                 {userCondition}
                                 ORDER BY TblLocation.LocationID DESC";
 
+                qry = await _db.QueryAsync<TblLocation>(cmd, parameters.ToArray());
                 if (filter != null)
                 {
-                    qry = await _db.QueryAsync<TblLocation>(cmd, parameters.ToArray());
                     if (filter.DateTimeFrom != null && filter.DateTimeTo != null)
                     {
                         if (filter.DateTimeFrom.Value.Year > 1)

@@ -49,11 +49,11 @@ namespace MelvaRix.DatabaseHelper
                                 TblLogs.*, TblUserAccount.Username AS CreatedByUsername
                                 FROM TblLogs
                                 LEFT JOIN TblUserAccount ON TblLogs.CreatedByID = TblUserAccount.UserAccID
-                                WHERE TblLogs.ModuleID = ?
+                                WHERE TblLogs.ModuleID = ? AND (? IS NULL OR LOWER(TblLogs.Message) LIKE ?)
                                 ORDER BY TblLogs.ID DESC
                                 LIMIT ? OFFSET ?";
 
-                var logs = await _db.QueryAsync<TblLogs>(cmd, _moduleID, pageSize, offSet);
+                var logs = await _db.QueryAsync<TblLogs>(cmd, _moduleID, search_key, $"%{search_key?.ToLower()}%", pageSize, offSet);
                 return logs;
             }
             catch (Exception ex)

@@ -100,14 +100,18 @@ namespace MelvaRix.DatabaseHelper
                                 {userCondition}
                                 ORDER BY TblPersonnel.PersonnelID DESC";
 
+                personnels = await _db.QueryAsync<TblPersonnel>(strquery, parameters.ToArray());
                 if (filter != null)
                 {
-                    personnels = await _db.QueryAsync<TblPersonnel>(strquery, parameters.ToArray());
 
                     if (filter.DateTimeFrom != null && filter.DateTimeTo != null)
                     {
                         if (filter.DateTimeFrom.Value.Year > 1)
                         {
+                            if (filter.DateTimeTo.Value.Year == 1)
+                            {
+                                filter.DateTimeTo = DateTime.Today;
+                            }
                             DateTime dateFrom = filter.DateTimeFrom.Value.Date;
                             DateTime dateTo = filter.DateTimeTo.Value.Date
                                 .AddDays(1)

@@ -89,9 +89,9 @@ namespace MelvaRix.DatabaseHelper
                                 " + cond + @"
                                 ORDER BY SupplierID DESC";
 
+                qry = await _db.QueryAsync<TblSupplier>(sql, parameters.ToArray());
                 if (filter != null)
                 {
-                    qry = await _db.QueryAsync<TblSupplier>(sql, parameters.ToArray());
                     if (filter.DateTimeFrom != null)
                     {
                         if (filter.DateTimeTo != null)

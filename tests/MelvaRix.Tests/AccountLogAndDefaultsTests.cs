@@ -49,6 +49,7 @@ namespace MelvaRix.Tests
             Assert.Contains(t + "-L", Assert.Single(await logs.GetData(6)).Message);
             Assert.True(await logs.CreateLog(new TblLogs { ModuleID = 6, Message = t + " by admin", CreatedByID = 1 }));
             Assert.Equal(2, await logs.GetTotalLogCount(6));
+            Assert.Equal(t + " by admin", Assert.Single(await logs.GetData(6, 10, 0, t + " BY")).Message);
             var newest = Assert.Single(await logs.GetData(6, 1, 0));
             Assert.Equal((t + " by admin", "admin"), (newest.Message, newest.CreatedByUsername));
             Assert.Contains(t + "-L", Assert.Single(await logs.GetData(6, 1, 1)).Message);
@@ -63,7 +64,11 @@ namespace MelvaRix.Tests
             var t = Make.Tag();
             var loc = await Make.Location(t + "-L");
             await Make.Asset(loc.LocationID, 1, t + "-1");
-            await DataFixture.Reset();
+            var loader = new DefaultLoaderDA();
+            await loader.DropTable();
+            await loader.TableLoader();
+            Assert.Equal(0, await new TblAssetTypeDA().CountData());
+            Assert.True(await new RestoreDefaultDA().RestoreDefaults());
             Assert.Equal(new[] { 1, 1, 1, 1, 1, 1, 1, 0 }, new[] { await new TblLocationDA().CountData(), await new TblBranchDA().CountData(),
                 await new TblBranchAreaDA().CountData(), await new TblPersonnelDA().CountData(), await new TblSupplierDA().CountData(),
                 await new TblAssetTypeDA().CountData(), await new TblAssetConditionDA().CountData(), await new TblAssetListDA().CountData() });

@@ -27,7 +27,10 @@ namespace MelvaRix.Tests
             Assert.Equal((a.AssetID, loc.LocationName, br.BranchName), (older.AssetID, older.LocationName, older.BranchName));
             var filter = new FilterModel { LocationID = loc.LocationID, BranchID = br.BranchID, DateTimeFrom = DateTime.Today, DateTimeTo = DateTime.Today };
             Assert.Equal(2, (await da.GetData(filter)).Count);
-            // CountAssetsFiltered for today is not asserted: it counts 0 here (see the report, TblAssetListDA.cs:267).
+            Assert.Equal(2, await da.CountAssetsFiltered(filter));
+            filter.DateTimeTo = default(DateTime);
+            Assert.Equal(2, (await da.GetData(filter)).Count);
+            Assert.Contains(await da.GetData(), x => x.AssetID == a.AssetID);
             filter.DateTimeFrom = filter.DateTimeTo = DateTime.Today.AddDays(-1);
             Assert.Empty(await da.GetData(filter));
             Assert.Equal(0, await da.CountAssetsFiltered(filter));
@@ -83,6 +86,7 @@ namespace MelvaRix.Tests
 
             assign.IsOpen = false;
             Assert.True(await assignDA.CreateOrUpdate(assign));
+            Assert.NotEqual(assign.DU, Assert.Single(await assignDA.GetDataForExport(assign.AssetAssignID)).DU);
             Assert.False(await assignDA.IsTransactionOpen(p.PersonnelID));
             Assert.False(await assetDA.CheckAssetAssignment(x.AssetID));
             await Saves("Success!", personnelDA.CreateOrUpdate(p));
@@ -104,8 +108,11 @@ namespace MelvaRix.Tests
             var itemsDA = new TblAssetAssignDetailsDA();
             Assert.Equal(loc.LocationName, assign.LocationName);
             Assert.Equal(1, await assignDA.GetTotalAssigneeCount(true, t));
-            Assert.True(await itemsDA.CreateOrUpdate(new TblAssetAssignDetails { AssetAssignID = assign.AssetAssignID, AssetID = x1.AssetID }));
+            Assert.True(await itemsDA.CreateOrUpdate(new TblAssetAssignDetails { AssetAssignID = assign.AssetAssignID, AssetID = x1.AssetID, ReturnRemarks = "kept" }));
             Assert.True(await itemsDA.CreateOrUpdate(new TblAssetAssignDetails { AssetAssignID = assign.AssetAssignID, AssetID = x2.AssetID }));
+            var first = (await itemsDA.GetAssigneeDetails(assign.AssetAssignID)).Single(x => x.AssetID == x1.AssetID);
+            Assert.True(await itemsDA.CreateOrUpdateImport(new TblAssetAssignDetails { AssetAssignDetailsID = first.AssetAssignDetailsID, AssetAssignID = assign.AssetAssignID, AssetID = x1.AssetID, Remarks = "imported" }));
+            Assert.Equal(("imported", "kept"), (await itemsDA.GetAssigneeDetails(assign.AssetAssignID)).Where(x => x.AssetID == x1.AssetID).Select(x => (x.Remarks, x.ReturnRemarks)).Single());
             Assert.Equal(2, await itemsDA.GetTotalAssigneeDetailsCount(assign.AssetAssignID, t));
             Assert.Equal(x1.TrackingID, Assert.Single(await itemsDA.GetAssigneeDetails(assign.AssetAssignID, 1, 1, t)).TrackingID);
             Assert.True(await itemsDA.ReplaceAssignedAsset(x1.AssetID, x3.AssetID));

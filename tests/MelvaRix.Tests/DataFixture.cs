@@ -34,19 +34,10 @@ namespace MelvaRix.Tests
             Reset().Wait();
         }
 
-        /// <summary>RestoreDefaults, then waits for its eight seed rows (its Create methods are async void).</summary>
+        /// <summary>RestoreDefaults: its eight seed rows are in once it returns.</summary>
         public static async Task Reset()
         {
             Assert.True(await new RestoreDefaultDA().RestoreDefaults());
-            var tables = new[] { "TblLocation", "TblBranch", "TblBranchArea", "TblPersonnel", "TblUserAccount", "TblAssetType", "TblAssetCondition", "TblSupplier" };
-            var seeded = "SELECT " + string.Join(" + ", tables.Select(x => $"(SELECT COUNT(*) FROM {x})"));
-            var db = new SQLiteAsyncConnection(App.DatabaseLocation);
-            var until = DateTime.Now.AddSeconds(30);
-            while (await db.ExecuteScalarAsync<int>(seeded) < 8)
-            {
-                Assert.True(DateTime.Now < until, "RestoreDefaults did not seed its rows in 30 s");
-                await Task.Delay(20);
-            }
         }
     }
 

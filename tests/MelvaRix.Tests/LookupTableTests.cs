@@ -19,6 +19,7 @@ namespace MelvaRix.Tests
         {
             FilterModel Filter(int pageSize, int offSet, int daysAgo) => new FilterModel { WildCardKeyWord = t, PageSize = pageSize, OffSet = offSet, DateTimeFrom = DateTime.Today.AddDays(-daysAgo), DateTimeTo = DateTime.Today.AddDays(-daysAgo) };
             Assert.Equal(2, await count(Filter(10, 0, 0)));
+            Assert.True((await list(null)).Count >= 2);
             Assert.Empty(await list(Filter(10, 0, 1)));
             Assert.Equal(0, await count(Filter(10, 0, 1)));
             return Assert.Single(await list(Filter(1, 1, 0)));
@@ -78,9 +79,13 @@ namespace MelvaRix.Tests
             Assert.Equal(2, await da.CountBranchesFiltered(new FilterModel { LocationID = loc.LocationID }));
             Assert.Equal(2, await da.GetTotalBranchCount(loc.LocationID, null));
             Assert.Equal((b.BranchID, loc.LocationName), (await da.GetData(1, 0, 0, t)).Select(x => (x.BranchID, x.LocationName)).Single());
+            var other = await Make.Branch((await Make.Location(t + "-M")).LocationID, t + "-3");
             b.Description = "moved";
+            b.BranchName = other.BranchName;
             await Saves("Success!", da.CreateOrUpdate(b));
-            Assert.Equal("moved", (await da.GetSingleData(b.BranchID)).Description);
+            b.Description = "imported";
+            Assert.True(await da.CreateOrUpdateImport(b));
+            Assert.Equal("imported", (await da.GetSingleData(b.BranchID)).Description);
             Assert.True(await da.IsBranchExist(" " + b.BranchName.ToUpper(), loc.LocationID));
             Assert.False(await da.IsBranchExist(b.BranchName, int.MaxValue));
             Assert.True(await da.DeleteData(b.BranchID));
@@ -110,9 +115,13 @@ namespace MelvaRix.Tests
             Assert.Equal(2, await da.CountBranchAreasFiltered(new FilterModel { LocationID = loc.LocationID }));
             Assert.Equal(2, await da.GetTotalBranchAreaCount(br.BranchID, null));
             Assert.Equal((b.BranchAreaID, br.BranchName, loc.LocationName), (await da.GetData(1, 0, br.BranchID, t)).Select(x => (x.BranchAreaID, x.BranchName, x.LocationName)).Single());
+            var other = await Make.Area((await Make.Branch(loc.LocationID, t + "-C")).BranchID, t + "-3");
             b.Description = "moved";
+            b.BranchAreaName = other.BranchAreaName;
             await Saves("Success!", da.CreateOrUpdate(b));
-            Assert.Equal("moved", (await da.GetSingleData(b.BranchAreaID)).Description);
+            b.Description = "imported";
+            Assert.True(await da.CreateOrUpdateImport(b));
+            Assert.Equal("imported", (await da.GetSingleData(b.BranchAreaID)).Description);
             Assert.True(await da.IsBranchAreaExist(" " + b.BranchAreaName.ToUpper(), br.BranchID));
             Assert.False(await da.IsBranchAreaExist(b.BranchAreaName, int.MaxValue));
             Assert.True(await da.DeleteData(b.BranchAreaID));
@@ -138,6 +147,7 @@ namespace MelvaRix.Tests
             var b = await Make.Personnel(loc.LocationID, t + "-2");
             Assert.Equal(a.PersonnelID, (await PagedByFilter(da.GetPersonnelData, da.CountPersonnelFiltered, t)).PersonnelID);
             Assert.Equal(2, (await da.GetPersonnelData(new FilterModel { LocationID = loc.LocationID })).Count);
+            Assert.Equal(2, (await da.GetPersonnelData(new FilterModel { LocationID = loc.LocationID, DateTimeFrom = DateTime.Today, DateTimeTo = default(DateTime) })).Count);
             Assert.Equal(2, await da.CountPersonnelFiltered(new FilterModel { LocationID = loc.LocationID }));
             Assert.Equal(2, await da.GetTotalPersonnelCount(t));
             Assert.Equal((b.PersonnelID, loc.LocationName), (await da.GetData(1, 0, t)).Select(x => (x.PersonnelID, x.LocationName)).Single());
