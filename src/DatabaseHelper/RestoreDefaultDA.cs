@@ -155,8 +155,8 @@ namespace MelvaRix.DatabaseHelper
         }
 
         /// <summary>
-        /// Inserts the one default location; like every Create method, it reports a failure only to
-        /// the console.
+        /// Inserts the one default location; like every Create method, it writes a failure to the
+        /// console and returns false.
         /// </summary>
         public async Task<bool> CreateLocation()
         {
@@ -176,8 +176,7 @@ namespace MelvaRix.DatabaseHelper
             }
             catch (Exception e)
             {
-                // Any exception from the insert is written to the console and swallowed, so the
-                // caller continues as if the seed succeeded.
+                // Any exception from the insert is written to the console and reported as false.
                 Console.WriteLine("Failed to create Location: " + e.Message);
                 return false;
             }
