@@ -372,7 +372,7 @@ namespace MelvaRix.DatabaseHelper
             return null;
         }
 
-        public async Task<TblAsset> FindAssetByTrackingID_2(string _trackingID)
+        public async Task<TblAsset> FindAssetDetailsByTrackingID(string _trackingID)
         {
             try
             {

@@ -41,7 +41,7 @@ namespace MelvaRix.ViewModels
 
         public async void LoadTagInfo()
         {
-            TagInfo = await _assetListDA.FindAssetByTrackingID_2(TagPattern);
+            TagInfo = await _assetListDA.FindAssetDetailsByTrackingID(TagPattern);
         }
 
         public void CSLLocateSetup()

@@ -20,7 +20,7 @@ namespace MelvaRix.Interface.DA
         Task<List<TblAsset>> GetDataForExport(int? loc = null);
         Task<List<TblAsset>> GetFilteredAssets(List<int> assetID);
         Task<TblAsset> FindAssetByTrackingID(String _trackingID);
-        Task<TblAsset> FindAssetByTrackingID_2(String _trackingID);
+        Task<TblAsset> FindAssetDetailsByTrackingID(String _trackingID);
 
         Task<TblAsset> GetSingleData(int assetID);
         Task<Boolean> IsAssetExist(String trackingID);
