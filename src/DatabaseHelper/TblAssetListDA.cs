@@ -351,7 +351,7 @@ namespace MelvaRix.DatabaseHelper
 
         }
 
-        public async Task<TblAsset> FindAssetByTrackingID(string _trackingID)
+        public async Task<TblAsset> NewAssetIfUnregistered(string _trackingID)
         {
             try
             {

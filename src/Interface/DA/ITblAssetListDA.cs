@@ -19,7 +19,7 @@ namespace MelvaRix.Interface.DA
         Task<List<TblAsset>> GetData(FilterModel filter = null);
         Task<List<TblAsset>> GetDataForExport(int? loc = null);
         Task<List<TblAsset>> GetFilteredAssets(List<int> assetID);
-        Task<TblAsset> FindAssetByTrackingID(String _trackingID);
+        Task<TblAsset> NewAssetIfUnregistered(String _trackingID);
         Task<TblAsset> FindAssetDetailsByTrackingID(String _trackingID);
 
         Task<TblAsset> GetSingleData(int assetID);

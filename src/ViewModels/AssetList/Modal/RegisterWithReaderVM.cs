@@ -198,7 +198,7 @@ namespace MelvaRix.ViewModels.AssetList.Modal
 
                 if (!test)
                 {
-                    TblAsset a = await _tblAssetListDA.FindAssetByTrackingID(clean);
+                    TblAsset a = await _tblAssetListDA.NewAssetIfUnregistered(clean);
                     if (a != null)
                     {
                         lock (AssetCollection)
