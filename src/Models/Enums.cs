@@ -27,8 +27,8 @@ namespace MelvaRix.Models
     public enum LogLevel { Error = 2 }
     public enum ModuleCollection { Assignee = 4 }
     public enum LogLevelCollection { Warning = 1 }
-    public enum LogsModule { IMPORT = 7 }
-    public enum LogsLevel { HIGHEST = 2 }
+    public enum LogsModule { Branch = 7 }
+    public enum LogsLevel { Error = 2 }
     public enum Log_Level { Information = 1 }
     public enum MessageLevel { Information = 1 }
     public enum ModuleDescription { Location = 6 }

@@ -100,9 +100,9 @@ namespace MelvaRix.ViewModels.Branch.Modal
                                     {
                                         var logd = new TblLogs()
                                         {
-                                            ModuleID = (int)LogsModule.IMPORT,
+                                            ModuleID = (int)LogsModule.Branch,
                                             ModuleName = "Branch",
-                                            Error_Level = (int)LogsLevel.HIGHEST,
+                                            Error_Level = (int)LogsLevel.Error,
                                             Message = $"Limit reached! total inserted:{ValidRecords:N0}, failed:{lines.Length - 1 - ValidRecords:N0}."
                                         };
                                         await _logger.CreateLog(logd);
