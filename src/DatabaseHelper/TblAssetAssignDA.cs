@@ -211,7 +211,7 @@ namespace MelvaRix.DatabaseHelper
         }
         public async System.Threading.Tasks.Task<bool> CreateOrUpdate(object obj)
         {
-            log.ModuleID = 4;
+            log.ModuleID = (int)MelvaRix.Models.Modules.Assignee;
             log.ModuleName = "Assignee";
             log.DC = System.DateTime.Now;
             bool _return = false;
@@ -282,7 +282,7 @@ namespace MelvaRix.DatabaseHelper
 
         public async System.Threading.Tasks.Task<(bool isTransactionSuccess, int Id)> CreateOrUpdateImport(object obj)
         {
-            log.ModuleID = 4;
+            log.ModuleID = (int)MelvaRix.Models.Modules.Assignee;
             log.ModuleName = "Assignment Import - Assignee";
             log.Error_Level = 1;
             log.DC = System.DateTime.Now;
@@ -389,7 +389,7 @@ namespace MelvaRix.DatabaseHelper
         }
         public async System.Threading.Tasks.Task<bool> DeleteData(int local_id)
         {
-            log.ModuleID = 4;
+            log.ModuleID = (int)MelvaRix.Models.Modules.Assignee;
             log.ModuleName = "Assignee";
             log.DC = System.DateTime.Now;
             bool _return = false;

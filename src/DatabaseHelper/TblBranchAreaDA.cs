@@ -392,7 +392,7 @@ namespace MelvaRix.DatabaseHelper
 
         public async Task<(bool IsRecordAvailable, string AlertMsg)> CreateOrUpdate(object obj)
         {
-            log.ModuleID = 8;
+            log.ModuleID = (int)ModuleID.BranchArea;
             log.ModuleName = "BranchArea";
             log.Error_Level = 1;
             log.DC = DateTime.Now;
@@ -471,7 +471,7 @@ namespace MelvaRix.DatabaseHelper
         }
         public async Task<bool> CreateOrUpdateImport(object obj)
         {
-            log.ModuleID = 8;
+            log.ModuleID = (int)ModuleID.BranchArea;
             log.ModuleName = "BranchArea";
             log.Error_Level = 1;
             log.DC = DateTime.Now;
@@ -563,7 +563,7 @@ namespace MelvaRix.DatabaseHelper
 
         public async Task<bool> DeleteData(int local_id)
         {
-            log.ModuleID = 8;
+            log.ModuleID = (int)ModuleID.BranchArea;
             log.ModuleName = "BranchArea";
             log.Error_Level = 1;
             log.DC = DateTime.Now;

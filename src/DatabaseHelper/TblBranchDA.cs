@@ -356,7 +356,7 @@ namespace MelvaRix.DatabaseHelper
         
         public async Task<(bool, string)> CreateOrUpdate(object obj)
         {
-            log.ModuleID = 7;
+            log.ModuleID = (int)LogsModule.Branch;
             log.ModuleName = "Branch";
             log.Error_Level = 1;
             log.DC = DateTime.Now;
@@ -441,7 +441,7 @@ namespace MelvaRix.DatabaseHelper
 
         public async Task<bool> CreateOrUpdateImport(object obj)
         {
-            log.ModuleID = 7;
+            log.ModuleID = (int)LogsModule.Branch;
             log.ModuleName = "Branch";
             log.Error_Level = 1;
             log.DC = DateTime.Now;
@@ -542,7 +542,7 @@ namespace MelvaRix.DatabaseHelper
 
         public async Task<bool> DeleteData(int local_id)
         {
-            log.ModuleID = 7;
+            log.ModuleID = (int)LogsModule.Branch;
             log.ModuleName = "Branch";
             log.Error_Level = 1;
             log.DC = DateTime.Now;

@@ -272,7 +272,7 @@ namespace MelvaRix.DatabaseHelper
         }
         public async Task<(bool, string)> CreateOrUpdate(object obj)
         {
-            log.ModuleID = 10;
+            log.ModuleID = (int)eLog.modules.Supplier;
             log.ModuleName = "Supplier";
             log.Error_Level = 1;
             log.DC = DateTime.Now;
@@ -353,7 +353,7 @@ namespace MelvaRix.DatabaseHelper
 
         public async Task<bool> CreateOrUpdateImport(object obj)
         {
-            log.ModuleID = 10;
+            log.ModuleID = (int)eLog.modules.Supplier;
             log.ModuleName = "Supplier";
             log.Error_Level = 1;
             log.DC = DateTime.Now;
@@ -440,7 +440,7 @@ namespace MelvaRix.DatabaseHelper
 
         public async Task<bool> DeleteData(int local_id)
         {
-            log.ModuleID = 10;
+            log.ModuleID = (int)eLog.modules.Supplier;
             log.ModuleName = "Supplier";
             log.Error_Level = 1;
             log.DC = DateTime.Now;
