@@ -376,9 +376,8 @@ namespace MelvaRix.DatabaseHelper
                     };
                     if (rec.AssetAuditID > 0)
                     {
-                        var normalizedData = rec.AssetAuditID;
                         TblAssetAudit dataExists = await _db.Table<TblAssetAudit>()
-                                .FirstOrDefaultAsync(a => a.AssetAuditID == normalizedData && a.IsOpen == true);
+                                .FirstOrDefaultAsync(a => a.AssetAuditID == rec.AssetAuditID && a.IsOpen == true);
                         if (dataExists != null)
                         {
                             _rec.AssetAuditID = dataExists.AssetAuditID;

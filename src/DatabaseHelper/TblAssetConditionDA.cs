@@ -387,8 +387,7 @@ namespace MelvaRix.DatabaseHelper
                     //if pass ID = 0, create
                     if (rec.AssetConditionID > 0)
                     {
-                        var normalizedData = rec.AssetConditionID;
-                        var find = await _db.Table<TblAssetCondition>().FirstOrDefaultAsync(a => a.AssetConditionID == normalizedData);
+                        var find = await _db.Table<TblAssetCondition>().FirstOrDefaultAsync(a => a.AssetConditionID == rec.AssetConditionID);
                         if (find != null)
                         {
                             var asset = await _db.Table<TblAssetCondition>().Where(a => a.AssetConditionName.ToLower().Replace(" ", "") == rec.AssetConditionName.ToLower().Replace(" ", "") && a.AssetConditionID != rec.AssetConditionID).FirstOrDefaultAsync();

@@ -505,8 +505,7 @@ namespace MelvaRix.DatabaseHelper
                     };
                     if (rec.BranchAreaID > 0)
                     {
-                        var normalizedData = rec.BranchAreaID;
-                        var find = await _db.Table<TblBranchArea>().FirstOrDefaultAsync(a => a.BranchAreaID == normalizedData);
+                        var find = await _db.Table<TblBranchArea>().FirstOrDefaultAsync(a => a.BranchAreaID == rec.BranchAreaID);
                         if (find != null)
                         {
                             var data = await _db.Table<TblBranchArea>().FirstOrDefaultAsync(a => (a.BranchAreaName.ToLower().Replace(" ", "") == rec.BranchAreaName.ToLower().Replace(" ", "")) && a.BranchID == rec.BranchID && a.BranchAreaID != rec.BranchAreaID);

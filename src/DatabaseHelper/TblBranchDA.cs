@@ -475,9 +475,8 @@ namespace MelvaRix.DatabaseHelper
 
                     if (rec.BranchID > 0)
                     {
-                        var normalizedData = rec.BranchID;
                         var find = await _db.Table<TblBranch>()
-                            .FirstOrDefaultAsync(a => a.BranchID == normalizedData && a.LocationID == rec.LocationID);
+                            .FirstOrDefaultAsync(a => a.BranchID == rec.BranchID && a.LocationID == rec.LocationID);
 
                         if (find != null)
                         {

@@ -370,8 +370,7 @@ namespace MelvaRix.DatabaseHelper
                     // Update Existing
                     if (rec.LocationID > 0)
                     {
-                        var normalizedData = rec.LocationID;
-                        var exist = await _db.Table<TblLocation>().FirstOrDefaultAsync(a => a.LocationID == normalizedData);
+                        var exist = await _db.Table<TblLocation>().FirstOrDefaultAsync(a => a.LocationID == rec.LocationID);
                         if (exist != null)
                         {
                             tosave.LocationID = exist?.LocationID ?? 0;

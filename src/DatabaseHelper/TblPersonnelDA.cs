@@ -428,10 +428,8 @@ namespace MelvaRix.DatabaseHelper
                     };
                     if (rec.PersonnelID > 0)
                     {
-                        var normalizedData = rec.PersonnelID;
-
                         var find = await _db.Table<TblPersonnel>()
-                                 .FirstOrDefaultAsync(a => a.PersonnelID == normalizedData);
+                                 .FirstOrDefaultAsync(a => a.PersonnelID == rec.PersonnelID);
                         if (find != null)
                         {
                             bool hasAssignedAssets = await CheckActiveAssignedAssets(rec.PersonnelID);
@@ -530,9 +528,8 @@ namespace MelvaRix.DatabaseHelper
                     };
                     if (rec.PersonnelID > 0)
                     {
-                        var normalizedData = rec.PersonnelID;
                         var find = await _db.Table<TblPersonnel>()
-                                 .FirstOrDefaultAsync(a => a.PersonnelID == normalizedData);
+                                 .FirstOrDefaultAsync(a => a.PersonnelID == rec.PersonnelID);
                         if (find != null)
                         {
                             var exist = await _db.Table<TblPersonnel>()

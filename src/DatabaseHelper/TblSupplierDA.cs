@@ -382,8 +382,7 @@ namespace MelvaRix.DatabaseHelper
                     };
                     if (rec.SupplierID > 0) // Update
                     {
-                        var normalizedData = rec.SupplierID;
-                        var find = await _db.Table<TblSupplier>().FirstOrDefaultAsync(a => a.SupplierID == normalizedData);
+                        var find = await _db.Table<TblSupplier>().FirstOrDefaultAsync(a => a.SupplierID == rec.SupplierID);
                         if (find != null)
                         {
                             var find2 = await _db.Table<TblSupplier>().FirstOrDefaultAsync(a => a.CompanyName.ToLower().Replace(" ", "") == rec.CompanyName.ToLower().Replace(" ", "") && a.SupplierID != rec.SupplierID);
