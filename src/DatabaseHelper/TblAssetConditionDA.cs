@@ -311,8 +311,8 @@ namespace MelvaRix.DatabaseHelper
                         var find = await _db.Table<TblAssetCondition>().Where(a => a.AssetConditionID == rec.AssetConditionID).FirstOrDefaultAsync();
                         if (find != null)
                         {
-                            var find2 = await _db.Table<TblAssetCondition>().Where(a => a.AssetConditionName.ToLower().Replace(" ", "") == rec.AssetConditionName.ToLower().Replace(" ", "") && a.AssetConditionID != rec.AssetConditionID).FirstOrDefaultAsync();
-                            if (find2 != null)
+                            var alreadyExist = await _db.Table<TblAssetCondition>().Where(a => a.AssetConditionName.ToLower().Replace(" ", "") == rec.AssetConditionName.ToLower().Replace(" ", "") && a.AssetConditionID != rec.AssetConditionID).FirstOrDefaultAsync();
+                            if (alreadyExist != null)
                             {
                                 goto SkipThem;
                             }
@@ -390,8 +390,8 @@ namespace MelvaRix.DatabaseHelper
                         var find = await _db.Table<TblAssetCondition>().FirstOrDefaultAsync(a => a.AssetConditionID == rec.AssetConditionID);
                         if (find != null)
                         {
-                            var asset = await _db.Table<TblAssetCondition>().Where(a => a.AssetConditionName.ToLower().Replace(" ", "") == rec.AssetConditionName.ToLower().Replace(" ", "") && a.AssetConditionID != rec.AssetConditionID).FirstOrDefaultAsync();
-                            if (asset == null)
+                            var alreadyExist = await _db.Table<TblAssetCondition>().Where(a => a.AssetConditionName.ToLower().Replace(" ", "") == rec.AssetConditionName.ToLower().Replace(" ", "") && a.AssetConditionID != rec.AssetConditionID).FirstOrDefaultAsync();
+                            if (alreadyExist == null)
                             {
                                 tosave.AssetConditionID = find?.AssetConditionID ?? 0;
                                 tosave.DC = find?.DC ?? DateTime.Now;

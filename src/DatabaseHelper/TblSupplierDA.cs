@@ -304,8 +304,8 @@ namespace MelvaRix.DatabaseHelper
                         var find = await _db.Table<TblSupplier>().Where(a => a.SupplierID == rec.SupplierID).FirstOrDefaultAsync();
                         if (find != null)
                         {
-                            var find2 = await _db.Table<TblSupplier>().Where(a => a.CompanyName.ToLower().Replace(" ", "") == rec.CompanyName.ToLower().Replace(" ", "") && a.SupplierID != rec.SupplierID).FirstOrDefaultAsync();
-                            if (find2 != null)
+                            var alreadyExist = await _db.Table<TblSupplier>().Where(a => a.CompanyName.ToLower().Replace(" ", "") == rec.CompanyName.ToLower().Replace(" ", "") && a.SupplierID != rec.SupplierID).FirstOrDefaultAsync();
+                            if (alreadyExist != null)
                             {
                                 _msg = "Already exist!";
                             }
@@ -385,8 +385,8 @@ namespace MelvaRix.DatabaseHelper
                         var find = await _db.Table<TblSupplier>().FirstOrDefaultAsync(a => a.SupplierID == rec.SupplierID);
                         if (find != null)
                         {
-                            var find2 = await _db.Table<TblSupplier>().FirstOrDefaultAsync(a => a.CompanyName.ToLower().Replace(" ", "") == rec.CompanyName.ToLower().Replace(" ", "") && a.SupplierID != rec.SupplierID);
-                            if (find2 == null)
+                            var alreadyExist = await _db.Table<TblSupplier>().FirstOrDefaultAsync(a => a.CompanyName.ToLower().Replace(" ", "") == rec.CompanyName.ToLower().Replace(" ", "") && a.SupplierID != rec.SupplierID);
+                            if (alreadyExist == null)
                             {
                                 tosave.SupplierID = find?.SupplierID ?? 0;
                                 tosave.DC = find?.DC ?? DateTime.Now;
