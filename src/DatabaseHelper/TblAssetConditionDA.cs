@@ -89,7 +89,7 @@ namespace MelvaRix.DatabaseHelper
         {
             try
             {
-                string qry2 = string.Empty;
+                string query = string.Empty;
                 string userCondition = "WHERE 1=1 ";
 
                 List<TblAssetCondition> qry = new List<TblAssetCondition>();
@@ -97,11 +97,11 @@ namespace MelvaRix.DatabaseHelper
 
                 userCondition = await Condition(parameters, filter, userCondition);
 
-                qry2 = $@"SELECT TblAssetCondition.*
+                query = $@"SELECT TblAssetCondition.*
                         FROM {nameof(TblAssetCondition)}
                         {userCondition}
                         ORDER BY {nameof(TblAssetCondition.AssetConditionID)} DESC";
-                qry = await _db.QueryAsync<TblAssetCondition>(qry2, parameters.ToArray());
+                qry = await _db.QueryAsync<TblAssetCondition>(query, parameters.ToArray());
                 if (filter != null)
                 {
                     //Filter the records by datetime if user pass both DateTimeFrom and DateTimeTo
