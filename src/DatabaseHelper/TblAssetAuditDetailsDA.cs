@@ -214,29 +214,29 @@ namespace MelvaRix.DatabaseHelper
             log.ModuleID = (int)AnalyticsModules.Audits;
             log.ModuleName = "Audits";
             log.DC = log.DC = DateTime.Now; ;
-            bool x = false;
+            bool _return = false;
             try
             {
                 var auditor = (TblAssetAudit)obj;
-                List<TblAssetAuditDetails> _to_delete = new List<TblAssetAuditDetails>();
+                List<TblAssetAuditDetails> _to_match = new List<TblAssetAuditDetails>();
                 switch (action_type)
                 {
                     case 1:
-                        _to_delete = await _db.Table<TblAssetAuditDetails>().Where(a => a.AssetAuditID == auditor.AssetAuditID && a.MatchSorter != 1).ToListAsync();
+                        _to_match = await _db.Table<TblAssetAuditDetails>().Where(a => a.AssetAuditID == auditor.AssetAuditID && a.MatchSorter != 1).ToListAsync();
                         break;
                     case 2:
-                        _to_delete = await _db.Table<TblAssetAuditDetails>().Where(a => a.AssetAuditID == auditor.AssetAuditID && a.MatchSorter == 2).ToListAsync();
+                        _to_match = await _db.Table<TblAssetAuditDetails>().Where(a => a.AssetAuditID == auditor.AssetAuditID && a.MatchSorter == 2).ToListAsync();
                         break;
                     case 3:
-                        _to_delete = await _db.Table<TblAssetAuditDetails>().Where(a => a.AssetAuditID == auditor.AssetAuditID && a.MatchSorter == 3).ToListAsync();
+                        _to_match = await _db.Table<TblAssetAuditDetails>().Where(a => a.AssetAuditID == auditor.AssetAuditID && a.MatchSorter == 3).ToListAsync();
                         break;
                     case 4:
-                        _to_delete = await _db.Table<TblAssetAuditDetails>().Where(a => a.AssetAuditID == auditor.AssetAuditID && a.MatchSorter == 4).ToListAsync();
+                        _to_match = await _db.Table<TblAssetAuditDetails>().Where(a => a.AssetAuditID == auditor.AssetAuditID && a.MatchSorter == 4).ToListAsync();
                         break;
                     default:
                         break;
                 }
-                foreach (var audit in _to_delete)
+                foreach (var audit in _to_match)
                 {
                     audit.MatchSorter = 1;
                     audit.Remarks = "Match";
@@ -272,13 +272,13 @@ namespace MelvaRix.DatabaseHelper
                     }
                     _asset = null;
                 }
-                int _o = await _db.UpdateAllAsync(_to_delete);
-                var _x = await _db.Table<TblAssetAuditDetails>().DeleteAsync(a => a.AssetAuditID == auditor.AssetAuditID && a.MatchSorter > 1);
+                int updated = await _db.UpdateAllAsync(_to_match);
+                var deleted = await _db.Table<TblAssetAuditDetails>().DeleteAsync(a => a.AssetAuditID == auditor.AssetAuditID && a.MatchSorter > 1);
                 log.ModuleID = (int)AnalyticsModules.Audits;
                 log.ModuleName = "Audits";
                 log.Error_Level = 1;
-                log.Message = string.Format("Data updated. audits:{0}, deleted mismatches:{1},  AssetAuditID:{2}", _o, _x, auditor.AssetAuditID);
-                x = true;
+                log.Message = string.Format("Data updated. audits:{0}, deleted mismatches:{1},  AssetAuditID:{2}", updated, deleted, auditor.AssetAuditID);
+                _return = true;
             }
             catch (Exception ex)
             {
@@ -288,7 +288,7 @@ namespace MelvaRix.DatabaseHelper
                 log.Message = "Exception occured:" + ex.Message;
             }
             await _logger.CreateLog(log);
-            return x;
+            return _return;
         }
         public async Task CreateData(TblAssetAuditDetails auditDetails)
         {
@@ -317,8 +317,8 @@ namespace MelvaRix.DatabaseHelper
             var _return = false;
             try
             {
-                var x = await _db.Table<TblAssetAuditDetails>().Where(a => a.AssetAuditDetailsID == local_id).DeleteAsync();
-                if (x > 0)
+                var result = await _db.Table<TblAssetAuditDetails>().Where(a => a.AssetAuditDetailsID == local_id).DeleteAsync();
+                if (result > 0)
                 {
                     log.Error_Level = 1;
                     log.Message = $"Deleted audit AssetAuditDetailsID:{local_id}.";
