@@ -213,7 +213,7 @@ namespace MelvaRix.DatabaseHelper
             //action_type (1 perfect, 2 different location, 3 different branch, 4 different branch area )
             log.ModuleID = (int)AnalyticsModules.Audits;
             log.ModuleName = "Audits";
-            log.DC = log.DC = DateTime.Now; ;
+            log.DC = DateTime.Now;
             bool _return = false;
             try
             {
