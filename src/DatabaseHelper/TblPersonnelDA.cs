@@ -248,9 +248,9 @@ namespace MelvaRix.DatabaseHelper
                                ORDER BY TblPersonnel.PersonnelID DESC 
                                LIMIT ? OFFSET ?";
 
-                var cans = await _db.QueryAsync<TblPersonnel>(query, cleanstr, cleanstr, cleanstr, pageSize, offSet);
+                var personnels = await _db.QueryAsync<TblPersonnel>(query, cleanstr, cleanstr, cleanstr, pageSize, offSet);
 
-                return cans;
+                return personnels;
             }
             catch (Exception ex)
             {
@@ -268,9 +268,9 @@ namespace MelvaRix.DatabaseHelper
                                FROM TblPersonnel 
                                LEFT JOIN TblLocation ON TblPersonnel.LocationID = TblLocation.LocationID";
 
-                var cans = await _db.QueryAsync<TblPersonnel>(query);
+                var personnels = await _db.QueryAsync<TblPersonnel>(query);
 
-                return cans;
+                return personnels;
             }
             catch (Exception ex)
             {
@@ -301,9 +301,9 @@ namespace MelvaRix.DatabaseHelper
                                ORDER BY TblPersonnel.PersonnelID DESC
                                LIMIT ? OFFSET ?";
 
-                var cans = await _db.QueryAsync<TblPersonnel>(query, cleanstr, cleanstr, cleanstr, cleanstr, cleanstr, cleanstr, pageSize, offSet);
+                var personnels = await _db.QueryAsync<TblPersonnel>(query, cleanstr, cleanstr, cleanstr, cleanstr, cleanstr, cleanstr, pageSize, offSet);
 
-                return cans;
+                return personnels;
             }
             catch (Exception ex)
             {
@@ -333,9 +333,9 @@ namespace MelvaRix.DatabaseHelper
                                ORDER BY TblPersonnel.PersonnelID DESC
                                LIMIT ? OFFSET ?";
 
-                var cans = await _db.QueryAsync<TblPersonnel>(query, cleanstr, cleanstr, cleanstr, cleanstr, cleanstr, cleanstr, pageSize, offSet);
+                var personnels = await _db.QueryAsync<TblPersonnel>(query, cleanstr, cleanstr, cleanstr, cleanstr, cleanstr, cleanstr, pageSize, offSet);
 
-                return cans;
+                return personnels;
             }
             catch (Exception ex)
             {
