@@ -502,14 +502,14 @@ namespace MelvaRix.DatabaseHelper
                 {
                     var rec = (TblPersonnel)obj;
 
-                    int ltnlocationid = await IsPersonnelLocationExist(rec.LocationName);
-                    if(ltnlocationid == 0)
+                    int locationID = await IsPersonnelLocationExist(rec.LocationName);
+                    if(locationID == 0)
                     {
                         log.Message = "Location not found. Location:" + rec.LocationName +" for personnel:"+rec.EmployeeNo;
                         await _logger.CreateLog(log);
                         return false;
                     }
-                    rec.LocationID = ltnlocationid;
+                    rec.LocationID = locationID;
 
                     var data = new TblPersonnel()
                     {
