@@ -82,15 +82,15 @@ namespace MelvaRix.DatabaseHelper
             try
             {
                 string searchWildCard = "%" + str?.ToLower() + "%";
-                string BranchID = "WHERE TblBranchArea.BranchID > ? ";
+                string branchCond = "WHERE TblBranchArea.BranchID > ? ";
 
                 if (branchID != 0)
                 {
-                    BranchID = "WHERE TblBranchArea.BranchID = ? ";
+                    branchCond = "WHERE TblBranchArea.BranchID = ? ";
                 }
 
                 string qry = "SELECT COUNT(BranchAreaID) FROM TblBranchArea \r\n" +
-                             "                             LEFT JOIN TblBranch ON TblBranchArea.BranchID = TblBranch.BranchID " + BranchID + "AND (LOWER(TblBranchArea.BranchAreaName) LIKE ? OR LOWER(TblBranchArea.Description) LIKE ? OR LOWER(TblBranch.BranchName) LIKE ?) ";
+                             "                             LEFT JOIN TblBranch ON TblBranchArea.BranchID = TblBranch.BranchID " + branchCond + "AND (LOWER(TblBranchArea.BranchAreaName) LIKE ? OR LOWER(TblBranchArea.Description) LIKE ? OR LOWER(TblBranch.BranchName) LIKE ?) ";
 
                 int result = await _db.ExecuteScalarAsync<int>(
                     qry,
@@ -116,17 +116,17 @@ namespace MelvaRix.DatabaseHelper
             try
             {
                 string searchWildCard = "%" + str?.ToLower() + "%";
-                string BranchID = "WHERE TblBranchArea.BranchID > ? ";
+                string branchCond = "WHERE TblBranchArea.BranchID > ? ";
 
                 if (branchID != 0)
                 {
-                    BranchID = "WHERE TblBranchArea.BranchID = ? ";
+                    branchCond = "WHERE TblBranchArea.BranchID = ? ";
                 }
 
                 string qry ="SELECT TblBranchArea.*, TblBranch.BranchName, TblLocation.LocationName\r\n" +
                             "                               FROM TblBranchArea \r\n" +
                             "                               LEFT JOIN TblBranch ON TblBranchArea.BranchID = TblBranch.BranchID \r\n" +
-                            "                               LEFT JOIN TblLocation ON TblBranch.LocationID = TblLocation.LocationID " + BranchID + "AND (LOWER(TblBranchArea.BranchAreaName) LIKE ? OR LOWER(TblBranchArea.Description) LIKE ? OR LOWER(TblBranch.BranchName) LIKE ?) " +
+                            "                               LEFT JOIN TblLocation ON TblBranch.LocationID = TblLocation.LocationID " + branchCond + "AND (LOWER(TblBranchArea.BranchAreaName) LIKE ? OR LOWER(TblBranchArea.Description) LIKE ? OR LOWER(TblBranch.BranchName) LIKE ?) " +
                             "ORDER BY TblBranchArea.BranchAreaID DESC LIMIT ? OFFSET ? ";
 
             
