@@ -342,10 +342,10 @@ namespace MelvaRix.DatabaseHelper
             try
             {                
                 var normalizedLocation = location.ToLower().Replace("\r","").Replace(" ", "");
-                var locationID = await _db.Table<TblLocation>()
+                var result = await _db.Table<TblLocation>()
                                     .FirstOrDefaultAsync(a => a.LocationName.ToLower().Replace(" ","") == normalizedLocation);
 
-                return locationID?.LocationID ?? 0;
+                return result?.LocationID ?? 0;
             }
             catch (Exception ex)
             {
