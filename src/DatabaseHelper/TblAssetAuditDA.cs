@@ -252,7 +252,7 @@ namespace MelvaRix.DatabaseHelper
             log.DC = DateTime.Now;
 
             bool _return = false;
-            string successMsg = "Success!";
+            string _msg = "Success!";
             try
             {
                 if (obj != null)
@@ -294,7 +294,7 @@ namespace MelvaRix.DatabaseHelper
                             _return = true;
                         }
                         else { // already closed audit, prevent update
-                            successMsg = "Already closed or not Found!";
+                            _msg = "Already closed or not Found!";
                         }
                     }
                     else
@@ -311,11 +311,11 @@ namespace MelvaRix.DatabaseHelper
             {
                 log.Error_Level = (int)EnLog.Error;
                 log.Message = "Exception occured:" + ex.Message;
-                successMsg = "Error! Check logs.";
+                _msg = "Error! Check logs.";
                 await _logger.CreateLog(log);
             }
 
-            return (_return, successMsg);
+            return (_return, _msg);
         }
 
         public async Task<bool> CreateOrUpdateImport(object obj)
