@@ -61,7 +61,7 @@ namespace MelvaRix.DatabaseHelper
             for (var i = 1; i < 50; i++)
             {
 
-                var newList = new TblAsset
+                var newRecord = new TblAsset
                 {
                     TrackingID = "Tracking - " + i.ToString(),
                     AssetDescription = "Asset " + i.ToString(),
@@ -73,7 +73,7 @@ namespace MelvaRix.DatabaseHelper
                     SupplierID = 1,
                     AssetConditionID = 1,
                 };
-                DataList.Add(newList);
+                DataList.Add(newRecord);
             }
             await _db.InsertAllAsync(DataList);
             return true;
@@ -85,13 +85,13 @@ namespace MelvaRix.DatabaseHelper
             for (var i = 1; i < 50; i++)
             {
 
-                var newList = new TblAssetType
+                var newRecord = new TblAssetType
                 {
                     AssetTypeName = "JBL Speaker " + i.ToString(),
                     Description = "Office Laptop " + i.ToString(),
                     TenantID = 1  
                 };
-                DataList.Add(newList);
+                DataList.Add(newRecord);
             }
             await _db.InsertAllAsync(DataList);
             return true;
@@ -103,14 +103,14 @@ namespace MelvaRix.DatabaseHelper
             for (var i = 1; i < 100; i++)
             {
 
-                var newList = new TblLocation
+                var newRecord = new TblLocation
                 {
                     LocationName = $"Manila {i}",
                     Description = $"WareHouse {i}",
                     CreatedByID = 1,
                     TenantID = 1                  
                 };
-                DataList.Add(newList);
+                DataList.Add(newRecord);
             }
             await _db.InsertAllAsync(DataList);
             return true;
@@ -121,14 +121,14 @@ namespace MelvaRix.DatabaseHelper
             for (var i = 1; i < 100; i++)
             {
 
-                var newList = new TblBranch
+                var newRecord = new TblBranch
                 {
                     LocationID = i,
                     BranchName = "Tondo " + i.ToString(),
                     Description = "Side A " + i.ToString(),
                     CreatedByID = 1
                 };
-                DataList.Add(newList);
+                DataList.Add(newRecord);
             }
             await _db.InsertAllAsync(DataList);
             return true;
@@ -140,14 +140,14 @@ namespace MelvaRix.DatabaseHelper
             for (var i = 1; i < 100; i++)
             {
 
-                var newList = new TblBranchArea
+                var newRecord = new TblBranchArea
                 {
                     BranchID = i,
                     BranchAreaName = "Tiangge "+ i.ToString(),
                     Description = "Tiangge Side C " + i.ToString(),
                     CreatedByID = 1
                 };
-                DataList.Add(newList);
+                DataList.Add(newRecord);
             }
             await _db.InsertAllAsync(DataList);
             return true;
@@ -159,7 +159,7 @@ namespace MelvaRix.DatabaseHelper
             for (var i = 1; i < 100; i++)
             {
 
-                var newList = new TblSupplier
+                var newRecord = new TblSupplier
                 {
                     CompanyName = "Company " + i.ToString(),
                     EmailAddress = "Email " + i.ToString(),
@@ -168,7 +168,7 @@ namespace MelvaRix.DatabaseHelper
                     ContactPerson="Contact "+i.ToString(),
                     CreatedByID = 1
                 };
-                DataList.Add(newList);
+                DataList.Add(newRecord);
             }
             await _db.InsertAllAsync(DataList);
             return true;
@@ -179,13 +179,13 @@ namespace MelvaRix.DatabaseHelper
             for (var i = 1; i < 100; i++)
             {
 
-                var newList = new TblAssetCondition
+                var newRecord = new TblAssetCondition
                 {
                     AssetConditionName = "Owned " + i.ToString(),
                     Description = "Condition " + i.ToString(),
                     CreatedByID = 1
                 };
-                DataList.Add(newList);
+                DataList.Add(newRecord);
             }
             await _db.InsertAllAsync(DataList);
             return true;
@@ -197,12 +197,12 @@ namespace MelvaRix.DatabaseHelper
             for (var i = 1; i < 100; i++)
             {
 
-                var newList = new TblUserAccount
+                var newRecord = new TblUserAccount
                 {
                     PersonnelID = i,
                     Username = "accounter " + i.ToString()
                 };
-                DataList.Add(newList);
+                DataList.Add(newRecord);
             }
             await _db.InsertAllAsync(DataList);
             return true;
@@ -214,14 +214,14 @@ namespace MelvaRix.DatabaseHelper
             for (var i = 1; i < 100; i++)
             {
 
-                var newList = new TblPersonnel
+                var newRecord = new TblPersonnel
                 {
                     LocationID = i,
                     EmployeeNo = "EMP " + i.ToString(),
                     FirstName = "Juan Dela " + i.ToString(),
                     LastName = "Cruz "+i.ToString(),
                 };
-                DataList.Add(newList);
+                DataList.Add(newRecord);
             }
             await _db.InsertAllAsync(DataList);
             return true;
@@ -232,7 +232,7 @@ namespace MelvaRix.DatabaseHelper
             for (var i = 1; i < 100; i++)
             {
 
-                var newList = new TblAssetAssign
+                var newRecord = new TblAssetAssign
                 {
                     PersonnelID = i,
                     Remarks = "Assign Sample " + i.ToString(),
@@ -242,7 +242,7 @@ namespace MelvaRix.DatabaseHelper
                     DC=DateTime.Now,
                     DU=DateTime.Now
                 };
-                DataList.Add(newList);
+                DataList.Add(newRecord);
             }
             await _db.InsertAllAsync(DataList);
             return true;
@@ -255,14 +255,14 @@ namespace MelvaRix.DatabaseHelper
             {
                 for(var x=0;x<30;x++)
                 {
-                    var newList = new TblAssetAssignDetails
+                    var newRecord = new TblAssetAssignDetails
                     {
                         AssetAssignID = i,
                         AssetID=x,
                         Remarks = "Asset Assign "+x.ToString(),
                         DC = DateTime.Now
                     };
-                    DataList.Add(newList);
+                    DataList.Add(newRecord);
                 }
             }
             await _db.InsertAllAsync(DataList);
@@ -275,7 +275,7 @@ namespace MelvaRix.DatabaseHelper
             for (var i = 1; i < 100; i++)
             {
 
-                var newList = new TblAssetAudit
+                var newRecord = new TblAssetAudit
                 {
                     LocationID = i,
                     Remarks = "Assign Sample " + i.ToString(),
@@ -286,7 +286,7 @@ namespace MelvaRix.DatabaseHelper
                     DC = DateTime.Now,
                     DU = DateTime.Now
                 };
-                DataList.Add(newList);
+                DataList.Add(newRecord);
             }
             await _db.InsertAllAsync(DataList);
             return true;
@@ -299,7 +299,7 @@ namespace MelvaRix.DatabaseHelper
             {
                 for (var x = 0; x < 30; x++)
                 {
-                    var newList = new TblAssetAuditDetails
+                    var newRecord = new TblAssetAuditDetails
                     {
                         AssetAuditID = i,
                         AssetID = x,
@@ -307,7 +307,7 @@ namespace MelvaRix.DatabaseHelper
                         DC = DateTime.Now,
                         DU = DateTime.Now
                     };
-                    DataList.Add(newList);
+                    DataList.Add(newRecord);
                 }
             }
             await _db.InsertAllAsync(DataList);
