@@ -298,14 +298,14 @@ namespace MelvaRix.DatabaseHelper
                     userCondition += $" WHERE TblAsset.LocationID = ? ";
 
 
-                    var locations = await _db.QueryAsync<TblAsset>(userCondition, loc);
+                    var assets = await _db.QueryAsync<TblAsset>(userCondition, loc);
 
-                    return locations;
+                    return assets;
                 }
                 else
                 {
-                    var locationsOnly = await _db.QueryAsync<TblAsset>(userCondition);
-                    return locationsOnly;
+                    var assets = await _db.QueryAsync<TblAsset>(userCondition);
+                    return assets;
                 }
 
             }
