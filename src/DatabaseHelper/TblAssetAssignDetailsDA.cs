@@ -141,8 +141,8 @@ namespace MelvaRix.DatabaseHelper
                                 AND (LOWER(TblAsset.TrackingID) LIKE ? OR LOWER(TblAsset.AssetName) LIKE ? OR LOWER(TblAsset.AssetDescription) LIKE ? )
                                 ORDER BY TblAsset.AssetID
                                 LIMIT ? OFFSET ?";
-                var assignedList = await _db.QueryAsync<TblAsset>(commandText, locationID, searchParam, searchParam, searchParam, pageSize, offSet);
-                return assignedList;
+                var unassignedList = await _db.QueryAsync<TblAsset>(commandText, locationID, searchParam, searchParam, searchParam, pageSize, offSet);
+                return unassignedList;
             }
             catch (Exception ex)
             {
@@ -159,8 +159,8 @@ namespace MelvaRix.DatabaseHelper
                                 LEFT JOIN TblLocation ON TblAsset.LocationID = TblLocation.LocationID
                                 WHERE TblAsset.TrackingID = ? AND TblAsset.LocationID = ?
                                 LIMIT 1";
-                var assigned = await _db.FindWithQueryAsync<TblAsset>(commandText, _trackingID, locationID);
-                return assigned;
+                var asset = await _db.FindWithQueryAsync<TblAsset>(commandText, _trackingID, locationID);
+                return asset;
             }
             catch (Exception ex)
             {
