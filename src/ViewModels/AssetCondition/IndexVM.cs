@@ -316,16 +316,16 @@ namespace MelvaRix.ViewModels.AssetCondition
                     bool senderChecked = senderCheckBox.Item2;
                     if (senderChecked == true)
                     {
-                        if (currentCheckBox.BindingContext is TblAssetCondition businessPartnerSel)
+                        if (currentCheckBox.BindingContext is TblAssetCondition assetCondition)
                         {
-                            this.InvokeSelectedLocalID(businessPartnerSel.AssetConditionID);
+                            this.InvokeSelectedLocalID(assetCondition.AssetConditionID);
                         }
                     }
                     else
                     {
-                        if (currentCheckBox.BindingContext is TblAssetCondition businessPartnerSel2)
+                        if (currentCheckBox.BindingContext is TblAssetCondition assetCondition)
                         {
-                            this.InvokeSelectedLocalID(businessPartnerSel2.AssetConditionID);
+                            this.InvokeSelectedLocalID(assetCondition.AssetConditionID);
                         }
                     }
                 }

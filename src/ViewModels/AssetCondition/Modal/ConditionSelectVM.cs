@@ -152,8 +152,8 @@ namespace MelvaRix.ViewModels.AssetCondition.Modal
             Offset = 0;
             // With 23 matches and PageSize 10, 2.3 rounds up to 3, giving pages 1 to 3 and
             // TotalOffsets 20. With 0 matches the range is empty and TotalOffsets falls back to 0.
-            var step1 = (int)Math.Ceiling((double)TotalAssetConditionCount / PageSize);
-            TotalPages = new ObservableCollection<int>(Enumerable.Range(1, step1));
+            var pageCount = (int)Math.Ceiling((double)TotalAssetConditionCount / PageSize);
+            TotalPages = new ObservableCollection<int>(Enumerable.Range(1, pageCount));
             TotalOffsets = (TotalPages.Count > 0) ? (TotalPages.Count - 1) * PageSize : 0;
         }
 

@@ -50,8 +50,7 @@ namespace MelvaRix.ViewModels.AssetCondition.Modal {
                 if (result != null)
                 {
                     var size = await GetStreamSizeAsync(result);
-                    double kb = size;
-                    FileName = $"{result.FileName} ({kb:0.00} KB)";
+                    FileName = $"{result.FileName} ({size:0.00} KB)";
                     ImportStatus = "In Progress";
 
                     DataDictionary.Clear();
@@ -79,8 +78,8 @@ namespace MelvaRix.ViewModels.AssetCondition.Modal {
                                 {
                                     var assetConditionID = 0;
                                     var conditionID = 0;
-                                    var regexSemicolon = lines[i].Trim();
-                                    if (regexSemicolon != ";;" && !string.IsNullOrWhiteSpace(regexSemicolon))
+                                    var row = lines[i].Trim();
+                                    if (row != ";;" && !string.IsNullOrWhiteSpace(row))
                                     {
                                         var values = lines[i].Split(lines[i].Contains(';') ? ';' : ',');
                                         if (values.Length < 3) continue;
