@@ -35,7 +35,7 @@ namespace MelvaRix.ViewModels.AssetAudit
 
         #region Object
         private string _searchstr;
-        private int _totalAssigneeCount;
+        private int _totalAuditorCount;
         private int _offset;
         private int _totalOffset;
         private ObservableCollection<int> _totalPages;
@@ -136,10 +136,10 @@ namespace MelvaRix.ViewModels.AssetAudit
 
         public int TotalAuditorCount
         {
-            get => _totalAssigneeCount;
+            get => _totalAuditorCount;
             set
             {
-                _totalAssigneeCount = value;
+                _totalAuditorCount = value;
                 OnPropertyChanged("TotalAuditorCount");
             }
         }
@@ -199,7 +199,7 @@ namespace MelvaRix.ViewModels.AssetAudit
         public ICommand SearchCommand => new Command(OnPullLoadRecords);
         public ICommand ScanTagsCommand => new Command(RegisterOrEdit);
         public ICommand ViewMissingCommand => new Command(MissingAssets);
-        public ICommand ViewMultipleCommand => new Command(ViewMulti);
+        public ICommand ViewMultipleCommand => new Command(DeleteSelected);
         public ICommand ViewInfoCommand => new Command(ViewInfo);
         public ICommand OnPullRefreshCommand => new Command(OnPullLoadRecords);
         public ICommand PageNavigatorCommand => new Command(PageNavigator);
@@ -439,7 +439,7 @@ namespace MelvaRix.ViewModels.AssetAudit
             }
         }
 
-        private async void ViewMulti()
+        private async void DeleteSelected()
         {
             if (SelectedAssets.Count > 0)
             {

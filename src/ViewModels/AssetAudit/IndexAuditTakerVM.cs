@@ -25,7 +25,7 @@ namespace MelvaRix.ViewModels.AssetAudit
         private string _searchstr;
         private static bool _showOpenRecords = true;
         private string _shownRecordText = "Open";
-        private int _totalAssigneeCount;
+        private int _totalAuditorCount;
         private int _offset;
         private int _totalOffset;
         private bool _isCheckAllToggle;
@@ -98,9 +98,9 @@ namespace MelvaRix.ViewModels.AssetAudit
                 _isCheckAllToggle = value;
                 if (AuditTakerList != null)
                 {
-                    foreach (var asset in AuditTakerList)
+                    foreach (var auditTaker in AuditTakerList)
                     {
-                        asset.IsCheckAll = value;
+                        auditTaker.IsCheckAll = value;
                     }
                 }
 
@@ -150,11 +150,11 @@ namespace MelvaRix.ViewModels.AssetAudit
         {
             get
             {
-                return _totalAssigneeCount;
+                return _totalAuditorCount;
             }
             set
             {
-                _totalAssigneeCount = value;
+                _totalAuditorCount = value;
                 OnPropertyChanged(nameof(TotalAuditorCount));
             }
         }

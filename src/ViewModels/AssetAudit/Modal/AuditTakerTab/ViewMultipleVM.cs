@@ -97,12 +97,12 @@ namespace MelvaRix.ViewModels.AssetAudit.Modal.AuditTakerTab
                 Toaster.LoaderPop();
 
                 int success = 0, failed = 0;
-                foreach (var asset in AuditTakers)
+                foreach (var auditTaker in AuditTakers)
                 {
-                    if (asset.IsOpen)
+                    if (auditTaker.IsOpen)
                     {
-                        asset.IsOpen = false;
-                        var (isSuccess, _) = await _tblauditDA.CreateOrUpdate(asset, act_no); if (isSuccess == true)
+                        auditTaker.IsOpen = false;
+                        var (isSuccess, _) = await _tblauditDA.CreateOrUpdate(auditTaker, act_no); if (isSuccess == true)
                         {
                             success += 1;
                         }
