@@ -194,7 +194,6 @@ namespace MelvaRix.ViewModels.AssetAudit.Modal.AuditListTab
             {
                 IslistLoading = true;
                 await Task.Delay(1000);
-                _ = obj;
                 CurrentPage = 1;
                 Offset = 0;
                 await LoadRecords();   //offset should also be reset first
