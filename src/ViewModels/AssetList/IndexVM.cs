@@ -473,20 +473,20 @@ namespace MelvaRix.ViewModels.AssetList
                     if (isChecked)
                     {
 
-                        var selectedLocID = (chb.BindingContext as TblAsset);
+                        var selectedAsset = (chb.BindingContext as TblAsset);
 
-                        if (selectedLocID != null)
+                        if (selectedAsset != null)
                         {
-                            InvokeSelectedLocalID(selectedLocID.AssetID);
+                            InvokeSelectedLocalID(selectedAsset.AssetID);
                         }
                     }
                     else
                     {
-                        var selectedLocID = (chb.BindingContext as TblAsset);
+                        var selectedAsset = (chb.BindingContext as TblAsset);
 
-                        if (selectedLocID != null)
+                        if (selectedAsset != null)
                         {
-                            InvokeSelectedLocalID(selectedLocID.AssetID);
+                            InvokeSelectedLocalID(selectedAsset.AssetID);
                         }
                     }
                 }
@@ -526,8 +526,8 @@ namespace MelvaRix.ViewModels.AssetList
             try
             {
                 #region modal limiter
-                bool modalNum = await Toaster.ModalLimiter(0);
-                if (modalNum)
+                bool isAllowed = await Toaster.ModalLimiter(0);
+                if (isAllowed)
                 {
                     await Application.Current.MainPage.Navigation.PushModalAsync(new ImportCSV(), false);
                 }
@@ -544,8 +544,8 @@ namespace MelvaRix.ViewModels.AssetList
         async public void Filtering()
         {
             #region modal limiter
-            bool modalNum = await Toaster.ModalLimiter(0);
-            if (modalNum)
+            bool isAllowed = await Toaster.ModalLimiter(0);
+            if (isAllowed)
             {
                 /*FILTERING*/
                 await Application.Current.MainPage.Navigation.PushModalAsync(new FilterModal(), false);
@@ -557,8 +557,8 @@ namespace MelvaRix.ViewModels.AssetList
             try
             {
                 #region modal limiter
-                bool modalNum = await Toaster.ModalLimiter(0);
-                if (modalNum && obj != null)
+                bool isAllowed = await Toaster.ModalLimiter(0);
+                if (isAllowed && obj != null)
                 {
                     FilterProp = new FilterModel();
                     if ((string)obj == "0")
@@ -596,8 +596,8 @@ namespace MelvaRix.ViewModels.AssetList
             try
             {
                 #region modal limiter
-                bool modalNum = await Toaster.ModalLimiter(0);
-                if (modalNum)
+                bool isAllowed = await Toaster.ModalLimiter(0);
+                if (isAllowed)
                 {
                     await Application.Current.MainPage.Navigation.PushModalAsync(new RegisterWithReader());
 
@@ -645,7 +645,7 @@ namespace MelvaRix.ViewModels.AssetList
         private async void ViewMultiple()
         {
 
-            var tts = await _tblAssetListDA.GetFilteredAssets(SelectedAssets);
+            var assets = await _tblAssetListDA.GetFilteredAssets(SelectedAssets);
 
         }
         public async override Task<bool> DeleteMultiRecord(List<int> local_id)

@@ -194,9 +194,9 @@ namespace MelvaRix.ViewModels.AssetList.Modal
 
                 string clean = ascii_format.Replace("\n", "");
 
-                bool test = await IsExists(clean);
+                bool exists = await IsExists(clean);
 
-                if (!test)
+                if (!exists)
                 {
                     TblAsset a = await _tblAssetListDA.NewAssetIfUnregistered(clean);
                     if (a != null)
