@@ -24,7 +24,7 @@ namespace MelvaRix.ViewModels.AssetType.Modal
         private ObservableCollection<TblAssetType> _assettypes;
         private string _searchStr;
         private ObservableCollection<int> _totalPages;
-        private int _totalLocationCount;
+        private int _totalAssetTypeCount;
         private int _offset;
         private int _totalOffset;
         /// <summary>
@@ -93,14 +93,14 @@ namespace MelvaRix.ViewModels.AssetType.Modal
             }
         }
 
-        public int TotalLocationCount
+        public int TotalAssetTypeCount
         {
-            get { return _totalLocationCount; }
+            get { return _totalAssetTypeCount; }
 
             set
             {
-                _totalLocationCount = value;
-                OnPropertyChanged("TotalLocationCount");
+                _totalAssetTypeCount = value;
+                OnPropertyChanged("TotalAssetTypeCount");
             }
         }
 
@@ -165,11 +165,11 @@ namespace MelvaRix.ViewModels.AssetType.Modal
         /// </summary>
         public async Task LoadPaginationComponents()
         {
-            TotalLocationCount = await _tblassettypeDA.GetTotalAssetTypeCount(SearchStr);
+            TotalAssetTypeCount = await _tblassettypeDA.GetTotalAssetTypeCount(SearchStr);
             Offset = 0;
             // For example, 23 matches with PageSize 10 gives Ceiling(2.3) = 3, so TotalPages is
             // [1, 2, 3].
-            var total = (int)Math.Ceiling((double)TotalLocationCount / (double)PageSize);
+            var total = (int)Math.Ceiling((double)TotalAssetTypeCount / (double)PageSize);
             TotalPages = new ObservableCollection<int>(Enumerable.Range(1, total));
             // This is the offset of the last page: (3 - 1) * 10 = 20 for the example above. With
             // zero matches the page list is empty and the value is 0, so the next command always
