@@ -207,9 +207,7 @@ namespace MelvaRix.ViewModels.AssetType
 
                 SelectedAssetTypes = new List<int>();
                 var resultsFiltered = await _tblAssetTypeDA.GetAssetTypeData(FilterProp);
-                var updatedData = new ObservableCollection<TblAssetType>(resultsFiltered);
-
-                AssetTypes = updatedData;
+                AssetTypes = new ObservableCollection<TblAssetType>(resultsFiltered);
 
                 IsCheckAllToggle = false;
              
@@ -341,16 +339,16 @@ namespace MelvaRix.ViewModels.AssetType
 
                     if (isChecked)
                     {
-                        if (checkBox.BindingContext is TblAssetType btmModel)
+                        if (checkBox.BindingContext is TblAssetType assetType)
                         {
-                            InvokeSelectedLocalID(btmModel.AssetTypeID);
+                            InvokeSelectedLocalID(assetType.AssetTypeID);
                         }
                     }
                     else
                     {
-                        if (checkBox.BindingContext is TblAssetType btmModel)
+                        if (checkBox.BindingContext is TblAssetType assetType)
                         {
-                            InvokeSelectedLocalID(btmModel.AssetTypeID);
+                            InvokeSelectedLocalID(assetType.AssetTypeID);
                         }
                     }
                 }

@@ -54,9 +54,8 @@ namespace MelvaRix.ViewModels.AssetType.Modal
                 if (result != null)
                 {
 
-                    var test = await GetStreamSizeAsync(result);
-                    var convertMb = test;
-                    FileName = string.Format("{0} ({1:0.00} KB)", result.FileName, convertMb);
+                    var size = await GetStreamSizeAsync(result);
+                    FileName = string.Format("{0} ({1:0.00} KB)", result.FileName, size);
 
                     ImportStatus = "In Progress";
                     DataDictionary.Clear();
