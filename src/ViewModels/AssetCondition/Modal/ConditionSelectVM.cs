@@ -8,6 +8,7 @@
  */
 using MelvaRix.Abstract;
 using MelvaRix.Interface.DA;
+using MelvaRix.Models;
 using MelvaRix.Models.Tables;
 using MelvaRix.Utilities;
 using System;
@@ -262,7 +263,7 @@ namespace MelvaRix.ViewModels.AssetCondition.Modal
                 {
                     // The message name depends on ModuleID. Subscribers must register with sender
                     // type ConditionSelectVM and the exact name.
-                    if (ModuleID == 1)
+                    if (ModuleID == (int)CurrentModuleEnum.AssetRegForm)
                     {
                         MessagingCenter.Send<ConditionSelectVM, TblAssetCondition>(this, "ReInitCurrentDataInfo", data);
                     }

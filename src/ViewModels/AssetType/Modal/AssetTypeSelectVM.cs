@@ -12,6 +12,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
+using MelvaRix.Models;
 using MelvaRix.Models.Tables;
 using MelvaRix.Utilities;
 using MelvaRix.Interface.DA;
@@ -286,13 +287,11 @@ namespace MelvaRix.ViewModels.AssetType.Modal
                 var model = viewCell.BindingContext as TblAssetType;
                 if (model != null)
                 {
-                    var moduleId = this.ModuleID;
-
                     // A ModuleID of 1 sends a different message key. Subscribers must register for
                     // AssetTypeSelectVM as sender with a TblAssetType argument.
-                    switch (moduleId)
+                    switch (this.ModuleID)
                     {
-                        case 1:
+                        case (int)CurrentModuleEnum.AssetRegForm:
                             {
                                 MessagingCenter.Send(this, "ReInitCurrentDataInfo", model);
                                 break;
