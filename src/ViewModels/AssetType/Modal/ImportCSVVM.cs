@@ -96,7 +96,7 @@ namespace MelvaRix.ViewModels.AssetType.Modal
                                             {
                                                 var err = new TblLogs()
                                                 {
-                                                    ModuleID = 11,
+                                                    ModuleID = (int)ModuleList.AssetType,
                                                     ModuleName = "AssetType",
                                                     Error_Level = 1,
                                                     Message = $"Limit reached! total inserted:{ValidRecords:N0}, failed:{lines.Length - 1 - ValidRecords:N0}."

@@ -96,7 +96,7 @@ namespace MelvaRix.ViewModels.AssetAudit.Modal.AuditTakerTab
                                         {
                                             TblLogs _logs_data = new TblLogs
                                             {
-                                                ModuleID = 2,
+                                                ModuleID = (int)EnModule.Auditor,
                                                 ModuleName = "Auditor",
                                                 Error_Level = 1, //level warning
                                                 Message = string.Format("Limit reached! total inserted:{0:N0}, failed:{1:N0}.", ValidRecords, (lines.Length - 1) - ValidRecords),
