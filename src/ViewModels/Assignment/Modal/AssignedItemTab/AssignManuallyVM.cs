@@ -257,18 +257,18 @@ namespace MelvaRix.ViewModels.Assignment.Modal.AssignedItemTab
 
                     if (isChecked == true)
                     {
-                        TblAsset model_list = checkbox.BindingContext as TblAsset;
-                        if (model_list != null)
+                        TblAsset asset = checkbox.BindingContext as TblAsset;
+                        if (asset != null)
                         {
-                            InvokeSelectedAssetID(model_list);
+                            InvokeSelectedAssetID(asset);
                         }
                     }
                     else
                     {
-                        TblAsset model_list = checkbox.BindingContext as TblAsset;
-                        if (model_list != null)
+                        TblAsset asset = checkbox.BindingContext as TblAsset;
+                        if (asset != null)
                         {
-                            InvokeSelectedAssetID(model_list);
+                            InvokeSelectedAssetID(asset);
                         }
                     }
                 }

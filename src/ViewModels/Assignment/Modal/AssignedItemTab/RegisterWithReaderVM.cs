@@ -115,12 +115,12 @@ namespace MelvaRix.ViewModels.Assignment.Modal.AssignedItemTab
                 if (havedata == true)
                 {
 
-                    foreach (TblAssetAssignDetails model_list in AssetCollection)
+                    foreach (TblAssetAssignDetails item in AssetCollection)
                     {
-                        if (model_list.TrackingID.ToLower() == ascii_format.ToLower())
+                        if (item.TrackingID.ToLower() == ascii_format.ToLower())
                         {
                             //Repeated scan
-                            model_list.SeenCount++;
+                            item.SeenCount++;
                         }
                     }
                 }
@@ -254,7 +254,7 @@ namespace MelvaRix.ViewModels.Assignment.Modal.AssignedItemTab
         public async override void RFIDScan(object sender, DataOutputEvents c_status)
         {
             IslistLoading = true;
-            RFIDModel rfidModel = new RFIDModel()
+            RFIDModel rfid = new RFIDModel()
             {
                 Data = c_status.Data,
                 Length = c_status.Length,
@@ -262,7 +262,7 @@ namespace MelvaRix.ViewModels.Assignment.Modal.AssignedItemTab
             };
             try
             {
-                string ascii_tag = HexAsciiConverter.HextoAscii(rfidModel.Data);
+                string ascii_tag = HexAsciiConverter.HextoAscii(rfid.Data);
                 await TagsEvaluator(ascii_tag);
             }
             catch (Exception ex)

@@ -21,7 +21,7 @@ namespace MelvaRix.ViewModels.Assignment.Modal.AssignedItemTab
             set { _currentSelectedData = value; OnPropertyChanged(nameof(CurrentSelectedData)); } 
         }
 
-        private string _returneddate;
+        private string _returnedDateText;
         private DateTime _returnedDate;
 
         public DateTime ReturnedDate 
@@ -31,8 +31,8 @@ namespace MelvaRix.ViewModels.Assignment.Modal.AssignedItemTab
         }
         public string ReturnedDateText
         {
-            get { return _returneddate; }
-            set { _returneddate = value;OnPropertyChanged(nameof(ReturnedDateText)); }
+            get { return _returnedDateText; }
+            set { _returnedDateText = value;OnPropertyChanged(nameof(ReturnedDateText)); }
         }
 
 
