@@ -90,11 +90,9 @@ namespace MelvaRix.ViewModels.AssetCondition.Modal
                     return;
                 }
 
-                string keyword = null;
-
                 FilterModel filter = new FilterModel()
                 {
-                    WildCardKeyWord = keyword,
+                    WildCardKeyWord = null,
                     Description = Description,
                     DateTimeFrom = FromDate,
                     DateTimeTo = ToDate
