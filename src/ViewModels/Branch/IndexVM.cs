@@ -363,9 +363,9 @@ namespace MelvaRix.ViewModels.Branch
         {
             try
             {
-                bool property = SelectedBranches.Contains(LocalID);
+                bool exists = SelectedBranches.Contains(LocalID);
 
-                if (property == false)
+                if (exists == false)
                 {
                     SelectedBranches.Add(LocalID);
                 }

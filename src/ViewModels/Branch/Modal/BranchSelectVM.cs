@@ -84,12 +84,12 @@ namespace MelvaRix.ViewModels.Branch.Modal
 
         #region [PAGINATION]
 
-        private int _totalLocationCount;
+        private int _totalBranchCount;
 
-        public int TotalLocationCount
+        public int TotalBranchCount
         {
-            get { return _totalLocationCount; }
-            set { _totalLocationCount = value; OnPropertyChanged(nameof(TotalLocationCount)); }
+            get { return _totalBranchCount; }
+            set { _totalBranchCount = value; OnPropertyChanged(nameof(TotalBranchCount)); }
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace MelvaRix.ViewModels.Branch.Modal
         {
             get
             {
-                return new Command(SelectedLocationAction);
+                return new Command(SelectedBranchAction);
             }
         }
 
@@ -202,12 +202,12 @@ namespace MelvaRix.ViewModels.Branch.Modal
 
             // Counting with the same LocationID and SearchStr as LoadRecords keeps the page count
             // in line with the filtered list.
-            TotalLocationCount = await _tblBranchDA.GetTotalBranchCount(LocationID,SearchStr);
+            TotalBranchCount = await _tblBranchDA.GetTotalBranchCount(LocationID,SearchStr);
             Offset = 0;
             // For 23 matching branches with PageSize 10, 23 / 10 = 2.3 rounds up to 3 pages; for 0
             // branches it gives 0, and Enumerable.Range(1, 0) is empty.
-            int totalCount = (int)Math.Ceiling((double)TotalLocationCount / (double)PageSize);
-            TotalPages = new ObservableCollection<int>(Enumerable.Range(1, (totalCount)));
+            int pageCount = (int)Math.Ceiling((double)TotalBranchCount / (double)PageSize);
+            TotalPages = new ObservableCollection<int>(Enumerable.Range(1, (pageCount)));
             // For 3 pages the last offset is (3 - 1) * 10 = 20; with no pages it falls back to 0.
             TotalOffsets = TotalPages.Count > 0 ? (TotalPages.Count - 1) * PageSize : 0;
 
@@ -308,7 +308,7 @@ namespace MelvaRix.ViewModels.Branch.Modal
         }
 
 
-        private void SelectedLocationAction(object obj)
+        private void SelectedBranchAction(object obj)
         {
             // The parameter is the tapped ViewCell, and the branch is taken from its
             // BindingContext.
