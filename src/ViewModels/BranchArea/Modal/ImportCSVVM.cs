@@ -45,8 +45,7 @@ namespace MelvaRix.ViewModels.BranchArea.Modal
                 var result = await FilePicker.PickAsync(new PickOptions());
                 if (result != null)
                 {
-                    var fileSizeBytes = await this.GetStreamSizeAsync(result);
-                    var fileSizeKB = fileSizeBytes;
+                    var fileSizeKB = await this.GetStreamSizeAsync(result);
                     FileName = $"{result.FileName} ({fileSizeKB:0.00} KB)";
                     ImportStatus = "In Progress";
                     DataDictionary.Clear();
