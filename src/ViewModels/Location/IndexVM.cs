@@ -326,8 +326,7 @@ namespace MelvaRix.ViewModels.Location
         {
             try
             {
-                var checkers = await Toaster.ModalLimiter();
-                if (checkers)
+                if (await Toaster.ModalLimiter())
                 {
                     await Xamarin.Forms.Application.Current.MainPage.Navigation.PushModalAsync(new ImportCSV(), false);
                 }
@@ -336,9 +335,7 @@ namespace MelvaRix.ViewModels.Location
         }
         public async void Filtering()
         {
-            var checkers = await Toaster.ModalLimiter();
-
-            if (checkers)
+            if (await Toaster.ModalLimiter())
             {
                 await Xamarin.Forms.Application.Current.MainPage.Navigation.PushModalAsync(new FilterModal(), false);
             }
@@ -347,8 +344,7 @@ namespace MelvaRix.ViewModels.Location
         {
             try
             {
-                var checkers = await Toaster.ModalLimiter();
-                if (checkers && obj != null)
+                if (await Toaster.ModalLimiter() && obj != null)
                 {
                     var result_val = (string)obj;
                     FilterProp = new FilterModel();
@@ -398,13 +394,13 @@ namespace MelvaRix.ViewModels.Location
                             }
                             else
                             {
-                                var logger = new TblLogs();
-                                logger.ModuleID = 6;
-                                logger.ModuleName = "Location";
-                                logger.Error_Level = 1;
-                                logger.Message = $"Cannot delete currently in-used location RecordID:{id}";
-                                logger.CreatedByID = Utilities.CurrentUser._CurrentUser.LoggedUserID;
-                                await _logger.CreateLog(logger);
+                                var log = new TblLogs();
+                                log.ModuleID = (int)ModuleDescription.Location;
+                                log.ModuleName = "Location";
+                                log.Error_Level = (int)MessageLevel.Information;
+                                log.Message = $"Cannot delete currently in-used location RecordID:{id}";
+                                log.CreatedByID = Utilities.CurrentUser._CurrentUser.LoggedUserID;
+                                await _logger.CreateLog(log);
                                 failed += 1;
                             }
                         }
