@@ -105,8 +105,8 @@ namespace MelvaRix.ViewModels.Location.Modal
         public async void FillLocation()
         {
             int currentLocationID = SelectedLocationID; // store value to not lost.
-            var getStatus = await _locationsDA.GetAssetLocations();
-            Locations = new ObservableCollection<TblLocation>(getStatus);
+            var locations = await _locationsDA.GetAssetLocations();
+            Locations = new ObservableCollection<TblLocation>(locations);
             if (currentLocationID > 0)
             {
                 SelectedLocation = Locations.FirstOrDefault(loc => loc.LocationID == currentLocationID);

@@ -91,14 +91,14 @@ namespace MelvaRix.ViewModels.Location.Modal
                 Console.WriteLine("EXECUTED------------------------");
                 // Sends a fresh filter that copies only the page size, offset and keyword; the
                 // page size is PageSize, the one the picker sets.
-                var FilterModel = new FilterModel
+                var filter = new FilterModel
                 {
                     PageSize = PageSize,
                     OffSet = FilterProp.OffSet,
                     WildCardKeyWord = FilterProp.WildCardKeyWord
                 };
 
-                var loadData = await _tblLocationDA.GetLocationData(FilterModel);
+                var loadData = await _tblLocationDA.GetLocationData(filter);
                 // Replaces the whole collection rather than editing it, so the setter raises the
                 // Locations change for the bound list.
                 Locations = new ObservableCollection<TblLocation>(loadData);
@@ -210,7 +210,7 @@ namespace MelvaRix.ViewModels.Location.Modal
                 {
                     // The message key tells each opening form apart. Modules without their own
                     // case receive the general ReInitCurrentData key.
-                    switch ((int)ModuleID)
+                    switch (ModuleID)
                     {
                         case (int)CurrentModuleEnum.AssetRegForm:
                         MessagingCenter.Send(this, "ReInitCurrentDataInfo", Data);
