@@ -175,7 +175,7 @@ namespace MelvaRix.ViewModels.Management
 
 
                 // local
-                List<object> thisList = new List<object>();
+                List<object> noDetails = new List<object>();
                 ITblAssetAssignDA ASDataMgr;
 
                 // local
@@ -240,7 +240,7 @@ namespace MelvaRix.ViewModels.Management
 
                         if (assetsList.Count > 0)
                         {
-                            _exportVM.GenerateReport<TblAsset, object>("AssetList", assetsList, thisList);
+                            _exportVM.GenerateReport<TblAsset, object>("AssetList", assetsList, noDetails);
                         }
                         else
                         {
@@ -297,7 +297,7 @@ namespace MelvaRix.ViewModels.Management
 
                         if (locationList.Count > 0)
                         {
-                            _exportVM.GenerateReport<TblLocation, object>("Location", locationList, thisList);
+                            _exportVM.GenerateReport<TblLocation, object>("Location", locationList, noDetails);
                         }
                         else
                         {
@@ -315,7 +315,7 @@ namespace MelvaRix.ViewModels.Management
 
                         if (branchList.Count > 0)
                         {
-                            _exportVM.GenerateReport<TblBranch, object>("Branch", branchList, thisList);
+                            _exportVM.GenerateReport<TblBranch, object>("Branch", branchList, noDetails);
                         }
                         else
                         {
@@ -332,7 +332,7 @@ namespace MelvaRix.ViewModels.Management
 
                         if (areaList.Count > 0)
                         {
-                            _exportVM.GenerateReport<TblBranchArea, object>("BranchArea", areaList, thisList);
+                            _exportVM.GenerateReport<TblBranchArea, object>("BranchArea", areaList, noDetails);
                         }
                         else
                         {
@@ -348,7 +348,7 @@ namespace MelvaRix.ViewModels.Management
 
                         if (personnelList.Count > 0)
                         {
-                            _exportVM.GenerateReport<TblPersonnel, object>("Personnel", personnelList, thisList);
+                            _exportVM.GenerateReport<TblPersonnel, object>("Personnel", personnelList, noDetails);
                         }
                         else
                         {
@@ -366,7 +366,7 @@ namespace MelvaRix.ViewModels.Management
 
                         if (supplierList.Count > 0)
                         {
-                            _exportVM.GenerateReport<TblSupplier, object>("Supplier", supplierList, thisList);
+                            _exportVM.GenerateReport<TblSupplier, object>("Supplier", supplierList, noDetails);
                         }
                         else
                         {
@@ -384,7 +384,7 @@ namespace MelvaRix.ViewModels.Management
 
                         if (assetTypeList.Count > 0)
                         {
-                            _exportVM.GenerateReport<TblAssetType, object>("AssetType", assetTypeList, thisList);
+                            _exportVM.GenerateReport<TblAssetType, object>("AssetType", assetTypeList, noDetails);
                         }
                         else
                         {
@@ -401,7 +401,7 @@ namespace MelvaRix.ViewModels.Management
 
                         if (assetConditionList.Count > 0)
                         {
-                            _exportVM.GenerateReport<TblAssetCondition, object>("AssetCondition", assetConditionList, thisList);
+                            _exportVM.GenerateReport<TblAssetCondition, object>("AssetCondition", assetConditionList, noDetails);
                         }
                         else
                         {
