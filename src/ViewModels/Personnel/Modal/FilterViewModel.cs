@@ -114,8 +114,8 @@ namespace MelvaRix.ViewModels.Personnel.Modal
         public async void FillLocation()
         {
             var currentLocationID = SelectedLocationID;
-            var getCategories = await _locationsDA.GetAssetLocations();
-            Locations = new ObservableCollection<TblLocation>(getCategories);
+            var locations = await _locationsDA.GetAssetLocations();
+            Locations = new ObservableCollection<TblLocation>(locations);
             if (currentLocationID > 0)
             {
                 SelectedLocation = Locations.FirstOrDefault(loc => loc.LocationID == currentLocationID);

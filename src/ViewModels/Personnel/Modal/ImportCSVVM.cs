@@ -56,8 +56,7 @@ namespace MelvaRix.ViewModels.Personnel.Modal
                 var result = await FilePicker.PickAsync(PickOptions.Default);
                 if (result != null)
                 {
-                    var streamSize = await GetStreamSizeAsync(result);
-                    double sizeInKb = streamSize;
+                    double sizeInKb = await GetStreamSizeAsync(result);
                     FileName = $"{result.FileName} ({sizeInKb:0.00} KB)";
                     ImportStatus = "In Progress";
                     DataDictionary.Clear();

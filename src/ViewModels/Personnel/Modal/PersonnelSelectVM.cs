@@ -156,16 +156,16 @@ namespace MelvaRix.ViewModels.Personnel.Modal
                 switch (ModuleID)
                 {
                     case 4:
-                        var data = await _tblpersonnelDA.GetUnAssignPersonnels(this.PageSize, this.Offset, SearchStr);
-                        this.Personnels = new ObservableCollection<TblPersonnel>(data);
+                        var unassigned = await _tblpersonnelDA.GetUnAssignPersonnels(this.PageSize, this.Offset, SearchStr);
+                        this.Personnels = new ObservableCollection<TblPersonnel>(unassigned);
                         break;
                     case 5:
-                        var data2 = await _tblpersonnelDA.GetNoAccountPersonnels(this.PageSize, this.Offset, SearchStr);
-                        this.Personnels = new ObservableCollection<TblPersonnel>(data2);
+                        var noAccount = await _tblpersonnelDA.GetNoAccountPersonnels(this.PageSize, this.Offset, SearchStr);
+                        this.Personnels = new ObservableCollection<TblPersonnel>(noAccount);
                         break;
                     default:
-                        var data3 = await this._tblpersonnelDA.GetData(this.PageSize, this.Offset, this.SearchStr);
-                        this.Personnels = new ObservableCollection<TblPersonnel>(data3);
+                        var personnels = await this._tblpersonnelDA.GetData(this.PageSize, this.Offset, this.SearchStr);
+                        this.Personnels = new ObservableCollection<TblPersonnel>(personnels);
                     break;
                 }
             }
