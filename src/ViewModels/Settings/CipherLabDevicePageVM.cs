@@ -111,7 +111,6 @@ namespace MelvaRix.ViewModels.Settings
 		{
 			try
 			{
-				var _gunstatus = c_status.IsConnected;
 				Console.WriteLine($"CipherLab Gun Status Connected?: {c_status.IsConnected}");
 			}
 			catch (Exception ex)

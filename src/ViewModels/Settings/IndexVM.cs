@@ -365,8 +365,7 @@ namespace MelvaRix.ViewModels.Settings
             }
             catch (Exception e)
             {
-                const string ToBinded = nameof(RedirectSelectedReader);
-                FailedMsg(GetType().Name + " VM in "+ToBinded+" Ex: " + e.Message);
+                FailedMsg(GetType().Name + " VM in "+nameof(RedirectSelectedReader)+" Ex: " + e.Message);
             }
         }
 
