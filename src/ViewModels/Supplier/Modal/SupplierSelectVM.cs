@@ -234,8 +234,8 @@ namespace MelvaRix.ViewModels.Supplier.Modal
             {
                 Console.WriteLine($"EXECUTED------------------------");
 
-                List<TblSupplier> ls_Project = await _tblsupplierDA.GetData(PageSize, Offset, SearchStr);
-                Suppliers = new ObservableCollection<TblSupplier>(ls_Project);
+                List<TblSupplier> suppliers = await _tblsupplierDA.GetData(PageSize, Offset, SearchStr);
+                Suppliers = new ObservableCollection<TblSupplier>(suppliers);
 
             }
             catch (Exception ex)
