@@ -330,8 +330,7 @@ namespace MelvaRix.ViewModels.UserControl
                         {
                             if (CurrentSelectedData != null)
                             {
-                                var _reg = new RegisterOrEdit(CurrentSelectedData);
-                                await Application.Current.MainPage.Navigation.PushModalAsync(_reg);
+                                await Application.Current.MainPage.Navigation.PushModalAsync(new RegisterOrEdit(CurrentSelectedData));
                             }
                             else
                             {
