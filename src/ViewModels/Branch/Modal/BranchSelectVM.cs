@@ -323,13 +323,13 @@ namespace MelvaRix.ViewModels.Branch.Modal
                     // "ReInitCurrentData".
                     switch (ModuleID)
                     {
-                        case 1:
+                        case (int)CurrentModuleEnum.AssetRegForm:
                             MessagingCenter.Send(this, "ReInitCurrentDataInfo", d);
                             break;
-                        case 11:
+                        case (int)CurrentModuleEnum.ProfileForm:
                             MessagingCenter.Send(this, "ReInitCurrentBranchInfo", d);
                             break;
-                        case 2:
+                        case (int)CurrentModuleEnum.Audit:
                             MessagingCenter.Send(this, "ReInitCurrentDataAudit", d);
                             break;
                         default:

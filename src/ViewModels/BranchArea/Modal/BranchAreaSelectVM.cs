@@ -9,6 +9,7 @@
  */
 using MelvaRix.Abstract;
 using MelvaRix.Interface.DA;
+using MelvaRix.Models;
 using MelvaRix.Models.Tables;
 using MelvaRix.Utilities;
 using System;
@@ -285,13 +286,13 @@ namespace MelvaRix.ViewModels.BranchArea.Modal
                     // gives ReInitCurrentData.
                     switch (ModuleID)
                     {
-                        case 1:
+                        case (int)CurrentModuleEnum.AssetRegForm:
                             MessagingCenter.Send<BranchAreaSelectVM, TblBranchArea>(this, "ReInitCurrentDataInfo", selecteditem);
                             break;
-                        case 11:
+                        case (int)CurrentModuleEnum.ProfileForm:
                             MessagingCenter.Send<BranchAreaSelectVM, TblBranchArea>(this, "ReInitCurrentAreaInfo", selecteditem);
                             break;
-                        case 2:
+                        case (int)CurrentModuleEnum.Audit:
                             MessagingCenter.Send<BranchAreaSelectVM, TblBranchArea>(this, "ReInitCurrentDataAudit", selecteditem);
                             break;
                         default:

@@ -8,6 +8,7 @@
  */
 using MelvaRix.Abstract;
 using MelvaRix.Interface.DA;
+using MelvaRix.Models;
 using MelvaRix.Models.Tables;
 using MelvaRix.Utilities;
 using System;
@@ -343,7 +344,7 @@ namespace MelvaRix.ViewModels.Supplier.Modal
                     // and a TblSupplier argument to receive it.
                     switch(ModuleID)
                     {
-                        case 1:
+                        case (int)CurrentModuleEnum.AssetRegForm:
                             MessagingCenter.Send<SupplierSelectVM, TblSupplier>(this, "ReInitCurrentDataInfo", tblSupplier);
                             break;
                         default:
