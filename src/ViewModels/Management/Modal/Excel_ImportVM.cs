@@ -428,7 +428,7 @@ namespace MelvaRix.ViewModels.Management.Modal
 
                                 Console.WriteLine("ASSETID ====== :" + GetCellValue(doc, row, "C"));
                                 Console.WriteLine("RETURNDATE ====== :" + GetCellValue(doc, row, "F"));
-                                var data2 = new TblAssetAssignDetails()
+                                var assignedItem = new TblAssetAssignDetails()
                                 {
                                     AssetAssignDetailsID = primaryID,
                                     AssetAssignID = IsSingle ? ParentID : old_parentID,
@@ -446,7 +446,7 @@ namespace MelvaRix.ViewModels.Management.Modal
                                         return;
                                     }
 
-                                    bool result = await _assignedItemsDA.CreateOrUpdateImport(data2);
+                                    bool result = await _assignedItemsDA.CreateOrUpdateImport(assignedItem);
 
                                     if (result)
                                     {
