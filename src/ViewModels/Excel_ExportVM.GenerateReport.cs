@@ -13,7 +13,7 @@ namespace MelvaRix.ViewModels
 {
     public partial class Excel_ExportVM
     {
-        public void GenerateReport<T, T1>(string file_name, List<T> data, List<T1> data2)
+        public void GenerateReport<T, T1>(string file_name, List<T> data, List<T1> detailData)
         {
             
             string dateString = DateTime.Now.ToString("yyyy_MM_dd_HHmmss");
@@ -153,8 +153,8 @@ namespace MelvaRix.ViewModels
 
                     sheetData2.Append(new OpenXmlElement[] { header2 });
 
-                    List<TblAssetAssignDetails> myData2 = data2.OfType<TblAssetAssignDetails>().ToList();
-                    foreach (var item in myData2)
+                    List<TblAssetAssignDetails> details = detailData.OfType<TblAssetAssignDetails>().ToList();
+                    foreach (var item in details)
                     {
                         string isReturn = "no";
                         if (item.IsReturn) isReturn = "yes";
@@ -282,8 +282,8 @@ namespace MelvaRix.ViewModels
 
                     sheetData2.Append(new OpenXmlElement[] { header2 });
 
-                    List<TblAssetAuditDetails> myData2 = data2.OfType<TblAssetAuditDetails>().ToList();
-                    foreach (var item in myData2)
+                    List<TblAssetAuditDetails> details = detailData.OfType<TblAssetAuditDetails>().ToList();
+                    foreach (var item in details)
                     {
                         item.Remarks = "Matched";
                         switch (item.MatchSorter)
@@ -630,8 +630,8 @@ namespace MelvaRix.ViewModels
             }
 
             string markerToFind = "/storage/emulated/0";
-            int mainpos2 = path.IndexOf(markerToFind) + markerToFind.Length;
-            string pathdisplay = path.Substring(mainpos2);
+            int displayStart = path.IndexOf(markerToFind) + markerToFind.Length;
+            string pathdisplay = path.Substring(displayStart);
             Toaster.ShowToast("File created at: " + pathdisplay);
 
         }

@@ -9,9 +9,8 @@ namespace MelvaRix.ViewModels
     {
         public string GetSaveLocation()
         {
-            var environment = Android.App.Application.Context
+            var directory = Android.App.Application.Context
                 .GetExternalFilesDir(Android.OS.Environment.DirectoryDocuments).AbsolutePath;
-            var directory = Path.Combine(environment);
             if (!Directory.Exists(directory))
             {
                 Directory.CreateDirectory(directory);
