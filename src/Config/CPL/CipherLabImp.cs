@@ -101,7 +101,7 @@ namespace MelvaRix.Config.CPL
             try
             {
                 Com.Cipherlab.Rfid.DeviceVoltageInfo voltageInfo = new Com.Cipherlab.Rfid.DeviceVoltageInfo();
-                int s1 = _rfid_manager.GetBatteryLifePercent(voltageInfo);
+                _rfid_manager.GetBatteryLifePercent(voltageInfo);
                 OncipherLabBatteryStatus?.Invoke(this, new CipherLabBatteryEvents(voltageInfo.Percentage));
                 Console.WriteLine("Battery Percentage in CipherLabImp: " + voltageInfo.Percentage);
             }
@@ -329,9 +329,7 @@ namespace MelvaRix.Config.CPL
 
                         // The antenna power comes from the current device settings and is passed
                         // to SetTxPower unchanged.
-                        int power = CurrentDevice.CurrentDeviceSet.AntennaPower;
-
-                        _rfid_manager.SetTxPower(power);
+                        _rfid_manager.SetTxPower(CurrentDevice.CurrentDeviceSet.AntennaPower);
                         // An empty pattern with stat 0 gives a pattern length of 0 and Enable 0,
                         // which sends a filter with no pattern and enable off.
                         EnableEPCFilter("", 0);
@@ -360,13 +358,10 @@ namespace MelvaRix.Config.CPL
                 {
                     patternLength = epc.Length * 4;
                 }
-                sbyte _patternLengthByte = (sbyte)patternLength;
-
-
                 RfidEpcFilter epcFilter = new RfidEpcFilter
                 {
                     Enable = (SByte)stat,
-                    PatternLengthLSB = _patternLengthByte,
+                    PatternLengthLSB = (sbyte)patternLength,
                     EPCPattern1 = epc
                 };
                 _rfid_manager.SetIncludedEPCFilter(epcFilter);

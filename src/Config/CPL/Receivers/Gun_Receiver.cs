@@ -99,9 +99,9 @@ namespace MelvaRix.Config.CPL.Receivers
 
                 if (executed_count > 0)
                 {
-                    DeviceVoltageInfo dvfinfo = new DeviceVoltageInfo();
-                    int resultCode = CipherLabImp._rfid_manager.GetBatteryLifePercent(dvfinfo);
-                    cipherLabBatteryStatus?.Invoke(this, new CipherLabBatteryEvents(dvfinfo.Percentage));
+                    DeviceVoltageInfo voltageInfo = new DeviceVoltageInfo();
+                    CipherLabImp._rfid_manager.GetBatteryLifePercent(voltageInfo);
+                    cipherLabBatteryStatus?.Invoke(this, new CipherLabBatteryEvents(voltageInfo.Percentage));
                     executed_count = 0;
                 }
 
@@ -121,36 +121,36 @@ namespace MelvaRix.Config.CPL.Receivers
 
         private async void DeviceInformations()
         {
-            CipherLabGunInfo reslt;
+            CipherLabGunInfo gunInfo;
             try
             {
-                reslt = new CipherLabGunInfo();
+                gunInfo = new CipherLabGunInfo();
                 if (CipherLabImp._rfid_manager.ConnectionStatus)
                 {
                     await Task.Run(() =>
                     {
-                        DeviceInfo dvinfo = CipherLabImp._rfid_manager.DeviceInfo;
-                        reslt = new CipherLabGunInfo
+                        DeviceInfo deviceInfo = CipherLabImp._rfid_manager.DeviceInfo;
+                        gunInfo = new CipherLabGunInfo
                         {
                             Manufacturer = Xamarin.Essentials.DeviceInfo.Manufacturer,
                             Name = Xamarin.Essentials.DeviceInfo.Name,
-                            SerialNumber = dvinfo.SerialNumber,
-                            Region = dvinfo.Region,
-                            KernelVersion = dvinfo.KernelVersion,
-                            UserVersion = dvinfo.UserVersion,
-                            RFIDModuleVersion = dvinfo.RFIDModuleVersion
+                            SerialNumber = deviceInfo.SerialNumber,
+                            Region = deviceInfo.Region,
+                            KernelVersion = deviceInfo.KernelVersion,
+                            UserVersion = deviceInfo.UserVersion,
+                            RFIDModuleVersion = deviceInfo.RFIDModuleVersion
                         };
-                        cipherLabGunInfo?.Invoke(this, new GunInfo(reslt));
+                        cipherLabGunInfo?.Invoke(this, new GunInfo(gunInfo));
                 });
                 }
                 else
                 {
-                    reslt.Manufacturer = "N/A";
-                    reslt.SerialNumber = "N/A";
-                    reslt.Name = "N/A";
-                    cipherLabGunInfo?.Invoke(this, new GunInfo(reslt));
+                    gunInfo.Manufacturer = "N/A";
+                    gunInfo.SerialNumber = "N/A";
+                    gunInfo.Name = "N/A";
+                    cipherLabGunInfo?.Invoke(this, new GunInfo(gunInfo));
                 }
-                Xamarin.Forms.MessagingCenter.Send<Gun_Receiver, CipherLabGunInfo>(this, "ReInitData", reslt);
+                Xamarin.Forms.MessagingCenter.Send<Gun_Receiver, CipherLabGunInfo>(this, "ReInitData", gunInfo);
 
             }
             catch (System.Exception ex)
