@@ -75,7 +75,7 @@ namespace MelvaRix.Droid
             };
 
             
-            if ((int)Build.VERSION.SdkInt < (int)Android.OS.BuildVersionCodes.S)
+            if (Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.S)
             {
                 Permissions = PermissionsLegacy;
                 RequestPermissionsIfNecessary(Permissions, RequestLegacyPermissionsId);
@@ -136,13 +136,13 @@ namespace MelvaRix.Droid
         internal void CheckBTPermission(Action<bool> onRequestPermissionsResult)
         {
             _onRequestPermissionsResult = onRequestPermissionsResult;
-            if ((int)Build.VERSION.SdkInt <= 30) // Android 11 and below
+            if (Build.VERSION.SdkInt <= BuildVersionCodes.R) // Android 11 and below
             {
                 _onRequestPermissionsResult?.Invoke(true);
                 _onRequestPermissionsResult = null;
 
             }
-            else if ((Android.Content.PM.Permission)AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, Manifest.Permission.BluetoothConnect) == Android.Content.PM.Permission.Granted)
+            else if (AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, Manifest.Permission.BluetoothConnect) == Android.Content.PM.Permission.Granted)
             {
                 // Permission is already granted
                 _onRequestPermissionsResult?.Invoke(true);

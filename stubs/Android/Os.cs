@@ -11,6 +11,7 @@ namespace Android.OS
     public enum BuildVersionCodes
     {
         Lollipop = 21,
+        R = 30,
         S = 31
     }
 
