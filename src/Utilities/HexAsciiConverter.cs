@@ -15,7 +15,6 @@ namespace MelvaRix.Utilities
 
         public static string HextoAscii(string hexStr)
         {
-            StringBuilder sb = new StringBuilder();
             try
             {
                 string HexAsciiResult = string.Empty;
@@ -47,21 +46,16 @@ namespace MelvaRix.Utilities
             return string.Empty;
         }
 
-        public static string AsciiToHex(string Ascii)
+        public static string AsciiToHex(string ascii)
         {
             try
             {
-                string ascii = null;
-
                 StringBuilder sb = new StringBuilder();
 
-                // get the string to convert
-                ascii = Ascii;
-
                 // convert to byte array and convert each element to its hex string
-                byte[] hex_ = Encoding.UTF8.GetBytes(ascii);
+                byte[] bytes = Encoding.UTF8.GetBytes(ascii);
 
-                foreach (byte hex in hex_)
+                foreach (byte hex in bytes)
                 {
                     // "x2" pads each byte to two lowercase digits, so 'A' (0x41) gives "41" and a
                     // newline gives "0a".

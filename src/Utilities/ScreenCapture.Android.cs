@@ -20,7 +20,7 @@ namespace MelvaRix.Utilities
         public async Task<byte[]> Capture(VisualElement view, int customWidth = 0, int customHeight = 0)
         {
             // Execute the capture on the UI thread, where Android views are made, laid out and drawn
-            var imageBytes = await Device.InvokeOnMainThreadAsync(() =>
+            return await Device.InvokeOnMainThreadAsync(() =>
             {
                 // A view that is already displayed has a renderer. A view that was never shown
                 // gets one built against the current activity and attached to it, so later calls
@@ -30,8 +30,7 @@ namespace MelvaRix.Utilities
                 // If the renderer is null, we need to manually create one
                 if (renderer == null)
                 {
-                    var activity = XEPlatform.CurrentActivity;
-                    renderer = Platform.CreateRendererWithContext(view, activity);
+                    renderer = Platform.CreateRendererWithContext(view, XEPlatform.CurrentActivity);
                     Platform.SetRenderer(view, renderer);
                 }
 
@@ -76,8 +75,6 @@ namespace MelvaRix.Utilities
                     return stream.ToArray();
                 }
             });
-
-            return imageBytes;
         }
     }
 }

@@ -85,8 +85,8 @@ namespace MelvaRix.Utilities
         {
             // Tests for exact modal stack depth, so count 1 gives true with one page open and
             // false with two; the returned Task is already complete.
-            var x =Xamarin.Forms.Application.Current.MainPage.Navigation.ModalStack.Count;
-            if (x == count)
+            var depth =Xamarin.Forms.Application.Current.MainPage.Navigation.ModalStack.Count;
+            if (depth == count)
             {
                 return Task.FromResult(true);
             }
