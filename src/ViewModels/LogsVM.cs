@@ -69,8 +69,8 @@ namespace MelvaRix.ViewModels
                 Offset = 0;
 
                 //get total pages
-                int tp = (int)Math.Ceiling(TotalLogsCount / (double)PageSize);
-                TotalPages = new ObservableCollection<int>(Enumerable.Range(1, tp));
+                int pageCount = (int)Math.Ceiling(TotalLogsCount / (double)PageSize);
+                TotalPages = new ObservableCollection<int>(Enumerable.Range(1, pageCount));
 
                 //calculate total offsets
                 TotalOffsets = (TotalPages.Count > 0) ? (TotalPages.Count - 1) * PageSize : 0;
