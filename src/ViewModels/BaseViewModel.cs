@@ -494,7 +494,7 @@ namespace MelvaRix.ViewModels
 
         public virtual void BcodeScan(object sender, DataOutputEvents bcode) { }
 
-        public virtual void RFIDScan(object sender, DataOutputEvents bcode) { }
+        public virtual void RFIDScan(object sender, DataOutputEvents c_status) { }
         internal void CplClearEvents()
         {
             //Clearing RFID and Barcode flag

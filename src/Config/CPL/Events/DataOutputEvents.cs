@@ -4,19 +4,19 @@ namespace MelvaRix.Config.CPL.Events
 {
     public class DataOutputEvents : EventArgs
     {
-        private string barcodeData;
+        private string _data;
         private double _RSSI;
         private int _Length;
         public DataOutputEvents(string dataIn, int length, double rssi)
         {
-            barcodeData = dataIn;
+            _data = dataIn;
             _Length = length;
             _RSSI = rssi;
         }
 
         public String Data
         {
-            get { return barcodeData; }
+            get { return _data; }
         }
 
         public int Length
