@@ -14,7 +14,7 @@ namespace MelvaRix.Views.Management
 		public Index()
 		{
 			this.InitializeComponent();
-			base.BindingContext = (object)this._vm;
+			base.BindingContext = this._vm;
 		}
 	}
 }

@@ -15,7 +15,7 @@ namespace MelvaRix.Views.Settings
 		public Index()
 		{
 			this.InitializeComponent();
-			base.BindingContext = (object)(this._vm = new IndexVM());
+			base.BindingContext = this._vm = new IndexVM();
 		}
 
 		protected override void OnAppearing()
@@ -26,7 +26,7 @@ namespace MelvaRix.Views.Settings
 			_vm.ReaderType = _vm.ReaderType;
 			_vm.ReaderModelType = _vm.ReaderModelType;
 			_vm.ReaderSerial = _vm.ReaderSerial;
-			this.ReaderPicker.SelectedItem = (object)this._vm.SelectedReader;
+			this.ReaderPicker.SelectedItem = this._vm.SelectedReader;
 			this._vm.MsgCenter();
 			this._vm.LoadLimits();
 		}

@@ -15,7 +15,7 @@ namespace MelvaRix.Views.Settings
 		{
 			this.InitializeComponent();
 			this.PageBody.BackgroundColor = Color.FromRgba(0.0, 0.0, 0.0, 0.42);
-			base.BindingContext = (object)this._vm;
+			base.BindingContext = this._vm;
 		}
 
 		protected override void OnAppearing()

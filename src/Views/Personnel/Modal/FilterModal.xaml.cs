@@ -16,7 +16,7 @@ namespace MelvaRix.Views.Personnel.Modal
 		{
 			this.InitializeComponent();
 			base.BackgroundColor = Color.FromRgba(0.0, 0.0, 0.0, 0.42);
-			this.BindingContext = (object)this._vm;
+			this.BindingContext = this._vm;
 		}
 
 		protected override void OnAppearing()

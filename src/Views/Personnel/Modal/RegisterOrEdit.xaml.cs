@@ -14,7 +14,7 @@ namespace MelvaRix.Views.Personnel.Modal
 		public RegisterOrEdit(object obj = null)
 		{
 			this.InitializeComponent();
-			base.BindingContext = (object)this._vm;
+			base.BindingContext = this._vm;
 			this.PageBody.BackgroundColor = Color.FromRgba(0, 0, 0, 42);
 			this._vm.ModalTitle = "New Personnel";
 			if (obj != null)
