@@ -59,17 +59,17 @@ namespace MelvaRix.Views.Personnel
 			{
 				if (PickerPageNumber.SelectedItem != null)
 				{
-					int num = (int)PickerPageNumber.SelectedItem;
-					if (num == 1)
+					int selectedPageNumber = (int)PickerPageNumber.SelectedItem;
+					if (selectedPageNumber == 1)
 					{
-						num = 0;
+						selectedPageNumber = 0;
 					}
-					if (num != 0)
+					if (selectedPageNumber != 0)
 					{
-						num = num - 1;
+						selectedPageNumber = selectedPageNumber - 1;
 					}
 					_vm.FilterProp.OffSet = 0;
-					_vm.FilterProp.OffSet += num * _vm.FilterProp.PageSize;
+					_vm.FilterProp.OffSet += selectedPageNumber * _vm.FilterProp.PageSize;
 					this._vm.CurrentPage = (int)PickerPageNumber.SelectedItem;
 					await this._vm.LoadRecords();
 				}

@@ -45,17 +45,17 @@ namespace MelvaRix.Views.Personnel.Modal
 			{
 				if (PickerPageNumber.SelectedItem != null)
 				{
-					int num = (int)PickerPageNumber.SelectedItem;
-					if (num == 1)
+					int selectedPageNumber = (int)PickerPageNumber.SelectedItem;
+					if (selectedPageNumber == 1)
 					{
-						num = 0;
+						selectedPageNumber = 0;
 					}
-					if (num != 0)
+					if (selectedPageNumber != 0)
 					{
-						num = num - 1;
+						selectedPageNumber = selectedPageNumber - 1;
 					}
 					_vm.Offset = 0;
-					_vm.Offset += num * _vm.PageSize;
+					_vm.Offset += selectedPageNumber * _vm.PageSize;
 					this._vm.CurrentPage = (int)PickerPageNumber.SelectedItem;
 					if (this._vm.IsNavigated == 0)
 					{
