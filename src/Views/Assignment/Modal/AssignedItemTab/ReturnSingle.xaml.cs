@@ -23,8 +23,7 @@ namespace MelvaRix.Views.Assignment.Modal.AssignedItemTab
         }
         private void ReturnDateEnt_Focused(object sender, EventArgs e)
         {
-            var entry = ReturnDateEnt;
-            entry.Unfocus();
+            ReturnDateEnt.Unfocus();
             ReturnDate.IsVisible = true;
             ReturnDate.Focus();
         }

@@ -70,8 +70,7 @@ namespace MelvaRix.Views.Assignment.Modal.AssigneeTab
 
             if (Application.Current.MainPage.Navigation.ModalStack.Count == 1)
             {
-                var elemIDT = elem.StyleId;
-                switch (elemIDT)
+                switch (elem.StyleId)
                 {
 
 
