@@ -89,8 +89,8 @@ namespace MelvaRix.Views.Branch
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                var rdn = Tuple.Create(sender as CheckBox, e.Value);
-                _vm.CheckBoxCheckedCommand.Execute(rdn);
+                var param = Tuple.Create(sender as CheckBox, e.Value);
+                _vm.CheckBoxCheckedCommand.Execute(param);
             });
         }
 

@@ -89,8 +89,8 @@ namespace MelvaRix.Views.Location
 
         private void CheckerBx_CheckedChanged(object sender, CheckedChangedEventArgs e)
         {
-            var rdn = Tuple.Create(sender as CheckBox, e.Value);
-            _vm.CheckBoxCheckedCommand.Execute(rdn);
+            var param = Tuple.Create(sender as CheckBox, e.Value);
+            _vm.CheckBoxCheckedCommand.Execute(param);
         }
 
         private void OnTappedListItem(object sender, EventArgs e)
