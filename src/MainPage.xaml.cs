@@ -33,8 +33,8 @@ namespace MelvaRix
         }
         private async void FrameTap(object sender, EventArgs e)
         {
-            Frame lap = (Frame)sender;
-            switch (lap.StyleId)
+            Frame frame = (Frame)sender;
+            switch (frame.StyleId)
             {
                 case "AssetList":
                     await Navigation.PushAsync(new Views.AssetList.Index(), false);
