@@ -27,7 +27,7 @@ namespace MelvaRix
 
         protected override async void OnStart()
         {
-            bool isSuccess = await _restoreDefaultDA.LoadTable();
+            await _restoreDefaultDA.LoadTable();
         }
 
         protected override void OnSleep()
