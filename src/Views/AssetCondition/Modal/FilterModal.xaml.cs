@@ -29,7 +29,6 @@ namespace MelvaRix.Views.AssetCondition.Modal
 
         public void FromDateSelected(object sender, DateChangedEventArgs e)
         {
-            var selectedDate = e.NewDate;
             if (e.NewDate <= DateTime.Today)
             {
                 _vm.FromDate = e.NewDate.Date;
@@ -46,7 +45,6 @@ namespace MelvaRix.Views.AssetCondition.Modal
 
         public void ToDateSelected(object sender, DateChangedEventArgs e)
         {
-            var selectedDate = e.NewDate;
             _vm.ToDate = e.NewDate.Date;
         }
     }

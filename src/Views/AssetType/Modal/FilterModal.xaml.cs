@@ -24,7 +24,6 @@ namespace MelvaRix.Views.AssetType.Modal
 
         public void FromDateSelected(object sender, DateChangedEventArgs e)
         {
-            var newDate = e.NewDate;
             if(e.NewDate <= DateTime.Today)
             {
                 _vm.FromDate = e.NewDate.Date;
@@ -41,8 +40,7 @@ namespace MelvaRix.Views.AssetType.Modal
 
         public void ToDateSelected(object sender, DateChangedEventArgs e)
         {
-            var newDate = e.NewDate;
-            _vm.ToDate = newDate.Date;
+            _vm.ToDate = e.NewDate.Date;
         }
     }
 }

@@ -27,8 +27,6 @@ namespace MelvaRix.Views.Supplier.Modal
 
         public void FromDateSelected(object sender, DateChangedEventArgs e)
         {
-            var current = e.NewDate;
-
             if (e.NewDate <= DateTime.Today)
             {
                 _vm.FromDate = e.NewDate.Date;
@@ -45,8 +43,6 @@ namespace MelvaRix.Views.Supplier.Modal
 
         public void ToDateSelected(object sender, DateChangedEventArgs e)
         {
-            var current = e.NewDate;
-
             _vm.ToDate = e.NewDate.Date;
         }
     }
