@@ -28,19 +28,19 @@ namespace MelvaRix.Views.AssetList.Modal
 
         private void SelectedBranch(object sender, EventArgs e)
 		{
-			var picker = branchPicker.SelectedItem as TblBranch;
-			if(picker != null)
+			var branch = branchPicker.SelectedItem as TblBranch;
+			if(branch != null)
             {
-				_vm.SelectedBranchID = picker.BranchID;
+				_vm.SelectedBranchID = branch.BranchID;
             }
 		}
 
         private void SelectedLocation(object sender, EventArgs e)
 		{
-			var picker = locationPicker.SelectedItem as TblLocation;
-			if (picker != null)
+			var location = locationPicker.SelectedItem as TblLocation;
+			if (location != null)
 			{
-				_vm.SelectedLocationID = picker.LocationID;
+				_vm.SelectedLocationID = location.LocationID;
 			}
 		}
 	}

@@ -48,12 +48,12 @@ public partial class RegisterOrEdit : ContentPage
 
     private async void Field_Focused(object sender, FocusEventArgs e)
     {
-        CustomEntry picker = (CustomEntry)sender;
-        picker.Unfocus();
+        CustomEntry field = (CustomEntry)sender;
+        field.Unfocus();
 
         if (Application.Current.MainPage.Navigation.ModalStack.Count == 1)
         {
-            switch (picker.StyleId)
+            switch (field.StyleId)
             {
                 case "BranchEntry":
                     await Navigation.PushModalAsync(new BranchSelect(2, _vm._currentUser.LoggedLocationID), false);
