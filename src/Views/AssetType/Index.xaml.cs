@@ -20,9 +20,9 @@ namespace MelvaRix.Views.AssetType
 
         private void MainPage_SizeChanged(object sender, EventArgs e)
         {
-            double x = this.Width;
-            double y = this.Height;
-            if (y > 0 && x > 0)
+            double width = this.Width;
+            double height = this.Height;
+            if (height > 0 && width > 0)
             {
                 PickerPageNumber.SelectedItem = _vm.CurrentPage;
                 _vm.OnPullLoadRecords();
