@@ -40,12 +40,12 @@ namespace MelvaRix.Views.AssetList.Modal
 				switch (field.StyleId)
 				{
 					case "Location":
-						await Navigation.PushModalAsync(new LocationSelect(11), false);
+						await Navigation.PushModalAsync(new LocationSelect((int)CurrentModuleEnum.ProfileForm), false);
 						break;
 					case "Branch":
 						if (_vm.SelectedLocationID > 0)
 						{
-							await Navigation.PushModalAsync(new BranchSelect(11, _vm.SelectedLocationID), false);
+							await Navigation.PushModalAsync(new BranchSelect((int)CurrentModuleEnum.ProfileForm, _vm.SelectedLocationID), false);
 						}
 						else
 						{
@@ -55,7 +55,7 @@ namespace MelvaRix.Views.AssetList.Modal
 					case "Area":
 						if (_vm.SelectedBranchID > 0)
 						{
-							await Navigation.PushModalAsync(new BranchAreaSelect(11, _vm.SelectedBranchID), false);
+							await Navigation.PushModalAsync(new BranchAreaSelect((int)CurrentModuleEnum.ProfileForm, _vm.SelectedBranchID), false);
 						}
 						else
 						{

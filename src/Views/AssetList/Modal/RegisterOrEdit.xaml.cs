@@ -1,3 +1,4 @@
+using MelvaRix.Models;
 using MelvaRix.Utilities;
 using MelvaRix.Views.AssetCondition.Modal;
 using MelvaRix.Views.AssetList.Modal;
@@ -45,12 +46,12 @@ namespace MelvaRix.Views.AssetList.Modal
                     switch (currentFocusedElement.StyleId)
                     {
                         case "LocEntry":
-                            await Navigation.PushModalAsync(new LocationSelect(1), false);
+                            await Navigation.PushModalAsync(new LocationSelect((int)CurrentModuleEnum.AssetRegForm), false);
                             break;
                         case "BranchEntry":
                             if (_vm.CurrentSelectedData.LocationID > 0)
                             {
-                                await Navigation.PushModalAsync(new BranchSelect(1, _vm.CurrentSelectedData.LocationID), false);
+                                await Navigation.PushModalAsync(new BranchSelect((int)CurrentModuleEnum.AssetRegForm, _vm.CurrentSelectedData.LocationID), false);
                             }
                             else
                             {
@@ -60,7 +61,7 @@ namespace MelvaRix.Views.AssetList.Modal
                         case "BranchAreaEntry":
                             if (_vm.CurrentSelectedData.BranchID > 0)
                             {
-                                await Navigation.PushModalAsync(new BranchAreaSelect(1, _vm.CurrentSelectedData.BranchID), false);
+                                await Navigation.PushModalAsync(new BranchAreaSelect((int)CurrentModuleEnum.AssetRegForm, _vm.CurrentSelectedData.BranchID), false);
                             }
                             else
                             {
@@ -68,10 +69,10 @@ namespace MelvaRix.Views.AssetList.Modal
                             }
                             break;
                         case "AssetTypeEntry":
-                            await Navigation.PushModalAsync(new AssetTypeSelect(1), false);
+                            await Navigation.PushModalAsync(new AssetTypeSelect((int)CurrentModuleEnum.AssetRegForm), false);
                             break;
                         case "SupplierEntry":
-                            await Navigation.PushModalAsync(new SupplierSelect(1), false);
+                            await Navigation.PushModalAsync(new SupplierSelect((int)CurrentModuleEnum.AssetRegForm), false);
                             break;
                         case "ConditionEntry":
                             await Navigation.PushModalAsync(new ConditionSelect(), false);

@@ -31,8 +31,7 @@ namespace MelvaRix.Views.Personnel.Modal
 			{
 				CustomRenderer.CustomEntry cEntry = (CustomRenderer.CustomEntry)sender;
 				cEntry.Unfocus();
-				int moduleID = 3;
-				await Application.Current.MainPage.Navigation.PushModalAsync(new Location.Modal.LocationSelect(moduleID), animated: false);
+				await Application.Current.MainPage.Navigation.PushModalAsync(new Location.Modal.LocationSelect((int)Models.CurrentModuleEnum.PersonnelProfile), animated: false);
 			}
 		}
 

@@ -1,3 +1,4 @@
+using MelvaRix.Models;
 using MelvaRix.Models.Tables;
 using MelvaRix.ViewModels.AssetAudit.Modal.AuditTakerTab;
 using Xamarin.Forms;
@@ -56,11 +57,11 @@ public partial class RegisterOrEdit : ContentPage
             switch (field.StyleId)
             {
                 case "BranchEntry":
-                    await Navigation.PushModalAsync(new BranchSelect(2, _vm._currentUser.LoggedLocationID), false);
+                    await Navigation.PushModalAsync(new BranchSelect((int)CurrentModuleEnum.Audit, _vm._currentUser.LoggedLocationID), false);
                     break;
                 case "BranchAreaEntry":
                     if (_vm.CurrentSelectedData.BranchID != 0)
-                        await Navigation.PushModalAsync(new BranchAreaSelect(2, _vm.CurrentSelectedData.BranchID), false);
+                        await Navigation.PushModalAsync(new BranchAreaSelect((int)CurrentModuleEnum.Audit, _vm.CurrentSelectedData.BranchID), false);
                     else
                         Toaster.ShowToast("Please select branch first!");
                     break;
